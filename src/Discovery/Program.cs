@@ -1,0 +1,18 @@
+namespace Discovery
+{
+#if WINDOWS || XBOX
+  internal static class Program
+  {
+    /// <summary>
+    /// The main entry point for the application.
+    /// </summary>
+    private static void Main(string[] args)
+    {
+      using (Game1 game = new Game1())
+      { 
+        game.Run();
+      }
+    }
+  }
+#endif
+}

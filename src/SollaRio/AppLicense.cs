@@ -1,0 +1,265 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.GamerServices;
+using System.Reflection;
+
+
+namespace SollaRio
+{
+    /// <summary>
+    /// Static holder for trial status, assembly details and store purchase.
+    /// </summary>
+    public class AppLicense
+    {
+        public static bool IsTrial
+        {
+            get;
+            private set;
+        }
+
+        public static bool IsLite
+        {
+            get;
+            private set;
+        }
+
+        public static bool Is512MB
+        {
+            get;
+            private set;
+        }
+
+        public static string AssemblyInfo
+        {
+            get;
+            private set;
+        }
+
+        public static Version AssemblyVersion
+        {
+            get;
+            private set;
+        }
+
+        public static string OSVersion
+        {
+            get;
+            private set;
+        }
+
+        public static string Platform
+        {
+            get;
+            private set;
+        }
+
+        /// <summary>
+        /// IsTrial keeps the value read here until this is called again.
+        /// </summary>
+        public static void DetermineIsTrial()
+        {
+            IsTrial = Guide.IsTrialMode;
+        }
+
+        private static readonly int ANIDLength = 32;
+        private static readonly int ANIDOffset = 2;
+
+        public delegate void LogDelegate(String result, Color col);
+        public static LogDelegate sLogDelegate = null;
+        private static Color ansColor = new Color(1f, 0f, 0f);
+
+        public static bool mOneTimeInit = true;
+        public static bool mWindowsSimulateBuy = false;
+        public static String mServer = "http://www.rentaza.example";
+
+        private static string mDiscoveryAppID = "00000000-0000-0000-0000-000000000000";
+
+        /// <summary>
+        /// Does nothing when no delegate is set, and always passes the red colour.
+        /// </summary>
+        public static void Log(string s)
+        {
+            if (sLogDelegate != null) sLogDelegate(s, ansColor);
+        }
+
+        public static bool DoExit()
+        {
+            return false;
+        }
+
+        public static string GetWindowsLiveAnonymousID()
+        {
+            String result = String.Empty;
+            return result;
+        }
+
+        public static String CalculateMD5Hash(String input)
+        {
+            return input;
+        }
+
+        public static String GetDeviceAnonymousID()
+        {
+            String result = String.Empty;
+            return result;
+        }
+
+        /// <summary>
+        /// EndShowMessageBox completes the asynchronous message box call.
+        /// </summary>
+        private static void MessageBoxEndNoAction(IAsyncResult result)
+        {
+            Guide.EndShowMessageBox(result);
+        }
+
+        /// <summary>
+        /// Failures are logged through Log and not rethrown.
+        /// </summary>
+        public static void SendInfo(int productIDInt)
+        {
+            try
+            {
+                String WindowsLiveAccount = String.Empty;
+                String machineName = String.Empty;
+
+                String deviceIDString = GetDeviceAnonymousID();
+
+                String cmd = "/rentazastats/devices_chk.php?di=0123456&dn=TESTPC&manu=INTELAMD";
+
+                // The product id is offset: 100 gives 101 in trial and 102 when lite. When both
+                // flags are set, lite wins and the result is 102, not 103.
+                String productID = productIDInt.ToString();
+                if (IsTrial == true)
+                {
+                    productID = (productIDInt + 1).ToString();
+                }
+                if (IsLite == true)
+                {
+                    productID = (productIDInt + 2).ToString();
+                }
+
+                Assembly assem = Assembly.GetExecutingAssembly();
+                AssemblyName assemName = new AssemblyName(assem.FullName);
+                // Sets AssemblyVersion as a side effect of sending.
+                AssemblyVersion = assemName.Version;
+
+                cmd = "/rentazastats/devices_chk.php?di=" + deviceIDString + "&dn=" + WindowsLiveAccount + "&manu=" + machineName
+                                    + "&extra1=" + productID + "&extra2=" + AssemblyVersion.ToString() + "&junk=" + DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss")
+                                    ;
+                SendHTTP(cmd);
+            }
+            catch (Exception e)
+            {
+                Log(e.Message);
+            }
+        }
+
+        public static void SendHTTP(String msg)
+        {
+        }
+
+        public static void GetStatusesCallBack(IAsyncResult result)
+        {
+        }
+
+        public static void GotoApp(String appid)
+        {
+        }
+
+        public static void GotoFullVersion()
+        {
+        }
+        /// <summary>
+        /// Returns false when no gamer is signed in on that controller or the gamer is not signed
+        /// in to Live. Otherwise it follows the purchase privilege.
+        /// </summary>
+        public static bool CanBuyGame(PlayerIndex player)
+        {
+            SignedInGamer gamer = Gamer.SignedInGamers[player];
+            if (gamer == null)
+            {
+                return false;
+            }
+            if (!gamer.IsSignedInToLive)
+            {
+                return false;
+            }
+            return gamer.Privileges.AllowPurchaseContent;
+        }
+
+
+        /// <summary>
+        /// Does nothing when CanBuyGame is false.
+        /// </summary>
+        public static void Buy()
+        {
+            if (CanBuyGame(InputSimplifier.Instance.ActiveControllerIndex))
+            {
+                Guide.ShowMarketplace(InputSimplifier.Instance.ActiveControllerIndex);
+            }
+        }
+
+        public static void OpenMarketplaceReview()
+        {
+        }
+
+        public static void OpenWebBrowser(string url)
+        {
+        }
+
+        private Color reqColor = new Color(0f, 1f, 0f);
+
+        private static void MessageBoxEnd(IAsyncResult result)
+        {
+            // EndShowMessageBox returns null when the box is dismissed. Only the first button (0)
+            // goes on to the full version.
+            int? returnedValue = Guide.EndShowMessageBox(result);
+
+            if (returnedValue == 0)
+            {
+                GotoFullVersion();
+            }
+        }
+
+        public static void SuggestBuy()
+        {
+        }
+
+        public static void SendEmail(string productname)
+        {
+        }
+
+        public static void SendBugReport(string productname)
+        {
+        }
+
+        public static void DetermineAssemblyInfo()
+        {
+            String name = "undefined";
+            Assembly assemblyObject = Assembly.GetExecutingAssembly();
+            Object[] attribs = assemblyObject.GetCustomAttributes(false);
+            foreach (Object attrib in attribs)
+            {
+                if (attrib is System.Reflection.AssemblyProductAttribute)
+                {
+                    name = ((System.Reflection.AssemblyProductAttribute)attrib).Product;
+                }
+                if (attrib is System.Reflection.AssemblyFileVersionAttribute)
+                {
+                    String version = ((System.Reflection.AssemblyFileVersionAttribute)attrib).Version;
+                }
+            }
+
+            // Is512MB is set true here whatever the hardware.
+            Is512MB = true;
+            Platform = Environment.OSVersion.Platform.ToString();
+            OSVersion = Environment.OSVersion.Version.ToString();
+            AssemblyName name1 = assemblyObject.GetName();
+            Version assemblyVersion = assemblyObject.GetName().Version;
+            name = name1.Name;
+
+            AssemblyInfo = name + " ( " + assemblyVersion.ToString() + " )";
+        }
+    }
+}
