@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Graphics.PackedVector;
 using Ionic.Zlib;
 using SollaRio;
-using Discovery.SollaRio;
+using SollaRio;
 using Discovery.TerrainGenerators;
 using ParallelTasks;
 

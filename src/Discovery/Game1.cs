@@ -666,7 +666,7 @@ namespace Discovery
             base.OnDeactivated(sender, args);
         }
 
-        protected override void OnExiting(object sender, EventArgs args)
+        protected override void OnExiting(object sender, ExitingEventArgs args)
         {
             try
             {

@@ -621,8 +621,8 @@ namespace Discovery
         public override bool OnPressed(InputLocation il)
         {
             bool returnval = false;
-            // Screen objects receive presses only in Edit input style.
-            if (InputSimplifier.Instance.InputStyle == InputSimplifier.InputMode.Edit)
+            // Screen objects receive presses only in Gui input style.
+            if (InputSimplifier.Instance.InputStyle == InputSimplifier.InputMode.Gui)
             {
                 foreach (ScreenObject2D mss in mScreenObjects)
                 {

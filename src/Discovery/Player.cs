@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using SollaRio;
-using DiscoveryLibrary;
 
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework;
@@ -365,7 +364,7 @@ namespace Discovery
                         // below.
                         if (mInWater)
                         {
-                            terType = (int)BlockType.WaterTop;
+                            terType = 9;
                         }
                         
                         var sound = Game1.Instance.mBlockDefinitions.GetSoundForBlockType(terType);

@@ -1,7 +1,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.IO;
-using Discovery.SollaRio;
+using SollaRio;
 
 namespace Discovery
 {

@@ -2,21 +2,20 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Discovery.VertexTypes;
 using SollaRio;
 using SollaRio.container;
 using Discovery.SpecialBlocks;
 using System.Linq;
 using Discovery.TerrainGenerators;
 using System.IO;
-using Discovery.SollaRio;
+using SollaRio;
 using Discovery.Screens;
 
 namespace Discovery {
     public class Terrain : IDisposable
     {
 
-        public enum TerrainGenerationType { TG_Basic, TG_Extended}
+        public enum TerrainGenerationType { TG_Basic, TG_Extended, TG_Number }
         TerrainGenerationType mChunkGenerationType;
         public TerrainGenerationType ChunkGenerationType
         {
@@ -492,6 +491,14 @@ namespace Discovery {
         Stream mWorldDataFileStream;
         public Stream WorldDataFileStream { get { return mWorldDataFileStream; } set { mWorldDataFileStream = value; } }
         
+
+        /// <summary>
+        /// Saves and closes the open world, then opens filename (null: the title world).
+        /// </summary>
+        public void SetWorld(string filename)
+        {
+            SetWorld(filename, true, 0);
+        }
 
         public void SetWorld(string filename, bool closeOldWithSave, int preferredSeed)
         {

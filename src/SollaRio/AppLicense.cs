@@ -62,6 +62,14 @@ namespace SollaRio
             IsTrial = Guide.IsTrialMode;
         }
 
+        /// <summary>
+        /// Product ids that SendInfo reports, before its trial and lite offsets.
+        /// </summary>
+        public static class RegInfoMode
+        {
+            public const int Activate = 100;
+        }
+
         private static readonly int ANIDLength = 32;
         private static readonly int ANIDOffset = 2;
 

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Discovery.Effects;
 
 
 namespace Discovery.Objects

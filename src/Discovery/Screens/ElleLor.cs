@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using SollaRio;
-using SollaRio.Input;
 using ScreenSystem;
 
 namespace Discovery.Screens

@@ -3,7 +3,7 @@ namespace Discovery.Screens
     using System;
     using System.Collections.Generic;
     using System.Text;
-    using Discovery.ScreenSystem;
+    using ScreenSystem;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Audio;
     using Microsoft.Xna.Framework.Graphics;

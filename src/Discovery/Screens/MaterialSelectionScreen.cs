@@ -9,7 +9,6 @@ using Discovery.Objects;
 using ScreenSystem;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
-using Discovery.LitBricks;
 using Network;
 
 namespace Discovery.Screens
@@ -275,7 +274,7 @@ namespace Discovery.Screens
             if (InputSimplifier.Instance.IsGamePadSupported)
             {
                 //Gamepad stuff  
-                if (e.Button == GamePadButtons.B && mInChooseMaterialMode)
+                if (e.Button == Buttons.B && mInChooseMaterialMode)
                 {
                     SelectSourceMaterialButton(null);
                     mSelectedObject = mTargetSelected;
@@ -283,7 +282,7 @@ namespace Discovery.Screens
                 }
 
                 //Select the button and open new window + Apply source material to target
-                if (e.Button == GamePadButtons.A)
+                if (e.Button == Buttons.A)
                 {
                     MaterialButton2D selectedButton = (MaterialButton2D)mSelectedObject;
 
@@ -313,11 +312,11 @@ namespace Discovery.Screens
 
             // The shoulder buttons page the palette whether or not a gamepad is marked as
             // supported.
-            if (e.Button == GamePadButtons.RightShoulder)
+            if (e.Button == Buttons.RightShoulder)
             {
                 mScrollButton_Clicked(mNextButton, null);
             }
-            if (e.Button == GamePadButtons.LeftShoulder)
+            if (e.Button == Buttons.LeftShoulder)
             {
                 mScrollButton_Clicked(mPrevButton, null);
             }

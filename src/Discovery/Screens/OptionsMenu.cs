@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using SollaRio;
-using Discovery.SollaRio;
+using SollaRio;
 using ScreenSystem;
 
 namespace Discovery.Screens

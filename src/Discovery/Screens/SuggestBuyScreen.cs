@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SollaRio;
 using ScreenSystem;
-using Discovery.Gfx;
 
 namespace Discovery.Screens
 {

@@ -200,7 +200,7 @@ namespace Discovery.Screens
             mWorldNameLabel = new TextButton2D(size * mBackground.Width, 0.05f, 0);
             mWorldNameLabel.Size = mTextSize;
             mWorldNameLabel.Text = LocalizedResources.Instance.GetString("WorldName");
-            mWorldNameLabel.Allign = FontAlign.Right;
+            mWorldNameLabel.Allign = MenuItemTextAlign.Right;
             mWorldNameLabel.ActiveTileX = 0;
             mWorldNameLabel.ActiveTileY = 4;
             mWorldNameLabel.Position = loc;
@@ -224,7 +224,7 @@ namespace Discovery.Screens
             mWorldSeedLabel = new TextButton2D(size * mBackground.Width, 0.05f, 0);
             mWorldSeedLabel.Size = mTextSize;
             mWorldSeedLabel.Text = LocalizedResources.Instance.GetString("Seed");
-            mWorldSeedLabel.Allign = FontAlign.Right;
+            mWorldSeedLabel.Allign = MenuItemTextAlign.Right;
             mWorldSeedLabel.ActiveTileX = 0;
             mWorldSeedLabel.ActiveTileY = 4;
             mWorldSeedLabel.Position = loc;
@@ -247,7 +247,7 @@ namespace Discovery.Screens
             mTerrainTypeLabel = new TextButton2D(size * mBackground.Width, 0.05f, 0);
             mTerrainTypeLabel.Size = mTextSize;
             mTerrainTypeLabel.Text = LocalizedResources.Instance.GetString("TerrainType");
-            mTerrainTypeLabel.Allign = FontAlign.Right;
+            mTerrainTypeLabel.Allign = MenuItemTextAlign.Right;
             mTerrainTypeLabel.ActiveTileX = 0;
             mTerrainTypeLabel.ActiveTileY = 4;
             mTerrainTypeLabel.Position = loc;
@@ -271,7 +271,7 @@ namespace Discovery.Screens
             mWorldTimeLabel = new TextButton2D(size * mBackground.Width, 0.05f, 0);
             mWorldTimeLabel.Size = mTextSize;
             mWorldTimeLabel.Text = LocalizedResources.Instance.GetString("PlayedTime");
-            mWorldTimeLabel.Allign = FontAlign.Right;
+            mWorldTimeLabel.Allign = MenuItemTextAlign.Right;
             mWorldTimeLabel.ActiveTileX = 0;
             mWorldTimeLabel.ActiveTileY = 4;
             mWorldTimeLabel.Position = loc;
@@ -585,7 +585,7 @@ namespace Discovery.Screens
             }
             // The player counts as an admin if any of the three upload-override flags is set. The
             // mask is cast to byte, so only the low eight bits are tested.
-            bool Admin = ((byte)(Game1.Instance.mConnectionManager.UserPerm & (Utils.AccountInfo.UserPermission.UploadIgnore | Utils.AccountInfo.UserPermission.UploadOverWriteCreator | Utils.AccountInfo.UserPermission.Admin)) > 0);
+            bool Admin = ((byte)(Game1.Instance.mConnectionManager.UserPerm & (CloudService.ConnectionManager.UserPermissions.UploadIgnore | CloudService.ConnectionManager.UserPermissions.UploadOverWriteCreator | CloudService.ConnectionManager.UserPermissions.Admin)) > 0);
             // Upload is refused unless the current account created the world or holds an override
             // flag; the message shows both ids.
             if (mWorld.CreatorAccountID != Game1.Instance.mConnectionManager.AccountID && !Admin)
@@ -654,7 +654,7 @@ namespace Discovery.Screens
                 {
                     mUpload.Alpha = 1.0f;
                 }
-                if(((byte)(Game1.Instance.mConnectionManager.UserPerm & (Utils.AccountInfo.UserPermission.DebugUpload | Utils.AccountInfo.UserPermission.Admin))>0) && !mUploading)
+                if(((byte)(Game1.Instance.mConnectionManager.UserPerm & (CloudService.ConnectionManager.UserPermissions.DebugUpload | CloudService.ConnectionManager.UserPermissions.Admin))>0) && !mUploading)
                 {
                     mDebugUpload.Visible = true;
                 }
@@ -676,17 +676,17 @@ namespace Discovery.Screens
 
             // The permission line is drawn only for accounts with some flag set; each flag set in
             // the low byte adds its name.
-            if (Game1.Instance.mConnectionManager.UserPerm != Utils.AccountInfo.UserPermission.None)
+            if (Game1.Instance.mConnectionManager.UserPerm != CloudService.ConnectionManager.UserPermissions.Default)
             {
                 byte Advance = (byte)Game1.Instance.mConnectionManager.UserPerm;
                 String AdvanceStr = "";
-                if ((Advance & (byte)Utils.AccountInfo.UserPermission.DebugUpload) == (byte)Utils.AccountInfo.UserPermission.DebugUpload)
+                if ((Advance & (byte)CloudService.ConnectionManager.UserPermissions.DebugUpload) == (byte)CloudService.ConnectionManager.UserPermissions.DebugUpload)
                     AdvanceStr += "DebugUpload ;";
-                if ((Advance & (byte)Utils.AccountInfo.UserPermission.UploadIgnore) == (byte)Utils.AccountInfo.UserPermission.UploadIgnore)
+                if ((Advance & (byte)CloudService.ConnectionManager.UserPermissions.UploadIgnore) == (byte)CloudService.ConnectionManager.UserPermissions.UploadIgnore)
                     AdvanceStr += "UploadIgnore ;";
-                if ((Advance & (byte)Utils.AccountInfo.UserPermission.UploadOverWriteCreator) == (byte)Utils.AccountInfo.UserPermission.UploadOverWriteCreator)
+                if ((Advance & (byte)CloudService.ConnectionManager.UserPermissions.UploadOverWriteCreator) == (byte)CloudService.ConnectionManager.UserPermissions.UploadOverWriteCreator)
                     AdvanceStr += "UploadOverWriteCreator ;";
-                if ((Advance & (byte)Utils.AccountInfo.UserPermission.Admin) == (byte)Utils.AccountInfo.UserPermission.Admin)
+                if ((Advance & (byte)CloudService.ConnectionManager.UserPermissions.Admin) == (byte)CloudService.ConnectionManager.UserPermissions.Admin)
                     AdvanceStr += "Admin ;";
 
                 Game1.DrawStringInternal("Advanced Mode ( " + (int)Game1.Instance.mConnectionManager.UserPerm + " ) = " + AdvanceStr,

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-namespace Discovery.SollaRio
+namespace SollaRio
 {
     /// <summary>
     /// Sphere mesh: an icosahedron is split depth times and every vertex is then pushed out to the

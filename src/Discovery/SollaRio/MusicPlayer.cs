@@ -6,8 +6,9 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
+using Discovery;
 
-namespace Discovery.SollaRio
+namespace SollaRio
 {
     /// <summary>
     /// Wraps the XNA MediaPlayer for one looping background song with a fade-out on stop.

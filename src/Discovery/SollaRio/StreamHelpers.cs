@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 using Microsoft.Xna.Framework;
 
-namespace Discovery.SollaRio
+namespace SollaRio
 {
     /// <summary>
     /// Little-endian-agnostic helpers built on BitConverter, so scalar bytes follow the machine's

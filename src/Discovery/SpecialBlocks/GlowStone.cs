@@ -118,7 +118,7 @@ namespace Discovery.SpecialBlocks
             Vector3 vecWhite = Vector3.One;
             Color colorWhite = new Color(vecWhite);
 
-            VertexPositionColorNormalTexture[] currVertArray = vertArrayToLight;
+            VertexPositionColorTexture[] currVertArray = vertArrayToLight;
 
             // Holds the lock across all 24 writes so another thread cannot advance the shared
             // vertex index midway.

@@ -1,0 +1,12 @@
+namespace Discovery.SpecialBlocks
+{
+    public enum Faces
+    {
+        Top,
+        Bottom,
+        Left,
+        Right,
+        Front,
+        Back,
+    }
+}
