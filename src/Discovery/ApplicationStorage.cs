@@ -80,11 +80,11 @@ namespace Discovery
                     // CreateNew only in the branch where the directory was just made. Otherwise
                     // Append, so an existing file is never truncated. Nothing is written either
                     // way.
-                    userSettingsFile = new StreamWriter(new IsolatedStorageFileStream("AppState\\SavedFile.txt", FileMode.CreateNew, userStorage));
+                    userSettingsFile = new StreamWriter(new IsolatedStorageFileStream(StoragePath("AppState\\SavedFile.txt"), FileMode.CreateNew, userStorage));
                 }
                 else
                 {
-                    userSettingsFile = new StreamWriter(new IsolatedStorageFileStream("AppState\\SavedFile.txt", FileMode.Append, userStorage));
+                    userSettingsFile = new StreamWriter(new IsolatedStorageFileStream(StoragePath("AppState\\SavedFile.txt"), FileMode.Append, userStorage));
                 }
                 userSettingsFile.Close();
             }
@@ -92,6 +92,15 @@ namespace Discovery
             {
                 Game1.Instance.DebugLog.LogError(ex.Message, ex);
             }
+        }
+
+        /// <summary>
+        /// Paths here are written with backslashes; the store takes them with this system's
+        /// separator.
+        /// </summary>
+        private static string StoragePath(string path)
+        {
+            return path.Replace('\\', Path.DirectorySeparatorChar);
         }
 
         private IsolatedStorageFile UserStorage
@@ -146,7 +155,7 @@ namespace Discovery
             // Creates each parent folder along a backslash path, one level at a time. Empty
             // segments from leading or doubled backslashes are skipped, and the last segment is
             // taken as the file name.
-            string[] sub = fileNameWithPath.Split("\\".ToCharArray());
+            string[] sub = StoragePath(fileNameWithPath).Split(Path.DirectorySeparatorChar);
             IsolatedStorageFile isof = UserStorage;
             String partial = "";
             for (int i = 0; i < (sub.Length - 1); i++)
@@ -159,10 +168,10 @@ namespace Discovery
                     {
                         isof.CreateDirectory(partial);
                     }
-                    partial += "\\";
+                    partial += Path.DirectorySeparatorChar;
                 }
             }
-            Stream file = new IsolatedStorageFileStream(fileNameWithPath, fmode, faccess, isof);
+            Stream file = new IsolatedStorageFileStream(StoragePath(fileNameWithPath), fmode, faccess, isof);
             return file;
         }
 
@@ -245,7 +254,7 @@ namespace Discovery
                 foreach (String convFile in allConvert)
                 {
                     String fp = "WorldData\\" + convFile;
-                    Stream originalFile = new IsolatedStorageFileStream(fp, FileMode.Open, userStorage);
+                    Stream originalFile = new IsolatedStorageFileStream(StoragePath(fp), FileMode.Open, userStorage);
                     try
                     {
                         // Each .dic and .data file is only decompressed to test it. The result is
@@ -370,7 +379,7 @@ namespace Discovery
             try
             {
                 IsolatedStorageFile userStorage = this.UserStorage;
-                if (userStorage.FileExists(fileNameComplete))
+                if (userStorage.FileExists(StoragePath(fileNameComplete)))
                 {
                     return true;
                 }
@@ -483,7 +492,7 @@ namespace Discovery
                 // Only the writer's BaseStream is written to, so no text encoding is applied.
                 // Closing the writer closes the file. The source is copied from its current
                 // position.
-                StreamWriter newExportingFileStreamWriter = new StreamWriter(new IsolatedStorageFileStream(folder + "\\" + fileName, FileMode.Create, userStorage));
+                StreamWriter newExportingFileStreamWriter = new StreamWriter(new IsolatedStorageFileStream(StoragePath(folder + "\\" + fileName), FileMode.Create, userStorage));
                 CopyStream(stream, newExportingFileStreamWriter.BaseStream);
                 newExportingFileStreamWriter.Close();
             }
@@ -515,7 +524,7 @@ namespace Discovery
                 return false;
             }
             IsolatedStorageFile userStorage = this.UserStorage;
-            userStorage.DeleteFile(fileNamePath);
+            userStorage.DeleteFile(StoragePath(fileNamePath));
             return true;
         }
         #endregion

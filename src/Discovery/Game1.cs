@@ -550,7 +550,7 @@ namespace Discovery
             mDebugLines = new List<DebugLine>();
             mDebugBBs = new List<DebugBox>();
 
-            graphics.IsFullScreen = true;
+            graphics.IsFullScreen = false;
             graphics.SupportedOrientations = DisplayOrientation.LandscapeLeft;
             graphics.PreferredBackBufferWidth = 1280;
             graphics.PreferredBackBufferHeight = 720;

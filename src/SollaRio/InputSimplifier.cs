@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Input.Touch;
 
 using Discovery;
 using ScreenSystem;
@@ -141,6 +142,8 @@ namespace SollaRio
 
         private MouseInputLocation mMouseLeftInputLocation = null; //special case for mouse input as it is fired differently
         private List<InputLocation> mInputLocations;
+        private Dictionary<int, InputLocation> mTouchLocations = new Dictionary<int, InputLocation>();
+        private bool mMouseLookActive;
         private List<Keys> mKeyCheckList;
 
         private List<BaseScreen> mScreensToPush;
@@ -284,9 +287,10 @@ namespace SollaRio
             mOldState[3] = mGPState[3] = GamePad.GetState(PlayerIndex.Four);
             IsGamePadConnected = GamePad.GetState(PlayerIndex.One).IsConnected || GamePad.GetState(PlayerIndex.Two).IsConnected || GamePad.GetState(PlayerIndex.Three).IsConnected || GamePad.GetState(PlayerIndex.Four).IsConnected;
             IsGamePadSupported = IsGamePadConnected;
-
-            IsGamePadSupported = true;
-            IsHWBackSupported = true;
+            // The gamepad's Back is the hardware back button here; without one the pause symbol
+            // stands in for it.
+            IsHWBackSupported = IsGamePadConnected;
+            IsTouchSupported = TouchPanel.GetCapabilities().IsConnected;
 
             mOverlayText = new TextButton2D(1.0f, 0.05f, 0.0f);
             mOverlayText.Position = new Vector3(0.5f, 0.05f, 0.0f);
@@ -356,6 +360,7 @@ namespace SollaRio
             mKeyCheckList.Add(Keys.D7);
             mKeyCheckList.Add(Keys.D8);
             mKeyCheckList.Add(Keys.D9);
+            mKeyCheckList.Add(Keys.Escape);
 
             mInputStyle = InputMode.Gui;
         }
@@ -533,6 +538,12 @@ namespace SollaRio
                 }
             }
 
+            // Escape is the keyboard's back, as B is the gamepad's.
+            if (currentScreen != null && mKBState[(int)Keys.Escape] && !mLastKBState[(int)Keys.Escape])
+                currentScreen.Back();
+
+            UpdatePointers();
+
             if (mStartingControllerFound == false)
             {
                 // The first pad whose A, B, X, Y, Start or Back changes, whether pressed or
@@ -656,6 +667,108 @@ namespace SollaRio
             }
 
             mOldKBState = kbState;
+        }
+
+        /// <summary>
+        /// A pixel position in 0..1 view space with y up, as the screen objects use.
+        /// </summary>
+        private Vector3 NormalizePointer(float x, float y)
+        {
+            return new Vector3(x / mTouchRatio.X / mRenderWidth, 1f - y / mTouchRatio.Y / mRenderHeight, 0f);
+        }
+
+        /// <summary>
+        /// Polls the mouse and the touch panel. In game mode without touch the mouse looks (read
+        /// against the centre, where it is put back every frame) and its buttons are the triggers:
+        /// left removes, right places. Otherwise the left button, like each touch, is an
+        /// InputLocation offered to the pause button and the current screen.
+        /// </summary>
+        private void UpdatePointers()
+        {
+            mMouseState = Mouse.GetState();
+            mMousePosNormalized = NormalizePointer(mMouseState.X, mMouseState.Y);
+            mMouseMoveNormalized = Vector3.Zero;
+
+            bool mouseLook = mInputStyle == InputMode.Game && !IsTouchSupported && Game1.Instance.IsActive;
+            if (mouseLook)
+            {
+                // The first frame only centres the pointer, so entering game mode does not jump.
+                if (mMouseLookActive)
+                    mMouseMoveNormalized = new Vector3((mMouseState.X - mScreenWidth / 2) / (float)mScreenWidth,
+                        (mMouseState.Y - mScreenHeight / 2) / (float)mScreenHeight, 0f);
+                Mouse.SetPosition(mScreenWidth / 2, mScreenHeight / 2);
+            }
+            mMouseLookActive = mouseLook;
+
+            bool leftDown = mMouseState.LeftButton == ButtonState.Pressed;
+            bool rightDown = mMouseState.RightButton == ButtonState.Pressed;
+            bool leftWas = mLastMouseState.LeftButton == ButtonState.Pressed;
+            bool rightWas = mLastMouseState.RightButton == ButtonState.Pressed;
+            if (leftDown != leftWas) RaiseMouseButtonChanged(new MouseChangedEventArgs(Buttons.LeftTrigger, leftDown));
+            if (rightDown != rightWas) RaiseMouseButtonChanged(new MouseChangedEventArgs(Buttons.RightTrigger, rightDown));
+            if (mouseLook)
+            {
+                if (leftDown && !leftWas) RaiseMouseButtonClicked(new MouseClickedEventArgs(Buttons.LeftTrigger, mMousePosNormalized));
+                if (rightDown && !rightWas) RaiseMouseButtonClicked(new MouseClickedEventArgs(Buttons.RightTrigger, mMousePosNormalized));
+            }
+            else
+            {
+                mMouseLeftInputLocation = (MouseInputLocation)UpdatePointer(mMouseLeftInputLocation, leftDown, mMousePosNormalized, true);
+            }
+            if (mMouseState.ScrollWheelValue != mLastMouseState.ScrollWheelValue)
+                RaiseMouseWheelChanged(new EventArgs<int>(mMouseState.ScrollWheelValue - mLastMouseState.ScrollWheelValue));
+
+            if (IsTouchSupported)
+            {
+                foreach (TouchLocation touch in TouchPanel.GetState())
+                {
+                    InputLocation loc;
+                    mTouchLocations.TryGetValue(touch.Id, out loc);
+                    loc = UpdatePointer(loc, touch.State != TouchLocationState.Released, NormalizePointer(touch.Position.X, touch.Position.Y), false);
+                    if (loc == null) mTouchLocations.Remove(touch.Id);
+                    else mTouchLocations[touch.Id] = loc;
+                }
+            }
+        }
+
+        /// <summary>
+        /// One pointer's step: a press makes its InputLocation and offers it to the pause button
+        /// (on the screens that show it) and then to the current screen; while down it moves or,
+        /// kept still past the hold time, holds; a release ends it. Returns the live location or
+        /// null.
+        /// </summary>
+        private InputLocation UpdatePointer(InputLocation loc, bool down, Vector3 pos, bool isMouse)
+        {
+            if (down && loc == null)
+            {
+                loc = isMouse ? new MouseInputLocation(pos, mMSec) : new InputLocation(pos, mMSec);
+                mInputLocations.Add(loc);
+                loc.InputState = InputState.Pressed;
+                BaseScreen screen = CurrentScreen;
+                if (screen == null || mBlockScreenInput) return loc;
+                if (!(!IsHWBackSupported && mStdControlScreens.Contains(screen) && mPauseBackButton.OnPressed(loc)))
+                    screen.OnPressed(loc);
+            }
+            else if (down)
+            {
+                if (pos != loc.Location)
+                {
+                    loc.Location = pos;
+                    loc.InputState = InputState.Moved;
+                }
+                else if (mMSec - loc.StartTime > mHoldTimeThreshold && (pos - loc.StartLocation).Length() < mMoveTreshhold)
+                {
+                    loc.InputState = InputState.Holding;
+                }
+            }
+            else if (loc != null)
+            {
+                loc.Location = pos;
+                loc.InputState = InputState.Released;
+                mInputLocations.Remove(loc);
+                loc = null;
+            }
+            return loc;
         }
 
         /// <summary>
