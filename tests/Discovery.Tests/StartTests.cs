@@ -1,0 +1,25 @@
+using Discovery.Screens;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+namespace Discovery.Tests
+{
+    [Collection("Game")]
+    public class StartTests
+    {
+        private readonly GameFixture mGame;
+
+        public StartTests(GameFixture game)
+        {
+            mGame = game;
+        }
+
+        [Fact]
+        public void AClickOnTheStartScreenLeadsToTheMainMenu()
+        {
+            mGame.StepUntil(() => mGame.Game.InputPlayer0.CurrentScreen is StartScreen);
+            mGame.Click(new Vector3(0.5f, 0.5f, 0f));
+            mGame.StepUntil(() => mGame.Game.InputPlayer0.CurrentScreen is MainMenu);
+        }
+    }
+}
