@@ -8,7 +8,6 @@ using Discovery.SpecialBlocks;
 using System.Linq;
 using Discovery.TerrainGenerators;
 using System.IO;
-using SollaRio;
 using Discovery.Screens;
 
 namespace Discovery {
