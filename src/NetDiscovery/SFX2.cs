@@ -12,7 +12,7 @@ namespace NetDiscovery
 {
 	/// <summary>
 	/// COM clients see only the members of _SFX2, because ClassInterfaceType.None suppresses an
-	/// automatic class interface. get_IPAddress is not declared there, so they cannot call it.
+	/// automatic class interface.
 	/// </summary>
 	[ClassInterface(ClassInterfaceType.None)]
 	[Guid("638B9C76-F10F-3565-A8F6-114883C565F6")]
@@ -31,6 +31,8 @@ namespace NetDiscovery
             void DiscoverDevices();
             [DispId(4)]
             int NumDevices {[DispId(4)] get;  }
+            [DispId(5)]
+            string get_IPAddress(int iIndex);
             [DispId(6)]
             string get_MACAddress(int iIndex);
         }
@@ -99,6 +101,9 @@ namespace NetDiscovery
                                   lIPByt[0] = 255;
                           }
                           BroadcastAddress = new IPAddress(lIPByt);
+                          // A network set by the caller is polled at its own broadcast address instead.
+                          if (!string.IsNullOrEmpty(NetworkAddress))
+                              BroadcastAddress = DirectedBroadcast.Of(NetworkAddress, HostBits);
                           // Send out request on all interfaces
                           RemoteIpEndPoint = new IPEndPoint(BroadcastAddress, 23432);
                           // The length argument 7 must equal the byte count of this shorter poll
@@ -137,6 +142,12 @@ namespace NetDiscovery
                                   m_sMAC = (string[])Utils.CopyArray(m_sMAC,  new string[iCount + 1]);
                                   m_sMAC[iCount] = strMAC;
                               }
+                          }
+                          // That network needs only this one poll.
+                          if (!string.IsNullOrEmpty(NetworkAddress))
+                          {
+                              ReceivingUdpClient.Close();
+                              return;
                           }
                       }
                   }

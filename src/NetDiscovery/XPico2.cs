@@ -30,6 +30,9 @@ namespace NetDiscovery
             [DispId(4)]
             int NumDevices { [DispId(4)] get; }
 
+            [DispId(5)]
+            string get_IPAddress(int iIndex);
+
             [DispId(6)]
             string get_MACAddress(int iIndex);
         }
@@ -126,6 +129,9 @@ namespace NetDiscovery
 
                             // make new IP4 address for broadcast  
                             brcIP = new IPAddress(tempLocal);
+                            // a network set by the caller is polled at its own broadcast address instead
+                            if (!string.IsNullOrEmpty(m_sNetwork))
+                                brcIP = DirectedBroadcast.Of(m_sNetwork, m_iHostBits);
 
                             // using the broadcast address create a UDP message
                             // and sent it out to "discover" devices 
@@ -162,6 +168,12 @@ namespace NetDiscovery
                                     Array.Resize(ref m_sMAC, oldbound + 1);
                                     m_sMAC[oldbound] = tempmac;
                                 }
+                            }
+                            // that network needs only this one poll
+                            if (!string.IsNullOrEmpty(m_sNetwork))
+                            {
+                                udpClient.Close();
+                                return;
                             }
                         }
                     }
