@@ -257,8 +257,8 @@ namespace Discovery
                     Stream originalFile = new IsolatedStorageFileStream(StoragePath(fp), FileMode.Open, userStorage);
                     try
                     {
-                        // Each .dic and .data file is only decompressed to test it. The result is
-                        // discarded and nothing is written back.
+                        // A file that decompresses is already in the current format and is left
+                        // as it is.
                         MemoryStream decompressed = new MemoryStream();
                         DeflateStream zip = new DeflateStream(originalFile, CompressionMode.Decompress);
                         CopyStream(zip, decompressed);
@@ -267,9 +267,13 @@ namespace Discovery
                     catch (Exception ex)
                     {
                         Game1.Instance.DebugLog.Log(ex.Message);
+                        // An old world was stored uncompressed: it is read as it is and saved
+                        // again compressed.
                         MemoryStream decompressed = new MemoryStream();
-                        // On failure originalFile is rewound but not closed.
                         originalFile.Position = 0;
+                        CopyStream(originalFile, decompressed);
+                        originalFile.Close();
+                        CompressAndSaveWorldFile(convFile, decompressed);
                     }
                 }
                 return true;
@@ -529,9 +533,27 @@ namespace Discovery
         }
         #endregion
 
+        /// <summary>
+        /// Keeps at most count files in folder: the oldest beyond that are deleted.
+        /// </summary>
         public bool DeleteCacheFilesSmart(String folder, int count)
         {
-            return true;
+            try
+            {
+                IsolatedStorageFile userStorage = this.UserStorage;
+                if (!userStorage.DirectoryExists(folder)) return true;
+                List<String> oldestFirst = GetFiles(folder).OrderBy(s => userStorage.GetLastWriteTime(StoragePath(folder + "\\" + s))).ToList();
+                for (int i = 0; i < oldestFirst.Count - count; i++)
+                {
+                    DeleteFile(folder, oldestFirst[i]);
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Game1.Instance.DebugLog.LogError(ex.Message, ex);
+                return false;
+            }
         }
 
         public long GetUsedCacheSize(String folder)
@@ -546,9 +568,17 @@ namespace Discovery
             return size;
         }
 
+        /// <summary>
+        /// Opens the file read-only; null where it is missing.
+        /// </summary>
         public Stream LoadFile(String folder, String fileName)
         {
             IsolatedStorageFileStream myStream = null;
+            String fileNamePath = folder + "\\" + fileName;
+            if (FileExists(fileNamePath))
+            {
+                myStream = new IsolatedStorageFileStream(StoragePath(fileNamePath), FileMode.Open, FileAccess.Read, UserStorage);
+            }
             return (Stream)myStream;
         }
 
@@ -556,9 +586,11 @@ namespace Discovery
         {
             MemoryStream ms = new MemoryStream();
             Stream s = LoadFile(folder, fileName);
-            // LoadFile here always returns null, so this always returns an empty stream.
+            // A missing file gives an empty stream.
             if (s == null) return ms;
             CopyStream(s, ms);
+            s.Close();
+            ms.Position = 0;
             return ms;
 
         }

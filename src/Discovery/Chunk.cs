@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Graphics.PackedVector;
 using Ionic.Zlib;
 using SollaRio;
-using SollaRio;
 using Discovery.TerrainGenerators;
 using ParallelTasks;
 
@@ -447,6 +446,12 @@ namespace Discovery
                     case Terrain.TerrainGenerationType.TG_Extended:
                         {
                             ExtendedTerrain.GenerateChunk(this); 
+                            break;
+                        }
+
+                    case Terrain.TerrainGenerationType.TG_Extended3D:
+                        {
+                            ExtendedTerrain3D.GenerateChunk(this);
                             break;
                         }
 

@@ -14,7 +14,7 @@ namespace Discovery {
     public class Terrain : IDisposable
     {
 
-        public enum TerrainGenerationType { TG_Basic, TG_Extended, TG_Number }
+        public enum TerrainGenerationType { TG_Basic, TG_Extended, TG_Extended3D, TG_Number }
         TerrainGenerationType mChunkGenerationType;
         public TerrainGenerationType ChunkGenerationType
         {
@@ -24,6 +24,7 @@ namespace Discovery {
 
         Discovery.TerrainGenerators.BasicTerrain mBasicTG = new BasicTerrain();
         Discovery.TerrainGenerators.ExtendedTerrain mExtendedTG = new ExtendedTerrain();
+        Discovery.TerrainGenerators.ExtendedTerrain3D mExtended3DTG = new ExtendedTerrain3D();
         public Perlin mPerlin, mPerlin2;
         NWRandom mNonDetermRand;
         public NWRandom NonDetermRand { get { return mNonDetermRand; } }
@@ -135,6 +136,8 @@ namespace Discovery {
             mNonDetermRand = new NWRandom();
             mPortals = new List<Portal>();
             ChunkGenerationType = TerrainGenerationType.TG_Extended;
+            // A world not yet made has no seed: -1 asks InitWorld for a random one.
+            mPerlinSeed = -1;
         }
 
         public Terrain(string filename, int preferredSeed)
@@ -176,7 +179,7 @@ namespace Discovery {
 
         internal void SaveSnapshot()
         {
-            SetWorld(mWorldFileName, true, -1);
+            SetWorld(mWorldFileName, true, mPerlinSeed);
         }
 
         internal void CreateWorldGraphics()
@@ -549,9 +552,6 @@ namespace Discovery {
                 {
                     mPerlinSeed = seed;
                 }
-                // Overrides the chosen seed unconditionally, so every new world currently uses
-                // seed 0.
-                mPerlinSeed = 0;
                 // 256 chunks per axis give a world index range of 0..65535. The fix offset for 128
                 // is 128 + 128 * 256 = 32896.
                 mMaxWorldChunkCountPerDimension = 1 << 8;

@@ -441,7 +441,10 @@ namespace Discovery.Screens
                 // The chosen generation type is read before InitWorld and written back afterwards,
                 // in case InitWorld resets it. mWorld must be set before Create is pressed.
                 Terrain.TerrainGenerationType TGType = mWorld.ChunkGenerationType;
-                Game1.Instance.Terrain.InitWorld(file, -1);
+                // The seed typed in, or -1 (a random one) where the text is no number.
+                int seed;
+                if (!int.TryParse(mWorldSeed.Text, out seed)) seed = -1;
+                Game1.Instance.Terrain.InitWorld(file, seed);
 
                 Game1.Instance.Terrain.mWorldName = mWorldName.Text;
                 Game1.Instance.Terrain.ChunkGenerationType = TGType;
@@ -625,6 +628,22 @@ namespace Discovery.Screens
                 }
                 mTerrainType.Text = mWorld.ChunkGenerationType.ToString();
             }
+            if (clicked == mWorldSeed)
+            {
+                VirtualKeyboard keyboard = Game1.Instance.Keyboard;
+                keyboard.IsNumeric = true;
+                keyboard.Input = mWorldSeed.Text;
+                keyboard.MaxLength = 10;
+                keyboard.Closed += new EventHandler(vk_ClosedWorldSeed);
+                Game1.Instance.InputPlayer0.PushScreen(keyboard);
+            }
+        }
+
+        private void vk_ClosedWorldSeed(object sender, EventArgs e)
+        {
+            VirtualKeyboard keyboard = Game1.Instance.Keyboard;
+            keyboard.Closed -= vk_ClosedWorldSeed;
+            mWorldSeed.Text = keyboard.Input;
         }
 
         private void vk_ClosedWorldName(object sender, EventArgs e)

@@ -70,8 +70,8 @@ namespace Discovery.TerrainGenerators
 
                     float temperature = 0.4f * SimplexNoise.GetNoise(xChunk * temperatureMultiplier, zpos * temperatureMultiplier) + (0.3f);
                     
-                    int height = (int)(chunkMultiplier * Math.Pow(Math.Abs(SimplexNoise.GetNoise(xChunk * perlinScale2, zpos * perlinScale2)), 2) * 0.175f * chunkHeight);
-                    height += (int)(noiseMulti * (SimplexNoise.GetNoise(xChunk * perlinScale2 * 0.3f, zpos * perlinScale2 * 0.3f) + 0.95f));
+                    int height = (int)(chunkMultiplier * Math.Pow(Math.Abs(p1.Noise2(xChunk * perlinScale2, zpos * perlinScale2)), 2) * 0.175f * chunkHeight);
+                    height += (int)(noiseMulti * (p2.Noise2(xChunk * perlinScale2 * 0.3f, zpos * perlinScale2 * 0.3f) + 0.95f));
 
                     // With iBaseHeight 40, heights below 20 are raised by 20, so 12 becomes 32,
                     // under water. Heights 20 to 39 become 40, a flat shore. Heights of 40 and up
