@@ -39,7 +39,7 @@ namespace Discovery.Tests
             // As WorldDetails makes a new world and the pause menu leaves it.
             t.InitWorld("World2", 4242);
             t.mWorldName = "Hill";
-            t.ChunkGenerationType = Terrain.TerrainGenerationType.TG_Basic;
+            t.ChunkGenerationType = Terrain.TerrainGenerationType.TG_Extended3D;
             t.SaveSnapshot();
             t.LoadChunkInstantly(0, 0, false);
             t.SetTerrainType(block, 1, Vector3.Zero, new Ray());
@@ -49,11 +49,12 @@ namespace Discovery.Tests
             t.SetWorld("World2", false, 0);
             Assert.Equal("Hill", t.mWorldName);
             Assert.Equal(4242, t.PerlinSeed);
-            Assert.Equal(Terrain.TerrainGenerationType.TG_Basic, t.ChunkGenerationType);
+            Assert.Equal(Terrain.TerrainGenerationType.TG_Extended3D, t.ChunkGenerationType);
             t.LoadChunkInstantly(0, 0, false);
             Assert.Equal(1, t.GetTerrainType(5, 60, 5));
 
             t.SetWorld(null, true, 0);
+            t.ChunkGenerationType = Terrain.TerrainGenerationType.TG_Extended;
             storage.DeleteWorld("World2");
             Assert.False(storage.FileExists("WorldData\\World2.dic"));
             Assert.False(storage.FileExists("WorldData\\World2.data"));
