@@ -855,48 +855,30 @@ namespace Discovery
 
 #region GraphicsMemoryManagement
         /// <summary>
-        /// Uploads the kept CPU copies again to any buffer whose content the device reports as
-        /// lost.
+        /// Uploads the kept CPU copies again. The device's reset calls it (ReinitGraphics), which
+        /// is when the buffers are lost.
         /// </summary>
         public void ResetBuffers()
         {
             if (mVertCount > 0)
             {
-                if (mChunkVB.IsContentLost)
-                {
-                    mChunkVB.SetData(mChunkVertices, 0, mVertCount);
-                }
+                mChunkVB.SetData(mChunkVertices, 0, mVertCount);
 
-                if (mChunkIB.IsContentLost)
-                {
-                    mChunkIB.SetData(mChunkIndeces, 0, mIndexCount);
-                }
+                mChunkIB.SetData(mChunkIndeces, 0, mIndexCount);
             }
 
             if (mVertTransCount > 0)
             {
-                if (mChunkTransparentVB.IsContentLost)
-                {
-                    mChunkTransparentVB.SetData(mChunkVerticesTransparent, 0, mVertTransCount);
-                }
+                mChunkTransparentVB.SetData(mChunkVerticesTransparent, 0, mVertTransCount);
 
-                if (mChunkTransparentIB.IsContentLost)
-                {
-                    mChunkTransparentIB.SetData(mChunkIndecesTransparent, 0, mIndexTransCount);
-                }
+                mChunkTransparentIB.SetData(mChunkIndecesTransparent, 0, mIndexTransCount);
             }
 
             if (mVertWaterTransCount > 0)
             {
-                if (mChunkWaterTransparentVB.IsContentLost)
-                {
-                    mChunkWaterTransparentVB.SetData(mChunkWaterVerticesTransparent, 0, mVertWaterTransCount);
-                }
+                mChunkWaterTransparentVB.SetData(mChunkWaterVerticesTransparent, 0, mVertWaterTransCount);
 
-                if (mChunkWaterTransparentIB.IsContentLost)
-                {
-                    mChunkWaterTransparentIB.SetData(mChunkWaterIndecesTransparent, 0, mIndexWaterTransCount);
-                }
+                mChunkWaterTransparentIB.SetData(mChunkWaterIndecesTransparent, 0, mIndexWaterTransCount);
             }
         }
 #endregion

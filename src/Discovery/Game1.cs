@@ -250,6 +250,13 @@ namespace Discovery
             }
             GraphicsDevice.SetRenderTarget(null);
 
+            // The gallery is the desktop's pictures folder.
+            string folder = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures, Environment.SpecialFolderOption.Create);
+            using (Stream file = File.Create(Path.Combine(folder, fileName + ".jpg")))
+            {
+                EncodeJpeg(mSaveTargetHigh, file);
+            }
+
             UserInfo evt = new UserInfo("Screenshot saved to gallery.");
             mEvents.Add(evt);
         }

@@ -232,6 +232,7 @@ namespace Discovery
 			mScreenShotBackButton.Alpha = 0.5f;
 			mScreenShotBackButton.InitBillBoard();
 			mScreenShotBackButton.Clicked += new EventHandler(mScreenShotBackButton_Clicked);
+			mScreenObjects.Add(mScreenShotBackButton);
 
 			mScreenShotSymbol = new Object2D(mScreenShotBackButton.Width, mScreenShotBackButton.Height, 0.0f, Game1.Instance.GUITexture);
 			mScreenShotSymbol.Height = mScreenShotBackButton.Width * mRatio;
@@ -699,6 +700,7 @@ namespace Discovery
 			}
             mFlySymbol.Draw(g, ate);
             mHelpSymbol.Draw(g, ate);
+            mScreenShotSymbol.Draw(g, ate);
 
             // Texturing is off for the line list, and Apply is called so the change takes effect.
             // It is turned back on because the text drawn next needs it.
@@ -869,6 +871,13 @@ namespace Discovery
              if (key == Keys.D0 && pressed)
              {
                  SelectMaterialButton(mMaterialButtons[9]);
+             }
+             // Alt switches between game mode (mouse look) and GUI mode (the pointer clicks the
+             // HUD's buttons and edits where it points).
+             if ((key == Keys.LeftAlt || key == Keys.RightAlt) && pressed)
+             {
+                 InputSimplifier.Instance.InputStyle = InputSimplifier.Instance.InputStyle == InputSimplifier.InputMode.Game
+                     ? InputSimplifier.InputMode.Gui : InputSimplifier.InputMode.Game;
              }
         }
 

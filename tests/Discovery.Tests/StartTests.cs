@@ -17,6 +17,9 @@ namespace Discovery.Tests
         [Fact]
         public void AClickOnTheStartScreenLeadsToTheMainMenu()
         {
+            // The start screen is the first screen, unless other tests of this game came first.
+            if (mGame.Game.InputPlayer0.CurrentScreen is not StartScreen)
+                mGame.Game.ShowStartScreen();
             mGame.StepUntil(() => mGame.Game.InputPlayer0.CurrentScreen is StartScreen);
             mGame.Click(new Vector3(0.5f, 0.5f, 0f));
             mGame.StepUntil(() => mGame.Game.InputPlayer0.CurrentScreen is MainMenu);

@@ -254,7 +254,7 @@ namespace Discovery.Screens
 
         /// <summary>
         /// Slot i is saved as "Portal" + i; it replaces an existing entry, or is appended when i is
-        /// past the end of the list.
+        /// past the end of the list, after nameless portals that keep the skipped slots empty.
         /// </summary>
         void mSetPortal_Clicked(object sender, EventArgs e)
         {
@@ -270,7 +270,11 @@ namespace Discovery.Screens
                     if(i<Game1.Instance.Terrain.Portals.Count)
                         Game1.Instance.Terrain.Portals[i]=p;
                     else
+                    {
+                        while (Game1.Instance.Terrain.Portals.Count < i)
+                            Game1.Instance.Terrain.Portals.Add(new Portal { mName = "" });
                         Game1.Instance.Terrain.Portals.Add(p);
+                    }
                 }
                 i++;
             }
@@ -318,7 +322,7 @@ namespace Discovery.Screens
                     t.Alpha = 1;
                     // A selected slot with no stored portal keeps the placeholder, and Jump stays
                     // disabled.
-                    if (i < Game1.Instance.Terrain.Portals.Count)
+                    if (i < Game1.Instance.Terrain.Portals.Count && Game1.Instance.Terrain.Portals[i].mName != "")
                     {
                         Portal p = Game1.Instance.Terrain.Portals[i];
                         mPortalPreviewTexture = p.mScreenShot;

@@ -819,10 +819,10 @@ namespace Discovery.SpecialBlocks
                 fsunX2Y2Z0 = LA_Sun_float[lightxyz  +  X0Y2Z2];
                 fsunX2Y0Z0 = LA_Sun_float[lightxyz  +  X0Y0Z2];
                 fsunX0Y1Z1 = LA_Sun_float[lightxyz  +  X2Y1Z1];
-                fsunX0Y2Z1 = LA_Sun_float[lightxyz  +  X0Y2Z1];
+                fsunX2Y2Z1 = LA_Sun_float[lightxyz  +  X0Y2Z1];
                 fsunX2Y0Z1 = LA_Sun_float[lightxyz  +  X0Y0Z1];
                 fsunX0Y1Z2 = LA_Sun_float[lightxyz  +  X2Y1Z0];
-                fsunX0Y2Z2 = LA_Sun_float[lightxyz  +  X0Y2Z0];
+                fsunX2Y2Z2 = LA_Sun_float[lightxyz  +  X0Y2Z0];
                 fsunX2Y0Z2 = LA_Sun_float[lightxyz  +  X0Y0Z0];
                 fsunX1Y1Z0 = LA_Sun_float[lightxyz  +  X1Y1Z2];
                 fsunX1Y2Z0 = LA_Sun_float[lightxyz  +  X1Y2Z2];

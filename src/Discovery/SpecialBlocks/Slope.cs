@@ -431,10 +431,10 @@ namespace Discovery.SpecialBlocks
 				this.fsunX2Y2Z0 = LA_Sun_float[lightxyz + BlockBase.X0Y2Z2];
 				this.fsunX2Y0Z0 = LA_Sun_float[lightxyz + BlockBase.X0Y0Z2];
 				this.fsunX0Y1Z1 = LA_Sun_float[lightxyz + BlockBase.X2Y1Z1];
-				this.fsunX0Y2Z1 = LA_Sun_float[lightxyz + BlockBase.X0Y2Z1];
+				this.fsunX2Y2Z1 = LA_Sun_float[lightxyz + BlockBase.X0Y2Z1];
 				this.fsunX2Y0Z1 = LA_Sun_float[lightxyz + BlockBase.X0Y0Z1];
 				this.fsunX0Y1Z2 = LA_Sun_float[lightxyz + BlockBase.X2Y1Z0];
-				this.fsunX0Y2Z2 = LA_Sun_float[lightxyz + BlockBase.X0Y2Z0];
+				this.fsunX2Y2Z2 = LA_Sun_float[lightxyz + BlockBase.X0Y2Z0];
 				this.fsunX2Y0Z2 = LA_Sun_float[lightxyz + BlockBase.X0Y0Z0];
 				this.fsunX1Y1Z0 = LA_Sun_float[lightxyz + BlockBase.X1Y1Z2];
 				this.fsunX1Y2Z0 = LA_Sun_float[lightxyz + BlockBase.X1Y2Z2];
