@@ -113,8 +113,6 @@ namespace SollaRio
 
                     MediaPlayer.Volume = fancyVolume;
 
-                    mVolume = fancyVolume;
-
                     if (fancyVolume == 0 && mVolume > 0)
                     {
                         if (MediaPlayer.State == MediaState.Playing ||
@@ -123,6 +121,8 @@ namespace SollaRio
                             MediaPlayer.Stop();
                         }
                     }
+
+                    mVolume = fancyVolume;
                 }
             }
             catch (Exception e)
