@@ -3,6 +3,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 
 
 namespace SollaRio
@@ -96,20 +98,35 @@ namespace SollaRio
             return false;
         }
 
+        /// <summary>
+        /// The signed-in player's anonymous id, cut out of the sign-in service's id string; empty
+        /// when no one is signed in.
+        /// </summary>
         public static string GetWindowsLiveAnonymousID()
         {
             String result = String.Empty;
+            SignedInGamer gamer = Gamer.SignedInGamers[PlayerIndex.One];
+            if (gamer != null && gamer.AnonymousId.Length >= ANIDOffset + ANIDLength)
+            {
+                result = gamer.AnonymousId.Substring(ANIDOffset, ANIDLength);
+            }
             return result;
         }
 
+        /// <summary>
+        /// The MD5 digest of the UTF-8 bytes of input, as 32 hex digits.
+        /// </summary>
         public static String CalculateMD5Hash(String input)
         {
-            return input;
+            return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(input)));
         }
 
+        /// <summary>
+        /// This machine's name, hashed, so the same device always gives the same id.
+        /// </summary>
         public static String GetDeviceAnonymousID()
         {
-            String result = String.Empty;
+            String result = CalculateMD5Hash(Environment.MachineName);
             return result;
         }
 

@@ -1,9 +1,12 @@
 // Stand-in for Microsoft.Xna.Framework.GamerServices (XNA's sign-in and billing services,
 // which MonoGame has not). It is not rebuilt: the desktop's user is the one signed-in gamer,
-// and the game is unpaid (trial) unless a test's own call sets Guide.SimulateTrialMode to
-// false. The marketplace only records each request; it never turns one into a licence.
+// with an anonymous id derived from the user name, and the game is unpaid (trial) unless a
+// test's own call sets Guide.SimulateTrialMode to false. The marketplace only records each
+// request; it never turns one into a licence.
 using System;
 using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace Microsoft.Xna.Framework.GamerServices
 {
@@ -42,6 +45,12 @@ namespace Microsoft.Xna.Framework.GamerServices
         public string Gamertag { get; private set; }
         public bool IsSignedInToLive { get { return true; } }
         public GamerPrivileges Privileges { get; } = new GamerPrivileges();
+
+        /// <summary>An id derived from the gamertag: "ID", then 32 hex digits.</summary>
+        public string AnonymousId
+        {
+            get { return "ID" + Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(Gamertag))); }
+        }
     }
 
     public class SignedInGamerCollection
