@@ -996,6 +996,7 @@ namespace Discovery
             mInputPlayer0 = new InputSimplifier(ScreenWidth, ScreenHeight, ScreenWidth, ScreenHeight, loadingO, mGUITexture);
 
             mDebugLog = new DebugLogScreen();
+            AppLicense.sLogDelegate = mDebugLog.Log;
             mStartScreen = new StartScreen();
             mHelpScreen = new HelpScreen();
             mMainMenu = new MainMenu(mGUITexture);

@@ -2,6 +2,7 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
+using System.Net;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -81,7 +82,8 @@ namespace SollaRio
 
         public static bool mOneTimeInit = true;
         public static bool mWindowsSimulateBuy = false;
-        public static String mServer = "http://www.rentaza.example";
+        // DISCOVERY_STATS_SERVER points the stats request at a stand-in on this machine.
+        public static String mServer = Environment.GetEnvironmentVariable("DISCOVERY_STATS_SERVER") ?? "http://www.rentaza.example";
 
         private static string mDiscoveryAppID = "00000000-0000-0000-0000-000000000000";
 
@@ -180,12 +182,34 @@ namespace SollaRio
             }
         }
 
+        /// <summary>
+        /// Sends a GET for msg, a path and query, to mServer; the answer arrives in
+        /// GetStatusesCallBack. Failures are logged through Log and not rethrown.
+        /// </summary>
         public static void SendHTTP(String msg)
         {
+            try
+            {
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(mServer + msg);
+                request.BeginGetResponse(new AsyncCallback(GetStatusesCallBack), request);
+            }
+            catch (Exception e)
+            {
+                Log(e.Message);
+            }
         }
 
         public static void GetStatusesCallBack(IAsyncResult result)
         {
+            try
+            {
+                HttpWebRequest request = (HttpWebRequest)result.AsyncState;
+                request.EndGetResponse(result).Close();
+            }
+            catch (Exception e)
+            {
+                Log(e.Message);
+            }
         }
 
         public static void GotoApp(String appid)
