@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
@@ -212,12 +213,17 @@ namespace SollaRio
             }
         }
 
+        /// <summary>
+        /// Opens the store's page of the app with that id.
+        /// </summary>
         public static void GotoApp(String appid)
         {
+            Guide.ShowMarketplaceDetail(appid);
         }
 
         public static void GotoFullVersion()
         {
+            GotoApp(mDiscoveryAppID);
         }
         /// <summary>
         /// Returns false when no gamer is signed in on that controller or the gamer is not signed
@@ -251,10 +257,23 @@ namespace SollaRio
 
         public static void OpenMarketplaceReview()
         {
+            Guide.ShowMarketplaceReview(mDiscoveryAppID);
         }
 
+        /// <summary>
+        /// Hands url, a web address or a mailto: link, to the desktop's handler. Failures are
+        /// logged through Log and not rethrown.
+        /// </summary>
         public static void OpenWebBrowser(string url)
         {
+            try
+            {
+                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+            }
+            catch (Exception e)
+            {
+                Log(e.Message);
+            }
         }
 
         private Color reqColor = new Color(0f, 1f, 0f);
@@ -271,16 +290,31 @@ namespace SollaRio
             }
         }
 
+        /// <summary>
+        /// Asks whether to buy; the first button goes on to the full version (MessageBoxEnd).
+        /// </summary>
         public static void SuggestBuy()
         {
+            Guide.BeginShowMessageBox("Buy the full version?", "The full version has no time limit for your worlds and shares them in the cloud.",
+                new string[] { "Buy", "Later" }, 0, MessageBoxEnd, null);
         }
 
+        /// <summary>
+        /// An e-mail inviting a friend to the game, for the player to address.
+        /// </summary>
         public static void SendEmail(string productname)
         {
+            OpenWebBrowser("mailto:?subject=" + Uri.EscapeDataString("Try " + productname)
+                + "&body=" + Uri.EscapeDataString("I build worlds in " + productname + ". Have a look!"));
         }
 
+        /// <summary>
+        /// An e-mail for a bug report, with the game's version and the platform filled in.
+        /// </summary>
         public static void SendBugReport(string productname)
         {
+            OpenWebBrowser("mailto:?subject=" + Uri.EscapeDataString(productname + " bug report")
+                + "&body=" + Uri.EscapeDataString(AssemblyInfo + ", " + Platform + " " + OSVersion + "\n\nWhat happened:\n"));
         }
 
         public static void DetermineAssemblyInfo()
