@@ -48,9 +48,19 @@ namespace SollaRio
             }
 
         }
+        /// <summary>
+        /// When the player's own music is playing, asks whether the game's music may replace it
+        /// and returns true while that box is shown.
+        /// </summary>
         public static bool CheckPlayPermission()
         {
             bool gameHasControl = MediaPlayer.GameHasControl;
+            if (!gameHasControl)
+            {
+                Guide.BeginShowMessageBox("Music", "Stop your music and play the game's music?",
+                    new string[] { "Yes", "No" }, 0, MessageBoxEnd, null);
+                return true;
+            }
             return false;
         }
 
