@@ -1155,6 +1155,7 @@ namespace Discovery
                         break;
                 }
                 Instance.MusicManager.Volume = mSoundVolume;
+                SoundEffect.MasterVolume = mSoundVolume;
                 
             }
         }
