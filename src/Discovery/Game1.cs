@@ -1131,6 +1131,30 @@ namespace Discovery
                 mDrawRange = value;
             }
         }
+        float mResolutionScale = 1f;
+        RenderTarget2D mResolutionTarget;
+        /// <summary>
+        /// The share of the window's width and height that the world is drawn at. Below 1, Draw
+        /// renders the world into a target of that size and stretches it over the window.
+        /// </summary>
+        public float ResolutionScale
+        {
+            get { return mResolutionScale; }
+            set
+            {
+                mResolutionScale = value;
+                if (mResolutionTarget != null)
+                {
+                    mResolutionTarget.Dispose();
+                    mResolutionTarget = null;
+                }
+                if (mResolutionScale < 1f)
+                {
+                    mResolutionTarget = new RenderTarget2D(GraphicsDevice, (int)(ScreenWidth * mResolutionScale),
+                        (int)(ScreenHeight * mResolutionScale), false, SurfaceFormat.Color, DepthFormat.Depth24);
+                }
+            }
+        }
         public int SoundEnabled
         {
             get {return mSoundEnabled; }
@@ -1851,6 +1875,14 @@ namespace Discovery
         {
             mFrameTime = (float)gameTime.ElapsedGameTime.TotalMilliseconds / 1000f;
             mWaterTexture.Update(mFrameTime);
+            // At a lower resolution the world goes into its smaller target, through the bloom
+            // when that is on, as RenderToTexture does.
+            if (mResolutionTarget != null)
+            {
+                mBloom.MainRenderTarget = mResolutionTarget;
+                mBloom.HighResMode = true;
+                GraphicsDevice.SetRenderTarget(mResolutionTarget);
+            }
             InternalDraw();
 
             foreach (DebugLine l in mDebugLines)
@@ -1876,6 +1908,16 @@ namespace Discovery
             }
 
             base.Draw(gameTime);
+
+            if (mResolutionTarget != null)
+            {
+                mBloom.MainRenderTarget = null;
+                mBloom.HighResMode = false;
+                GraphicsDevice.SetRenderTarget(null);
+                spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque, SamplerState.LinearClamp, DepthStencilState.None, RasterizerState.CullNone);
+                spriteBatch.Draw(mResolutionTarget, new Rectangle(0, 0, ScreenWidth, ScreenHeight), Color.White);
+                spriteBatch.End();
+            }
 
             // This empty Begin/End pair is a sprite batch with no draws in it.
             spriteBatch.Begin();

@@ -796,8 +796,9 @@ namespace Discovery.Screens
         }
         
         /// <summary>
-        /// This only dims the three buttons and stores the mode when setNoStore is false. No
-        /// resolution is applied here.
+        /// Applies the mode and highlights its button. The mode is stored as the player's choice
+        /// only when setNoStore is false, so a screen can apply its own mode for a while and the
+        /// choice comes back through Update or ShowGame.
         /// </summary>
         public void SelectResolution(int mode, bool setNoStore)
         {
@@ -809,6 +810,26 @@ namespace Discovery.Screens
             {
                 mResolutionMode = mode;
             }
+
+            // The sizes are shares of the full 800x480 screen, so on a larger window the world is
+            // drawn at the same share of it: 0→400x240 (half), 1→600x360 (three quarters), 2 and
+            // any other value→800x480 (the whole window).
+            switch (mode)
+            {
+                case 0:
+                    Game1.Instance.ResolutionScale = 0.5f;
+                    mRes400.Alpha = 1f;
+                    break;
+                case 1:
+                    Game1.Instance.ResolutionScale = 0.75f;
+                    mRes600.Alpha = 1f;
+                    break;
+                default:
+                    Game1.Instance.ResolutionScale = 1f;
+                    mRes800.Alpha = 1f;
+                    break;
+            }
+            mCurrentlySetResolutionMode = mode;
         }
 
         /// <summary>
