@@ -139,7 +139,7 @@ namespace Discovery.Screens
             SelectResolution(0, false);
             SelectDrawRange(1, false);
             // Later calls override earlier ones. The net start state is sound 1, bloom 1,
-            // resolution 2, the draw range path and atmosphere 2.
+            // resolution 2, draw range 2 and atmosphere 2.
             SelectResolution(2, false);
             SelectDrawRange(2, false);
             // Atmosphere is applied last, after the draw range, so the final fog-region rebuild
@@ -833,16 +833,11 @@ namespace Discovery.Screens
         }
 
         /// <summary>
-        /// When setNoStore is true the method returns at once, so neither the requested mode nor
-        /// the effective mode changes.
+        /// Applies the mode's range and highlights its button. The mode is stored as the player's
+        /// choice only when setNoStore is false, as in SelectResolution.
         /// </summary>
         public void SelectDrawRange(int mode, bool setNoStore)
         {
-            if (setNoStore)
-            {
-                return;
-            }
-            mode = 3;
             mDrawNear.Alpha = 0.5f;
             mDrawMed.Alpha = 0.5f;
             mDrawFar.Alpha = 0.5f;
@@ -1186,11 +1181,10 @@ namespace Discovery.Screens
             mDrawRangeMode = StreamHelpers.ReadInt32(s);
             mAtmosphereMode = StreamHelpers.ReadInt32(s);
             mSoundMode = StreamHelpers.ReadInt32(s);
-            // The selections applied here are fixed modes, not the values just read. The stored
-            // draw range is still kept in mDrawRangeMode for Update to compare against.
-            this.SelectResolution(3, false);
-            this.SelectDrawRange(2, false);
-            this.SelectAtmosphere(2);
+            // The values just read are applied and kept as the player's choices.
+            this.SelectResolution(mResolutionMode, false);
+            this.SelectDrawRange(mDrawRangeMode, false);
+            this.SelectAtmosphere(mAtmosphereMode);
             // SelectSound turns any stored value outside 0..2 into mode 1.
             this.SelectSound(mSoundMode);
 
@@ -1208,13 +1202,12 @@ namespace Discovery.Screens
             mDrawRangeMode = StreamHelpers.ReadInt32(s);
             mAtmosphereMode = StreamHelpers.ReadInt32(s);
             // Version 1 added bloom between atmosphere and sound, so it must be read in this slot.
-            // SelectBloom(1) below then replaces the value with mode 1.
             mBloomMode = StreamHelpers.ReadInt32(s);
             mSoundMode = StreamHelpers.ReadInt32(s);
-            this.SelectResolution(3, false);
-            this.SelectDrawRange(2, false);
-            this.SelectAtmosphere(2);
-            this.SelectBloom(1);
+            this.SelectResolution(mResolutionMode, false);
+            this.SelectDrawRange(mDrawRangeMode, false);
+            this.SelectAtmosphere(mAtmosphereMode);
+            this.SelectBloom(mBloomMode);
             this.SelectSound(mSoundMode);
 
             mUserName = StreamHelpers.ReadString(s);
