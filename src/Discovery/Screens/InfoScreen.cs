@@ -326,6 +326,12 @@ namespace Discovery.Screens
             Game1.DrawStringInternal("http://www.musicmaker.example", GetTitleSafePosition(new Vector3(0, posRight.Y - (linespacing * 9), 0), false),
                 MenuItemTextAlign.Center, mTextSize * 0.5f, Game1.Instance.MainFont, col);
 
+            foreach (MenuButton2D mb in mScreenObjects)
+            {
+                mb.Draw(g, ate);
+            }
+            ShowSelected(g, ate);
+
             // restore original samplerstate
             g.SamplerStates[0] = oldState;
         }
