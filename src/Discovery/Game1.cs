@@ -1744,6 +1744,11 @@ namespace Discovery
                 if (mInputPlayer0.CurrentScreen == mHUD)
                 {
                     mPlayer.Update(mMSec);
+                    // A trial world is played for mMaxWorldTime seconds at most.
+                    if (AppLicense.IsTrial && mTerrain.MSec > mMaxWorldTime)
+                    {
+                        ShowBuyScreen(SuggestBuyScreen.SuggestBuyScreenMode.EndOfTrial);
+                    }
                 }
 
                 //Update cubefragments
