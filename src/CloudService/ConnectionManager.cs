@@ -14,14 +14,14 @@ namespace CloudService
         {
             #region Memberdefinitions
 
-            private HttpWebRequest mRequest;
+            private System.Net.HttpWebRequest mRequest;
             private Object mRequestingObject;
 
             #endregion
 
             #region Properties
 
-            public HttpWebRequest Request
+            public System.Net.HttpWebRequest Request
             {
                 get { return mRequest; }
             }
@@ -36,14 +36,15 @@ namespace CloudService
             #region Methods
 
             /// <summary>
-            /// Always reports false; no request is cancelled here.
+            /// Cancels the request; its callback then ends with an error.
             /// </summary>
             public Boolean Abort()
             {
-               return false;
+               mRequest.Abort();
+               return true;
             }
 
-            public ConnectionInfo(HttpWebRequest req, Object reqo)
+            public ConnectionInfo(System.Net.HttpWebRequest req, Object reqo)
             {
                 mRequest = req;
                 mRequestingObject = reqo;
@@ -53,7 +54,10 @@ namespace CloudService
         }
 
         #region Memberdefinitions
-        private List<ConnectionInfo> mActiveRequests = new List<ConnectionInfo>();
+        /// <summary>
+        /// Static, like the address, so that the static FinalizeRequest can drop requests.
+        /// </summary>
+        private static List<ConnectionInfo> mActiveRequests = new List<ConnectionInfo>();
         /// <summary>
         /// Static: constructing a second manager overwrites the address seen by all instances.
         /// </summary>
@@ -132,7 +136,7 @@ namespace CloudService
             mPassWord = "";
 
             // Runs during construction, before the logging constructor has assigned mLogDelegate,
-            // so nothing it logs reaches that delegate.
+            // so the request it logs does not reach that delegate (the answer, logged later, does).
             CheckServerStatus(platform, OSVersion, appVersion, subVersion);
         }
 
@@ -156,7 +160,7 @@ namespace CloudService
             }
         }
 
-        private ConnectionInfo FindRequest(HttpWebRequest req)
+        private ConnectionInfo FindRequest(System.Net.HttpWebRequest req)
         {
             if (req == null)
             {
@@ -177,7 +181,7 @@ namespace CloudService
             return null;
         }
 
-        public void AbortRequest(HttpWebRequest req)
+        public void AbortRequest(System.Net.HttpWebRequest req)
         {
             // FindRequest returns null for an unknown request, so calling this with one that was
             // never added throws a NullReferenceException on the next line.
@@ -185,7 +189,7 @@ namespace CloudService
             ci.Abort();
         }
 
-        internal ConnectionInfo RemoveRequest(HttpWebRequest req)
+        internal ConnectionInfo RemoveRequest(System.Net.HttpWebRequest req)
         {
             ConnectionInfo ci = FindRequest(req);
             if (ci == null)
@@ -198,9 +202,64 @@ namespace CloudService
             return ci;
         }
 
-        public void AddRequest(HttpWebRequest req)
+        public void AddRequest(System.Net.HttpWebRequest req)
         {
+            lock (mActiveRequests)
+            {
+                mActiveRequests.Add(new ConnectionInfo(req, null));
+            }
+        }
 
+        /// <summary>
+        /// Starts a GET of ServerAdress + query, kept among the active requests until its answer
+        /// is read with ReadAnswer; the request is callback's AsyncState.
+        /// </summary>
+        public System.Net.HttpWebRequest SendRequest(String query, AsyncCallback callback)
+        {
+            System.Net.HttpWebRequest req = (System.Net.HttpWebRequest)WebRequest.Create(mServerAdress + query);
+            AddRequest(req);
+            Log(req.Method + " " + req.RequestUri);
+            req.BeginGetResponse(callback, req);
+            return req;
+        }
+
+        /// <summary>
+        /// Ends a request begun with the request as AsyncState and returns its answer, rewound;
+        /// throws (after logging) when the request failed or was aborted.
+        /// </summary>
+        public MemoryStream ReadAnswer(IAsyncResult result)
+        {
+            System.Net.HttpWebRequest req = (System.Net.HttpWebRequest)result.AsyncState;
+            try
+            {
+                MemoryStream answer = new MemoryStream();
+                using (WebResponse response = req.EndGetResponse(result))
+                {
+                    CopyStream(response.GetResponseStream(), answer);
+                }
+                answer.Position = 0;
+                Log(req.RequestUri + " answered " + answer.Length + " bytes");
+                return answer;
+            }
+            catch (Exception e)
+            {
+                Log(req.RequestUri + " failed: " + e.Message);
+                throw;
+            }
+            finally
+            {
+                FinalizeRequest(req);
+            }
+        }
+
+        /// <summary>
+        /// The answer as text, kept as LastServerResponse.
+        /// </summary>
+        public String ReadTextAnswer(IAsyncResult result)
+        {
+            mLastServerResponse = new StreamReader(ReadAnswer(result)).ReadToEnd();
+            Log(mLastServerResponse);
+            return mLastServerResponse;
         }
 
         public delegate void DownloadFinishedDelegate(Stream downloadStream, string filename);
@@ -218,55 +277,138 @@ namespace CloudService
             }
         }
 
-        public static void FinalizeRequest(HttpWebRequest req)
+        /// <summary>
+        /// Drops a finished, failed or aborted request from the active requests.
+        /// </summary>
+        public static void FinalizeRequest(System.Net.HttpWebRequest req)
         {
-
+            lock (mActiveRequests)
+            {
+                mActiveRequests.RemoveAll(ci => ci.Request == req);
+            }
         }
 
         public LogDelegate mLogDelegate = null;
         public UpdateAccountDelegate mUpdateAccountDelegate = null;
 
+        /// <summary>
+        /// The answer is three lines: account id, user name, permissions.
+        /// </summary>
         private void CheckUserCallBack(System.IAsyncResult result)
         {
-
+            try
+            {
+                String[] lines = ReadTextAnswer(result).Split('\n');
+                mAccountID = int.Parse(lines[0]);
+                mUserName = lines[1];
+                mUserPerm = (UserPermissions)int.Parse(lines[2]);
+                mLoggedIn = true;
+            }
+            catch (Exception)
+            {
+                mLoggedIn = false;
+            }
+            RaiseConnectStatusChanged(System.EventArgs.Empty);
         }
 
+        /// <summary>
+        /// Logs in with the account of this device; the server makes one on the first visit.
+        /// </summary>
         public void CheckUserID(String deviceID)
         {
-
+            SendRequest("user?device=" + Uri.EscapeDataString(deviceID), CheckUserCallBack);
         }
 
+        /// <summary>
+        /// The answer is three lines: status (0 online), status message, message of the day.
+        /// Without an answer, or with the system not online, the player is no longer logged in.
+        /// </summary>
         private void CheckServerStatusCallBack(System.IAsyncResult result)
         {
-
+            try
+            {
+                String[] lines = ReadTextAnswer(result).Split('\n');
+                mServerStatus = int.Parse(lines[0]);
+                mServerStatusMessage = lines[1];
+                mServerMOTD = lines[2];
+                mConnected = true;
+            }
+            catch (Exception)
+            {
+                mServerStatus = -1;
+                mConnected = false;
+            }
+            if (!SystemOnline)
+            {
+                mLoggedIn = false;
+            }
+            RaiseConnectStatusChanged(System.EventArgs.Empty);
         }
 
         public void CheckServerStatus(string platform, string OSVersion, int appVersion, int subVersion)
         {
-
+            SendRequest("status?platform=" + Uri.EscapeDataString(platform) + "&os=" + Uri.EscapeDataString(OSVersion)
+                + "&version=" + appVersion + "&sub=" + subVersion, CheckServerStatusCallBack);
         }
 
+        /// <summary>
+        /// Renames the account; deferredAction gets 0 once the server has taken the name (then
+        /// UserName), -1 if not.
+        /// </summary>
         public int UpdateAccount(String username, String password, UpdateAccountDelegate deferredAction)
         {
+            mUpdateAccountDelegate = deferredAction;
+            createAccountResult = -1;
+            SendRequest("account?account=" + mAccountID + "&name=" + Uri.EscapeDataString(username), GetAccountStatusCallBack);
 
-            // -1 matches the initial createAccountResult and mAccountID values and signals that no
-            // account update took place.
+            // The result comes later, to deferredAction. -1 matches the initial createAccountResult
+            // and mAccountID values and signals that no account update has taken place yet.
             return -1;
         }
 
         private void GetAccountStatusCallBack(System.IAsyncResult result)
         {
-
+            try
+            {
+                mUserName = ReadTextAnswer(result);
+                createAccountResult = 0;
+            }
+            catch (Exception)
+            {
+                createAccountResult = -1;
+            }
+            mUpdateAccountDelegate(createAccountResult);
         }
 
+        /// <summary>
+        /// Uploads to the server's upload address.
+        /// </summary>
         public void HttpUploadFile(Stream stream, String filename, String contentType, Dictionary<string, string> nvc, UploadFinishedDelegate uploadFinishedDelegate)
         {
-
+            HttpUploadFile(mServerAdress + "upload", stream, filename, contentType, nvc, uploadFinishedDelegate);
         }
 
+        /// <summary>
+        /// Posts the name/value pairs and the stream as one file part of a multipart form;
+        /// uploadFinishedDelegate gets 0 and the id the server answers, or -1, -1. One upload at
+        /// a time.
+        /// </summary>
         public void HttpUploadFile(String url, Stream stream, String filename, String contentType, Dictionary<string, string> nvc, UploadFinishedDelegate uploadFinishedDelegate)
         {
+            mFileStream = stream;
+            mFileName = filename;
+            mContentType = contentType;
+            mNVC = nvc;
+            mUploadFinishedDelegate = uploadFinishedDelegate;
+            mBoundary = "---------------------------" + DateTime.Now.Ticks.ToString("x");
+            mBoundaryBytes = System.Text.Encoding.ASCII.GetBytes("\r\n--" + mBoundary + "\r\n");
 
+            System.Net.HttpWebRequest req = (System.Net.HttpWebRequest)WebRequest.Create(url);
+            req.Method = "POST";
+            req.ContentType = "multipart/form-data; boundary=" + mBoundary;
+            AddRequest(req);
+            Log(req.Method + " " + req.RequestUri + " " + filename);
+            req.BeginGetRequestStream(GetRequestStreamCallback, req);
         }
 
         private String mContentType = "application/x-zip-compressed";
@@ -277,22 +419,63 @@ namespace CloudService
         private byte[] mBoundaryBytes;
         public UploadFinishedDelegate mUploadFinishedDelegate = null;
 
+        private void WriteText(Stream stream, String text)
+        {
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(text);
+            stream.Write(bytes, 0, bytes.Length);
+        }
+
         private void GetRequestStreamCallback(IAsyncResult asynchronousResult)
         {
-
+            System.Net.HttpWebRequest req = (System.Net.HttpWebRequest)asynchronousResult.AsyncState;
+            try
+            {
+                using (Stream body = req.EndGetRequestStream(asynchronousResult))
+                {
+                    foreach (KeyValuePair<string, string> pair in mNVC)
+                    {
+                        body.Write(mBoundaryBytes, 0, mBoundaryBytes.Length);
+                        WriteText(body, "Content-Disposition: form-data; name=\"" + pair.Key + "\"\r\n\r\n" + pair.Value);
+                    }
+                    body.Write(mBoundaryBytes, 0, mBoundaryBytes.Length);
+                    WriteText(body, "Content-Disposition: form-data; name=\"file\"; filename=\"" + mFileName + "\"\r\nContent-Type: " + mContentType + "\r\n\r\n");
+                    CopyStream(mFileStream, body);
+                    WriteText(body, "\r\n--" + mBoundary + "--\r\n");
+                }
+                req.BeginGetResponse(GetResponseCallback, req);
+            }
+            catch (Exception e)
+            {
+                Log(req.RequestUri + " failed: " + e.Message);
+                FinalizeRequest(req);
+                mUploadFinishedDelegate(-1, -1);
+            }
         }
 
         private void GetResponseCallback(IAsyncResult asynchronousResult)
         {
-
+            int fileID = -1;
+            try
+            {
+                fileID = int.Parse(ReadTextAnswer(asynchronousResult));
+            }
+            catch (Exception)
+            {
+            }
+            mUploadFinishedDelegate(fileID == -1 ? -1 : 0, fileID);
         }
 
         private Stream mDownloadStream;
         public DownloadFinishedDelegate mDownloadFinishedDelegate = null;
 
+        /// <summary>
+        /// Downloads ServerAdress + file; downloadFinishedDelegate gets the content (null if the
+        /// download failed) and the file's name. One download at a time.
+        /// </summary>
         public void HttpDownloadFile(String file, DownloadFinishedDelegate downloadFinishedDelegate)
         {
-
+            mDownloadFinishedDelegate = downloadFinishedDelegate;
+            SendRequest(file, DownloadCallBack);
         }
 
         public static void CopyStream(Stream input, Stream output)
@@ -310,7 +493,16 @@ namespace CloudService
 
         public void DownloadCallBack(IAsyncResult result)
         {
-
+            System.Net.HttpWebRequest req = (System.Net.HttpWebRequest)result.AsyncState;
+            try
+            {
+                mDownloadStream = ReadAnswer(result);
+            }
+            catch (Exception)
+            {
+                mDownloadStream = null;
+            }
+            mDownloadFinishedDelegate(mDownloadStream, Path.GetFileName(req.RequestUri.AbsolutePath));
         }
 
         /// <summary>

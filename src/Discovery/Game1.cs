@@ -914,7 +914,8 @@ namespace Discovery
             string guid = AppLicense.GetWindowsLiveAnonymousID();
             string devGuid = AppLicense.GetDeviceAnonymousID();
             int isTrial = AppLicense.IsTrial ? 1 : 0;
-            this.mConnectionManager = new CloudService.ConnectionManager("http://cloud.example/discovery/",
+            // DISCOVERY_CLOUD_SERVER points the client at another server, such as the stand-in.
+            this.mConnectionManager = new CloudService.ConnectionManager(Environment.GetEnvironmentVariable("DISCOVERY_CLOUD_SERVER") ?? "http://cloud.example/discovery/",
                 guid, devGuid, AppLicense.Platform, AppLicense.OSVersion, 0, isTrial, mDebugLog.Log);
             this.mConnectionManager.ConnectStatusChanged += new EventHandler(mConnectionManager_ConnectStatusChanged);
             mConnectionManager.ServerMOTD = LocalizedResources.Instance.GetString("Greeting");
