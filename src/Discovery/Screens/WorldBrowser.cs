@@ -2,6 +2,7 @@ using System;
 using System.Xml.Serialization;
 using System.IO.IsolatedStorage;
 using System.IO;
+using System.IO.Compression;
 using System.Collections.Generic;
 
 using Microsoft.Xna.Framework;
@@ -136,7 +137,12 @@ namespace Discovery.Screens
         Vector3 mAnchor = Vector3.Zero;
         float mTextSize = 1.25f;
 
-        HttpWebRequest mActiveRequest = null;
+        System.Net.HttpWebRequest mActiveRequest = null;
+
+        /// <summary>
+        /// A world's download, set by its callback and saved by Update; empty when it failed.
+        /// </summary>
+        Stream mDownloadedWorld = null;
 
         Color reqColor = new Color(0, 1, 0);
         Color ansColor = new Color(0.3f, 0.3f, 1);
@@ -430,8 +436,30 @@ namespace Discovery.Screens
             Game1.Instance.InputPlayer0.PopCurrent();
         }
 
+        /// <summary>
+        /// A line of the server's world lists: id, size, visibility, version, author, name.
+        /// </summary>
+        static WorldInfo ParseWorldInfo(string line)
+        {
+            string[] f = line.Split('\t');
+            return new WorldInfo(int.Parse(f[0]), int.Parse(f[1]), f[5], int.Parse(f[2]), int.Parse(f[3]), f[4]);
+        }
+
         private void GetWorldListCallBack(IAsyncResult result)
         {
+            try
+            {
+                List<WorldInfo> worlds = new List<WorldInfo>();
+                foreach (string line in Game1.Instance.mConnectionManager.ReadTextAnswer(result).Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    worlds.Add(ParseWorldInfo(line));
+                }
+                mAvailableWorlds = worlds;
+            }
+            catch (Exception e)
+            {
+                Game1.Instance.DebugLog.Log(e.Message, abortColor);
+            }
             // Each completed request clears the overlay and the active request.
             InputSimplifier.Instance.OverlayText.Text = null;
             mActiveRequest = null;
@@ -439,18 +467,49 @@ namespace Discovery.Screens
             mRefresh = true;
         }
 
+        /// <summary>
+        /// Asks for entries startIndex to endIndex (not included) of the account's worlds, or of
+        /// all public worlds for account -1; a fileid other than -1 asks for that world only. A
+        /// list still on its way is dropped.
+        /// </summary>
         void GetWorldList(int account, int fileid, int startIndex, int endIndex)
         {
+            if (mActiveRequest != null)
+            {
+                Game1.Instance.DebugLog.Log("Abort " + mActiveRequest.RequestUri, abortColor);
+                mActiveRequest.Abort();
+            }
+            InputSimplifier.Instance.OverlayText.Text = "...Connecting Server...";
+            mActiveRequest = Game1.Instance.mConnectionManager.SendRequest("worlds?account=" + account + "&id=" + fileid
+                + "&start=" + startIndex + "&end=" + endIndex, GetWorldListCallBack);
         }
 
+        /// <summary>
+        /// The answer is the world's line with its new visibility, which replaces its entry.
+        /// </summary>
         private void GetWorldVisibilityCallBack(IAsyncResult result)
         {
+            try
+            {
+                WorldInfo changed = ParseWorldInfo(Game1.Instance.mConnectionManager.ReadTextAnswer(result));
+                foreach (WorldInfo info in mAvailableWorlds)
+                {
+                    if (info.mFileID == changed.mFileID)
+                        info.mVisibility = changed.mVisibility;
+                }
+            }
+            catch (Exception e)
+            {
+                Game1.Instance.DebugLog.Log(e.Message, abortColor);
+            }
             InputSimplifier.Instance.OverlayText.Text = null;
             mActiveRequest = null;
         }
 
         void RequestWorldVisibility(int worldid, int visibility)
         {
+            InputSimplifier.Instance.OverlayText.Text = "...Connecting Server...";
+            mActiveRequest = Game1.Instance.mConnectionManager.SendRequest("visibility?id=" + worldid + "&visibility=" + visibility, GetWorldVisibilityCallBack);
         }
 
         public void RetrieveWorldList()
@@ -486,11 +545,72 @@ namespace Discovery.Screens
 
         void DownloadWorldFilesCallBack(IAsyncResult result)
         {
+            try
+            {
+                mDownloadedWorld = Game1.Instance.mConnectionManager.ReadAnswer(result);
+            }
+            catch (Exception)
+            {
+                mDownloadedWorld = new MemoryStream();
+            }
             mActiveRequest = null;
         }
 
+        /// <summary>
+        /// Downloads the world for the first free local slot; Update saves it there.
+        /// </summary>
         public void DownloadWorldFiles(int fileid)
         {
+            if (mParentMenu.WorldFileCapacity == 0)
+            {
+                Game1.Instance.MessageBox.Caption = "No free slot";
+                Game1.Instance.MessageBox.Text = "Please delete a world\nto make room for\nthe download.";
+                Game1.Instance.MessageBox.Show();
+                return;
+            }
+            InputSimplifier.Instance.OverlayText.Text = "...Downloading World...";
+            mActiveRequest = Game1.Instance.mConnectionManager.SendRequest("worlds/" + fileid + ".zip", DownloadWorldFilesCallBack);
+        }
+
+        /// <summary>
+        /// The download is a zip of the stored world.dic and world.data and the preview.jpg:
+        /// the world is checked, saved as World&lt;slot&gt; in the first free slot, and the world
+        /// menu refreshed.
+        /// </summary>
+        void SaveDownloadedWorld(Stream download)
+        {
+            ElleLor mb = Game1.Instance.MessageBox;
+            try
+            {
+                MemoryStream dic = new MemoryStream();
+                MemoryStream data = new MemoryStream();
+                using (ZipArchive zip = new ZipArchive(download))
+                {
+                    zip.GetEntry("world.dic").Open().CopyTo(dic);
+                    zip.GetEntry("world.data").Open().CopyTo(data);
+                }
+                dic.Position = 0;
+                data.Position = 0;
+                // Both are rewound by DecompressZippedStream.
+                if (!Terrain.ValidateWorld(ApplicationStorage.DecompressZippedStream(dic), ApplicationStorage.DecompressZippedStream(data)))
+                {
+                    throw new InvalidDataException("The world is not valid.");
+                }
+                int slot = Array.IndexOf(mParentMenu.mWorldFileNames, null);
+                Game1.Instance.mAppStorage.SaveStreamToFile("WorldData", "World" + slot + ".dic", dic);
+                Game1.Instance.mAppStorage.SaveStreamToFile("WorldData", "World" + slot + ".data", data);
+                mParentMenu.Reset();
+                mb.Caption = "Download finished";
+                mb.Text = "The world is now\nin slot " + (slot + 1) + ".";
+            }
+            catch (Exception e)
+            {
+                DebugLogScreen.Instance.LogError(e.Message, e);
+                mb.Caption = "Download failed";
+                mb.Text = "The world could not\nbe downloaded.";
+            }
+            InputSimplifier.Instance.OverlayText.Text = null;
+            mb.Show();
         }
 
         void mDownload_Clicked(object sender, EventArgs e)
@@ -625,8 +745,42 @@ namespace Discovery.Screens
             mQuerying = false;
         }
 
+        /// <summary>
+        /// Picks up a new list (its preview, and the previews missing from the cache), saves
+        /// downloaded previews to Cache\&lt;id&gt;.jpg and downloads the next one, one at a time,
+        /// and saves a downloaded world.
+        /// </summary>
         public override void Update(float msec)
         {
+            if (mRefresh)
+            {
+                mRefresh = false;
+                SetWorldPreview();
+                foreach (WorldInfo info in mAvailableWorlds)
+                {
+                    if (!Game1.Instance.mAppStorage.FileExists("Cache\\" + info.mFileID + ".jpg") && !mFilesToLoad.Exists(f => f.FileID == info.mFileID))
+                        mFilesToLoad.Add(new FilePair(info.mFileID, info.mFileSize));
+                }
+            }
+            while (mFilesToSave.Count > 0)
+            {
+                FileNameStreamPair saved = mFilesToSave[0];
+                mFilesToSave.RemoveAt(0);
+                Game1.Instance.mAppStorage.SaveStreamToFile("Cache", saved.FileName, saved.FileStream);
+                if (AvailableWorldIndex > -1 && mAvailableWorlds[AvailableWorldIndex].mFileID == saved.FileID)
+                    SetWorldPreview();
+            }
+            if (!mQuerying && mFilesToLoad.Count > 0)
+            {
+                mQuerying = true;
+                InputSimplifier.Instance.OverlayText.Text = "...Loading Preview...";
+                Game1.Instance.mConnectionManager.HttpDownloadFile("previews/" + mFilesToLoad[0].FileID + ".jpg", QueryingPreviewFinishedHandler);
+            }
+            if (mDownloadedWorld != null)
+            {
+                SaveDownloadedWorld(mDownloadedWorld);
+                mDownloadedWorld = null;
+            }
         }
 
 		public override void Draw(GraphicsDevice g, BasicEffect ate)

@@ -212,8 +212,8 @@ namespace Discovery.Screens
             mOnlineBrowser.ActiveTileY = 4;
             mOnlineBrowser.Position = vec;
             mOnlineBrowser.InitBillBoard();
-            // This button is neither in mScreenObjects nor in the gamepad navigation chain, so
-            // Draw does not draw it through the object loop.
+            mScreenObjects.Add(mOnlineBrowser);
+            // This button is not in the gamepad navigation chain.
             mOnlineBrowser.Clicked += mOpenWorldBrowser_Clicked;
             vec.Y -= 0.1f;
 
