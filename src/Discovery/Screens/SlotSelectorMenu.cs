@@ -268,15 +268,30 @@ namespace Discovery.Screens
       SelectSlot(null);
     }
 
+    /// <summary>
+    /// The answer has a line for each slot: the name of the world there, empty where it is free.
+    /// </summary>
     private void GetServerSlotsCallBack(IAsyncResult result)
     {
-
-
+      try
+      {
+        String[] names = Game1.Instance.mConnectionManager.ReadTextAnswer(result).Split('\n');
+        for (int i = 0; i < mSlotButtonList.Count; i++)
+        {
+          mSlotButtonList[i].Text = names[i];
+        }
+      }
+      catch (Exception e)
+      {
+        Game1.Instance.DebugLog.Log(e.Message, abortColor);
+      }
+      InputSimplifier.Instance.OverlayText.Text = null;
     }
 
     public void GetServerSlots(int account)
     {
-
+      InputSimplifier.Instance.OverlayText.Text = "...Connecting Server...";
+      Game1.Instance.mConnectionManager.SendRequest("slots?account=" + account, GetServerSlotsCallBack);
     }
 
     /// <summary>

@@ -8,6 +8,7 @@ using ScreenSystem;
 
 using System.Text;
 using System.IO;
+using System.IO.Compression;
 using Ionic.Zlib;
 using SollaRio;
 
@@ -296,8 +297,6 @@ namespace Discovery.Screens
             loc.X = 0.725f;
 
             loc.X = 0.275f;
-            // Upload is built and positioned but not added to mScreenObjects, so the draw loop
-            // never draws it and its visibility set in Update has no visible effect here.
             mUpload = new TextButton2D(size * mBackground.Width, 0.05f, 0);
             mUpload.Text = "Upload";
             mUpload.Size = mTextSize;
@@ -305,6 +304,7 @@ namespace Discovery.Screens
             mUpload.ActiveTileY = 4;
             mUpload.Position = loc;
             mUpload.InitBillBoard();
+            mScreenObjects.Add(mUpload);
 
             loc.X = 0.725f;
             mApply = new TextButton2D(size * mBackground.Width, 0.05f, 0);
@@ -345,6 +345,7 @@ namespace Discovery.Screens
 
             mPlay.Clicked += new EventHandler(mPlay_Clicked);
             mApply.Clicked += new EventHandler(mApply_Clicked);
+            mUpload.Clicked += new EventHandler(mUpload_Clicked);
 
             ConnectButtons();
 
@@ -496,12 +497,76 @@ namespace Discovery.Screens
             mParentMenu.SlotSelector.GetServerSlots(Game1.Instance.mConnectionManager.AccountID);
         }
 
+        /// <summary>
+        /// Uploads the stored world to the account's server slot. Input and the slot selector
+        /// stay blocked until UploadFinishedHandler.
+        /// </summary>
         private void UploadSelectedWorldToSlot(int slot)
         {
+            Dictionary<string, string> nvc = new Dictionary<string, string>();
+            nvc["account"] = Game1.Instance.mConnectionManager.AccountID.ToString();
+            nvc["slot"] = slot.ToString();
+            nvc["name"] = mWorld.mWorldName;
+            // The browser's version 1: worlds that store their generation type, as this one does.
+            nvc["version"] = "1";
+            Stream world = PackSelectedWorld();
+            mUploading = true;
+            InputSimplifier.Instance.OverlayText.Text = "...Uploading...";
+            InputSimplifier.Instance.BlockScreenPop = true;
+            InputSimplifier.Instance.BlockScreenInput = true;
+            Game1.Instance.mConnectionManager.HttpUploadFile(world, "world.zip", "application/x-zip-compressed", nvc, UploadFinishedHandler);
         }
 
+        /// <summary>
+        /// Sends the stored world to the server's debug upload, for the developer.
+        /// </summary>
         private void UploadSelectedWorldDebug()
         {
+            if (!Game1.Instance.CheckCloudService())
+                return;
+            Dictionary<string, string> nvc = new Dictionary<string, string>();
+            nvc["account"] = Game1.Instance.mConnectionManager.AccountID.ToString();
+            Stream world = PackSelectedWorld();
+            mUploading = true;
+            InputSimplifier.Instance.OverlayText.Text = "...Uploading...";
+            Game1.Instance.mConnectionManager.HttpUploadFile(Game1.Instance.mConnectionManager.ServerAdress + "debugupload",
+                world, "world.zip", "application/x-zip-compressed", nvc,
+                delegate(int result, int fileid)
+                {
+                    mUploading = false;
+                    InputSimplifier.Instance.OverlayText.Text = null;
+                });
+        }
+
+        /// <summary>
+        /// A zip of the selected world's stored files, world.dic and world.data, and its
+        /// preview.jpg, made from the screenshot the dictionary holds after mFileHeaderSize2.
+        /// </summary>
+        private Stream PackSelectedWorld()
+        {
+            String filename = System.IO.Path.GetFileNameWithoutExtension(mParentMenu.mWorldFileNames[mSelectIndex]);
+            MemoryStream dic = Game1.Instance.mAppStorage.LoadFileToMemory("WorldData", filename + ".dic");
+            MemoryStream data = Game1.Instance.mAppStorage.LoadFileToMemory("WorldData", filename + ".data");
+            dic.Position = 0;
+            data.Position = 0;
+
+            byte[] pixels = new byte[Game1.Instance.PixelData.Length];
+            Stream plain = ApplicationStorage.DecompressZippedStream(dic);
+            plain.Position = Terrain.mFileHeaderSize2;
+            plain.ReadAtLeast(pixels, pixels.Length, false);
+            MemoryStream jpg = new MemoryStream();
+            Game1.EncodeJpegFromByteBuffer(Game1.Instance.SaveTarget.Width, Game1.Instance.SaveTarget.Height, pixels, jpg, 75);
+
+            MemoryStream zipStream = new MemoryStream();
+            using (ZipArchive zip = new ZipArchive(zipStream, ZipArchiveMode.Create, true))
+            {
+                jpg.Position = 0;
+                using (Stream entry = zip.CreateEntry("world.dic").Open()) dic.CopyTo(entry);
+                using (Stream entry = zip.CreateEntry("world.data").Open()) data.CopyTo(entry);
+                using (Stream entry = zip.CreateEntry("preview.jpg").Open()) jpg.CopyTo(entry);
+            }
+            zipStream.Position = 0;
+            return zipStream;
         }
 
         private void mApply_Clicked(object sender, EventArgs e)
@@ -668,6 +733,7 @@ namespace Discovery.Screens
             mUpload.Visible = false;
             if(mCurrMode == WorldDetailsMode.EditPlay)
             {
+                mUpload.Visible = true;
                 mUpload.Alpha = alpha;
                 if (!mUploading)
                 {
