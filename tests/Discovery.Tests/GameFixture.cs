@@ -16,6 +16,7 @@ namespace Discovery.Tests
 
         public GameFixture()
         {
+            CloudStandIn.Start();
             Game = new Game1();
             Game.RunOneFrame();
         }
@@ -46,6 +47,7 @@ namespace Discovery.Tests
         public void Dispose()
         {
             Game.Dispose();
+            CloudStandIn.Stop();
         }
     }
 
