@@ -16,7 +16,7 @@ namespace Discovery.Tests
         private readonly Terrain mTerrain;
         private readonly int mGround;
 
-        /// <summary>A fresh basic world of the title kind, with the ground height at (4, 4).</summary>
+        /// <summary>A fresh basic world, with the ground at (4, 4) and free air above it.</summary>
         public PlayTests(GameFixture game)
         {
             mGame = game;
@@ -28,7 +28,11 @@ namespace Discovery.Tests
                 for (int z = -1; z <= 1; z++)
                     mTerrain.LoadChunkInstantly(x, z, true);
             mGround = Terrain.MapHeight - 2;
-            while (mTerrain.GetTerrainType(4, mGround, 4) == 0) mGround--;
+            while (Array.IndexOf(new[] { 2, 3, 4, 79 }, mTerrain.GetTerrainType(4, mGround, 4)) < 0) mGround--;
+            // Plants and trees come by chance: the cells above the ground are cleared.
+            for (int x = 4; x <= 5; x++)
+                for (int y = mGround + 1; y < Terrain.MapHeight - 1; y++)
+                    mTerrain.SetTerrainType(new Vector3(x, y, 4), 0, Vector3.Zero, new Ray(), false);
         }
 
         private Vector3 Above(int x, int z, int up)

@@ -22,9 +22,16 @@ namespace Discovery.Tests
                 for (int z = 0; z < Terrain.ChunkSize; z++)
                     for (int y = Terrain.MapHeight - 1; y >= 0; y--)
                     {
-                        // The ground only: plants (512 and up) and trees (17, 18) are drawn in parallel.
+                        // The ground only (grass, sand, stone, snow, soil, where a trunk stands the
+                        // trunk's foot): plants, cacti and trees are drawn from the chunk's random
+                        // numbers in parallel.
                         int type = t.GetTerrainType(x, y, z);
-                        if (type != 0 && type < 512 && type != 17 && type != 18) { heights[x * Terrain.ChunkSize + z] = y; break; }
+                        if (type == 17) heights[x * Terrain.ChunkSize + z] = y;
+                        else if (type == 2 || type == 3 || type == 4 || type == 12 || type == 79)
+                        {
+                            if (t.GetTerrainType(x, y + 1, z) != 17) heights[x * Terrain.ChunkSize + z] = y;
+                            break;
+                        }
                     }
             return heights;
         }
