@@ -1722,6 +1722,14 @@ namespace Discovery
 
             mInputPlayer0.Update(mMSec);
 
+            // F12 shows the debug log over any screen; a click or Escape closes it again.
+            if (mInputPlayer0.mKBState[(int)Keys.F12] && !mInputPlayer0.mLastKBState[(int)Keys.F12]
+                && mInputPlayer0.CurrentScreen != mDebugLog)
+            {
+                mInputPlayer0.PushScreen(mDebugLog);
+                mInputPlayer0.InputStyle = InputSimplifier.InputMode.Gui;
+            }
+
             AppLicense.DetermineIsTrial();
             // Input is still polled while inactive, but the world, events and music stop here.
             if (!this.IsActive)

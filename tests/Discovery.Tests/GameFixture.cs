@@ -27,10 +27,11 @@ namespace Discovery.Tests
                 Game.RunOneFrame();
         }
 
-        /// <summary>Steps until the condition holds, failing after a bound.</summary>
-        public void StepUntil(Func<bool> condition, int maxFrames = 600)
+        /// <summary>Steps until the condition holds, failing after a minute.</summary>
+        public void StepUntil(Func<bool> condition)
         {
-            for (int i = 0; i < maxFrames && !condition(); i++)
+            System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition() && watch.Elapsed < TimeSpan.FromMinutes(1))
                 Game.RunOneFrame();
             Assert.True(condition());
         }

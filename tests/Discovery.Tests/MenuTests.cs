@@ -42,6 +42,16 @@ namespace Discovery.Tests
         }
 
         [Fact]
+        public void TheDebugLogClosesWithAClick()
+        {
+            ToMainMenu();
+            mGame.Game.InputPlayer0.PushScreen(mGame.Game.DebugLog);
+            mGame.StepUntil(() => Current is DebugLogScreen);
+            mGame.Click(new Vector3(0.5f, 0.5f, 0f));
+            mGame.StepUntil(() => Current is MainMenu);
+        }
+
+        [Fact]
         public void TheMainMenuOpensOptionsInfoAndExitAndEachClosesBack()
         {
             ToMainMenu();

@@ -88,6 +88,7 @@ namespace Discovery.Screens
             else { mCloseButton.ActiveTileY = 0; }
             mCloseButton.InitBillBoard();
             mCloseButton.Clicked += new EventHandler(mCloseButton_Clicked);
+            mScreenObjects.Add(mCloseButton);
 
             RepositionScreenObjectsSafe(true);
         }
