@@ -183,10 +183,13 @@ namespace CloudService
 
         public void AbortRequest(System.Net.HttpWebRequest req)
         {
-            // FindRequest returns null for an unknown request, so calling this with one that was
-            // never added throws a NullReferenceException on the next line.
+            // FindRequest returns null for an unknown request, so one that was never added is
+            // ignored.
             ConnectionInfo ci = FindRequest(req);
-            ci.Abort();
+            if (ci != null)
+            {
+                ci.Abort();
+            }
         }
 
         internal ConnectionInfo RemoveRequest(System.Net.HttpWebRequest req)
