@@ -350,12 +350,12 @@ namespace Discovery
 
                 // Integer division truncates toward zero, so negative coordinates are decremented
                 // to get floor chunk indices: X -5 with chunk size 16 gives -1, not 0.
-                int x1 = (int)(mPosition.X / Terrain.ChunkSize);
-                int z1 = (int)(mPosition.Z / Terrain.ChunkSize);
+                int x1 = (int)((mPosition.X + speed.X) / Terrain.ChunkSize);
+                int z1 = (int)((mPosition.Z + speed.Z) / Terrain.ChunkSize);
 
-                if (mPosition.X < 0)
+                if (mPosition.X + speed.X < 0)
                     x1--;
-                if (mPosition.Z < 0)
+                if (mPosition.Z + speed.Z < 0)
                     z1--;
 
                 int dr = Game1.Instance.DrawRange;
@@ -368,12 +368,14 @@ namespace Discovery
                     (z1 - dr < -wHalf) || (z1 + dr >= (wHalf)))
                 {
                     mPosition = mLastPosition;
+                    speed.X = 0;
+                    speed.Z = 0;
                 }
 
                 #endregion
 
-                // Speed is still applied after a bound rollback, so only the collision adjustment
-                // is undone, not the move.
+                // Speed is applied after the bound check; a rollback has already cleared its
+                // horizontal part, so only vertical motion remains.
                 mPosition += speed;
             }
         }
