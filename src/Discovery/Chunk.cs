@@ -341,6 +341,7 @@ namespace Discovery
 			mNorthWest = null;
 
             mActiveObjects.Clear();
+            ReleaseBuffers();
 
 			mChunkVB = null;
 			mChunkTransparentVB = null; 
@@ -366,6 +367,28 @@ namespace Discovery
             mChunkRand = new NWRandom(mParentTerrain.GetIndexByChunkCoord(mX, mZ));
 
             CreateChunk();
+		}
+
+		private void ReleaseBuffers()
+		{
+			if (mChunkVB != null) mChunkVB.Dispose();
+			if (mChunkIB != null) mChunkIB.Dispose();
+			if (mChunkTransparentVB != null) mChunkTransparentVB.Dispose();
+			if (mChunkTransparentIB != null) mChunkTransparentIB.Dispose();
+			if (mChunkWaterTransparentVB != null) mChunkWaterTransparentVB.Dispose();
+			if (mChunkWaterTransparentIB != null) mChunkWaterTransparentIB.Dispose();
+			mChunkVB = null;
+			mChunkIB = null;
+			mChunkTransparentVB = null;
+			mChunkTransparentIB = null;
+			mChunkWaterTransparentVB = null;
+			mChunkWaterTransparentIB = null;
+			mVertCount = 0;
+			mVertTransCount = 0;
+			mVertWaterTransCount = 0;
+			mChunkVBTriangleCount = 0;
+			mChunkTransparentVBTriangleCount = 0;
+			mChunkWaterTransparentVBTriangleCount = 0;
 		}
 
         /// <summary>
@@ -421,6 +444,7 @@ namespace Discovery
                 mNorthWest.mSouthEast = null;
             }
             mNorthWest = null;
+            ReleaseBuffers();
 
         }
 
@@ -782,6 +806,7 @@ namespace Discovery
 					mChunkVB.Dispose();
 				}
 
+				if (mChunkIB != null) mChunkIB.Dispose();
 				mChunkVB = new DynamicVertexBuffer(Game1.Instance.GraphicsDevice, VertexPositionColorTexture.VertexDeclaration, mVertCount, BufferUsage.WriteOnly);
 				mChunkIB = new DynamicIndexBuffer(Game1.Instance.GraphicsDevice, IndexElementSize.SixteenBits, mIndexCount, BufferUsage.WriteOnly);
 
@@ -793,6 +818,8 @@ namespace Discovery
 			}
 			else
 			{
+				if (mChunkVB != null) mChunkVB.Dispose();
+				if (mChunkIB != null) mChunkIB.Dispose();
 				mChunkVB = null;
 				mChunkVBTriangleCount = 0;
 				mChunkIB = null;
@@ -807,6 +834,7 @@ namespace Discovery
 					mChunkTransparentVB.Dispose();
 				}
 
+				if (mChunkTransparentIB != null) mChunkTransparentIB.Dispose();
 				mChunkTransparentVB = new DynamicVertexBuffer(Game1.Instance.GraphicsDevice, typeof(VertexPositionColorTexture), mVertTransCount, BufferUsage.None);
 				mChunkTransparentIB = new DynamicIndexBuffer(Game1.Instance.GraphicsDevice, IndexElementSize.SixteenBits, mIndexTransCount, BufferUsage.None);
 
@@ -817,6 +845,8 @@ namespace Discovery
 			}
 			else
 			{
+				if (mChunkTransparentVB != null) mChunkTransparentVB.Dispose();
+				if (mChunkTransparentIB != null) mChunkTransparentIB.Dispose();
 				mChunkTransparentVB = null;
 				mChunkTransparentVBTriangleCount = 0;
 				mChunkTransparentIB = null;
@@ -831,6 +861,7 @@ namespace Discovery
 					mChunkWaterTransparentVB.Dispose();
 				}
 
+				if (mChunkWaterTransparentIB != null) mChunkWaterTransparentIB.Dispose();
 				mChunkWaterTransparentVB = new DynamicVertexBuffer(Game1.Instance.GraphicsDevice, typeof(VertexPositionColorTexture), mVertWaterTransCount, BufferUsage.None);
 				mChunkWaterTransparentIB = new DynamicIndexBuffer(Game1.Instance.GraphicsDevice, IndexElementSize.SixteenBits, mIndexWaterTransCount, BufferUsage.None);
 
@@ -841,6 +872,8 @@ namespace Discovery
 			}
 			else
 			{
+				if (mChunkWaterTransparentVB != null) mChunkWaterTransparentVB.Dispose();
+				if (mChunkWaterTransparentIB != null) mChunkWaterTransparentIB.Dispose();
 				mChunkWaterTransparentVB = null;
 				mChunkWaterTransparentVBTriangleCount = 0;
 				mChunkWaterTransparentIB = null;
@@ -2087,14 +2120,14 @@ namespace Discovery
         /// Recolours the existing vertices without rebuilding them. It scales both light arrays to
         /// 0..1 over the whole padded volume first, then lets each block write colours into
         /// BlockBase's static vertex arrays and uploads them again. It returns early only when
-        /// there are no solid and no transparent vertices.
+        /// there are no solid, transparent or water vertices.
         /// </summary>
         public void Relight()
         {
             mMSec = Game1.Instance.Sky.MSec;
             mLastShadeTime = mMSec;
 
-            if (mVertCount == 0 && mVertTransCount == 0)
+            if (mVertCount == 0 && mVertTransCount == 0 && mVertWaterTransCount == 0)
             {
                 return;
             }
