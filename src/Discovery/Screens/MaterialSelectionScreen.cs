@@ -160,12 +160,12 @@ namespace Discovery.Screens
 
             Game1.Instance.InputPlayer0.MouseButtonClicked += new EventHandler<MouseClickedEventArgs>(InputPlayer0_MouseButtonClicked);  
 
-            //Set the first material button selected if in gamepad mode
+            //Set the bordered material button selected if in gamepad mode
             if (InputSimplifier.Instance.IsGamePadSupported)
             {
-                // Gamepad navigation starts from the first slot, so GoUp/GoDown/GoLeft/GoRight
+                // Gamepad navigation starts from the slot synced from the HUD, so GoUp/GoDown/GoLeft/GoRight
                 // always have a non-null starting point.
-                mSelectedObject = mDropPositions[0];
+                mSelectedObject = mMaterialSelected;
             }
                                     
             // Needs mDropPositions[0] and the prev/next buttons to be positioned already, because
