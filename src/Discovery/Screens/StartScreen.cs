@@ -171,6 +171,7 @@ namespace Discovery.Screens
         {
             // The handler removes itself once the screen is black, so it is attached per click
             // rather than in Init.
+            Game1.Instance.InputPlayer0.TransitionStateChanged -= TransitionToMainMenuHandler;
             Game1.Instance.InputPlayer0.TransitionStateChanged += TransitionToMainMenuHandler;
             Game1.Instance.InputPlayer0.MakeTransition(1);
         }
@@ -242,6 +243,7 @@ namespace Discovery.Screens
 
             mRentaza.Draw(g, ate);
             mPresents.Draw(g, ate);
+            mHIFI.Draw(g, ate);
 
             string strWelcome = "PRESS BUTTON TO PLAY";
 
