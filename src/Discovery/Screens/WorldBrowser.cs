@@ -660,7 +660,10 @@ namespace Discovery.Screens
 
         void mVisibilityMode_Clicked(object sender, EventArgs e)
         {
-            WorldInfo info = mAvailableWorlds[AvailableWorldIndex];
+            int index = AvailableWorldIndex;
+            if (index < 0)
+                return;
+            WorldInfo info = mAvailableWorlds[index];
             // Toggles between 0 and anything else. Any non-zero value is treated as private and is
             // set back to 0.
             if (info.mVisibility == 0)
