@@ -991,6 +991,7 @@ namespace Discovery.SpecialBlocks
                 col = baseCol * (fsunX0Y1Z1 * darkFactor + dark) * leftFactor;
                 v0 = col;
                 v1 = col;
+                v2 = col;
                 v3 = Vector3.One * flightX0Y1Z1;
 
                 col += v3;
@@ -1050,6 +1051,7 @@ namespace Discovery.SpecialBlocks
                 col = baseCol * (fsunX2Y1Z1 * darkFactor + dark) * rightFactor;
                 v0 = col;
                 v1 = col;
+                v2 = col;
                 v3 = Vector3.One * flightX2Y1Z1;
 
                 col += v3;
