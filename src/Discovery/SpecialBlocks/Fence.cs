@@ -997,6 +997,7 @@ namespace Discovery.SpecialBlocks
                 colend = baseCol * (fsunX0Y1Z1 * darkFactor + oneMinusFac) * leftFactor;
                 col2 = colend;
                 col3 = colend;
+                col4 = colend;
                 flighttemp = Vector3.One * flightX0Y1Z1;
                 colend += flighttemp;
                 col2 += flighttemp;
@@ -1054,6 +1055,7 @@ namespace Discovery.SpecialBlocks
                 colend = baseCol * (fsunX2Y1Z1 * darkFactor + oneMinusFac) * rightFactor;
                 col2 = colend;
                 col3 = colend;
+                col4 = colend;
                 flighttemp = Vector3.One * flightX2Y1Z1;
                 colend += flighttemp;
                 col2 += flighttemp;
