@@ -825,6 +825,8 @@ namespace Discovery {
         {
 
             mChunkFileOffset = new Dictionary<int, int>();
+            mMaxWorldChunkCountPerDimensionHalf = mMaxWorldChunkCountPerDimension / 2;
+            mMaxWorldChunkCountPerDimensionFixOffset = mMaxWorldChunkCountPerDimensionHalf + mMaxWorldChunkCountPerDimensionHalf * mMaxWorldChunkCountPerDimension;
 
             int chunkblobsize = Terrain.MapHeight * Terrain.ChunkSize * Terrain.ChunkSize * 4 + 8 + 16;
 
