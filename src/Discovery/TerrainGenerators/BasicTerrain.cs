@@ -96,15 +96,20 @@ namespace Discovery.TerrainGenerators
                     x++;
                 }
             });
+            int[] columnRands = new int[chunkSize * chunkSize];
+            for (int k = 0; k < columnRands.Length; k++)
+            {
+                columnRands[k] = chunkRand.Next(0, 1024);
+            }
             Parallel.For(1, chunkSize + 1, delegate(int z)
             {
                 int zcalc = z * Chunk.zoffset;
                 for (int xcoord = 1; xcoord < chunkSize + 1; xcoord++)
                 {
                     int calc = zcalc + xcoord * Chunk.xoffset;
-                    // One random draw per column decides plants and trees; drawing from a shared
-                    // NWRandom in parallel makes the result depend on thread timing.
-                    int i = chunkRand.Next(0, 1024);
+                    // One random draw per column decides plants and trees; the draws are taken in
+                    // order before the loop so the result does not depend on thread timing.
+                    int i = columnRands[(z - 1) * chunkSize + (xcoord - 1)];
                     int lastMaterial=0;
                     // Scans down from the top; lastMaterial counts blocks since the first solid
                     // one, so everything below the surface is filled too.
@@ -167,7 +172,8 @@ namespace Discovery.TerrainGenerators
                 }
             });
             // Trees are built after the parallel passes so trunks and leaves are not overwritten
-            // by the soil pass.
+            // by the soil pass. They come in thread order, so they are sorted first.
+            mDeferredObjects.Sort((a, b) => a.z != b.z ? a.z.CompareTo(b.z) : a.x.CompareTo(b.x));
             foreach (DeferredCreation d in mDeferredObjects)
             {
                 // Trunk height is drawn in [4, 6), so 4 or 5 blocks, starting at the surface block
