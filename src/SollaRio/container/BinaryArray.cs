@@ -71,7 +71,7 @@ namespace SollaRio.container
             if (mCurrSize == 0)
                 return -1;
             // Keys above the largest clamp to the last entry.
-            if (key.CompareTo(mKeyArray[mCurrSize - 1]) > 0)
+            if (key.CompareTo(mKeyArray[mCurrSize - 1]) >= 0)
                 return mCurrSize - 1;
 
             mCurrIndex = mCurrSize / 2;
