@@ -276,6 +276,9 @@ namespace Discovery.TerrainGenerators
             int additional;
             // Runs after the parallel pass, so trees can overwrite surface and plant cubes. The
             // trunk starts at the surface cube itself.
+            // The parallel pass adds trees in thread order; sorting them keeps the draws below in
+            // the same order for a seed.
+            mDeferredObjects.Sort((a, b) => a.z != b.z ? a.z.CompareTo(b.z) : a.x.CompareTo(b.x));
             foreach (DeferredCreation create in mDeferredObjects)
             {
                 additional = rand.Next(create.additional1, create.additional2);
