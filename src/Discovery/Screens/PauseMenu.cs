@@ -136,6 +136,7 @@ namespace Discovery.Screens
         {
             // The world is torn down only once the fade reaches black, so the switch is hidden
             // behind the transition.
+            Game1.Instance.InputPlayer0.TransitionStateChanged -= TransitionToMainMenuHandler;
             Game1.Instance.InputPlayer0.TransitionStateChanged += TransitionToMainMenuHandler;
             Game1.Instance.InputPlayer0.MakeTransition(1.0f);
         }

@@ -232,6 +232,7 @@ namespace Discovery.Screens
                     portalSelected = p;
                     Game1.Instance.Portal.Play(1f, 0f, 0f);
                     // The jump waits for the screen to fade to black so it happens out of sight.
+                    Game1.Instance.InputPlayer0.TransitionStateChanged -= TransitionToGameHandler;
                     Game1.Instance.InputPlayer0.TransitionStateChanged += TransitionToGameHandler;
                     
                     Game1.Instance.InputPlayer0.MakeTransition(1);

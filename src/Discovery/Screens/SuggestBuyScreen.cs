@@ -194,6 +194,7 @@ namespace Discovery.Screens
                 }
                 else if (b == mGotoMainMenu)
                 {
+                    Game1.Instance.InputPlayer0.TransitionStateChanged -= new EventHandler<TransitionStateChangedEventArgs>(TransitionToMainMenuHandler);
                     Game1.Instance.InputPlayer0.TransitionStateChanged += new EventHandler<TransitionStateChangedEventArgs>(TransitionToMainMenuHandler);
                     Game1.Instance.InputPlayer0.MakeTransition(1.0f);
                 }

@@ -399,6 +399,7 @@ namespace Discovery.Screens
                     // mSelectIndex must point into mWorldFileNames here; -1 would throw, since
                     // EditPlay does not check it the way Apply does.
                     file = mParentMenu.mWorldFileNames[mSelectIndex];
+                    Game1.Instance.InputPlayer0.TransitionStateChanged -= TransitionToGameHandler_ExistingWorld;
                     Game1.Instance.InputPlayer0.TransitionStateChanged += TransitionToGameHandler_ExistingWorld;
                     // The handler is attached before the transition starts, so it sees the change
                     // to black and loads the world while the screen is hidden.
@@ -413,6 +414,7 @@ namespace Discovery.Screens
                         i++;
                     }
                     file = "World" + i;
+                    Game1.Instance.InputPlayer0.TransitionStateChanged -= TransitionToGameHandler_NewWorld;
                     Game1.Instance.InputPlayer0.TransitionStateChanged += TransitionToGameHandler_NewWorld;
                     Game1.Instance.InputPlayer0.MakeTransition(1.0f);               
                     break;
