@@ -320,6 +320,13 @@ namespace Discovery.Tests
                 Press("mVisibilityMode");
                 mGame.StepUntil(() => (int)Get(CurrentWorld(), "mVisibility") == 0);
                 Assert.NotEqual("", Ask("worlds?account=-1&id=" + id + "&start=0&end=50"));
+
+                // An id that no world has leaves the list empty: the button then does nothing.
+                Press("mGOTOID");
+                Game.Keyboard.Input = "999999";
+                Press("mEnterButton");
+                mGame.StepUntil(() => Worlds().Length == 0 && !(bool)Get(Browser, "mQuerying"));
+                Press("mVisibilityMode");
             });
         }
 

@@ -21,8 +21,12 @@ namespace Discovery.Tests
             if (mGame.Game.InputPlayer0.CurrentScreen is not StartScreen)
                 mGame.Game.ShowStartScreen();
             mGame.StepUntil(() => mGame.Game.InputPlayer0.CurrentScreen is StartScreen);
+            // A second press before the screen turns black still shows one main menu.
+            mGame.Click(new Vector3(0.5f, 0.5f, 0f));
+            mGame.Step(1);
             mGame.Click(new Vector3(0.5f, 0.5f, 0f));
             mGame.StepUntil(() => mGame.Game.InputPlayer0.CurrentScreen is MainMenu);
+            Assert.Equal(1, mGame.Game.InputPlayer0.ScreenCount());
         }
     }
 }

@@ -24,7 +24,7 @@ namespace Discovery.Tests
                     {
                         // The ground only (grass, sand, stone, snow, soil, where a trunk stands the
                         // trunk's foot): plants, cacti and trees are drawn from the chunk's random
-                        // numbers in parallel.
+                        // numbers.
                         int type = t.GetTerrainType(x, y, z);
                         if (type == 17) heights[x * Terrain.ChunkSize + z] = y;
                         else if (type == 2 || type == 3 || type == 4 || type == 12 || type == 79)
@@ -86,6 +86,39 @@ namespace Discovery.Tests
                         Assert.Contains(first, h => h > 0);
                     else
                         Assert.NotEqual(first, SurfaceOfChunk00(t));
+                }
+            }
+            finally
+            {
+                t.ChunkGenerationType = Terrain.TerrainGenerationType.TG_Extended;
+                t.SetWorld(null, false, 0);
+            }
+        }
+
+        [Fact]
+        public void OneSeedGivesTheSamePlantsAndTrees()
+        {
+            Terrain t = mGame.Game.Terrain;
+            try
+            {
+                foreach (Terrain.TerrainGenerationType type in new[] { Terrain.TerrainGenerationType.TG_Basic, Terrain.TerrainGenerationType.TG_Extended })
+                {
+                    t.ChunkGenerationType = type;
+                    System.Collections.Generic.List<int>[] runs = { new(), new() };
+                    foreach (var blocks in runs)
+                    {
+                        t.SetWorld(null, false, 11);
+                        for (int cx = 0; cx < 12; cx++)
+                            for (int cz = 0; cz < 12; cz++)
+                            {
+                                t.LoadChunkInstantly(cx, cz, false);
+                                for (int x = 0; x < Terrain.ChunkSize; x++)
+                                    for (int z = 0; z < Terrain.ChunkSize; z++)
+                                        for (int y = 0; y < Terrain.MapHeight; y++)
+                                            blocks.Add(t.GetTerrainType(cx * Terrain.ChunkSize + x, y, cz * Terrain.ChunkSize + z));
+                            }
+                    }
+                    Assert.Equal(runs[0], runs[1]);
                 }
             }
             finally
