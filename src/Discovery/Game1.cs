@@ -1008,7 +1008,7 @@ namespace Discovery
             mInfoScreen = new InfoScreen();
             mSuggestBuyScreen = new SuggestBuyScreen();
             mKeyboard = new VirtualKeyboard(mGUITexture);
-            mMessageBox = new ElleLor(mGUITexture);
+            mMessageBox = new MessageBoxScreen(mGUITexture);
             mHUD = new HUD();
             mMaterialSelectionScreen = new MaterialSelectionScreen(mGUITexture);
             mOptionsMenu = new OptionsMenu(mGUITexture);
@@ -1261,7 +1261,7 @@ namespace Discovery
         PortalMenu mPortalMenu;
         ExitMenu mExitMenu;
         VirtualKeyboard mKeyboard;
-        ElleLor mMessageBox;
+        MessageBoxScreen mMessageBox;
         public Terrain Terrain
         {
             get { return mTerrain; }
@@ -1295,7 +1295,7 @@ namespace Discovery
         {
             get { return mKeyboard; }
         }
-        public ElleLor MessageBox
+        public MessageBoxScreen MessageBox
         {
             get { return mMessageBox; }
         }

@@ -217,7 +217,7 @@ namespace Discovery.Tests
                     mGame.StepUntil(() => Cloud.ServerStatus == 2);
                     Assert.False(Cloud.LoggedIn);
                     Press("mOnlineBrowser");
-                    Assert.IsType<ElleLor>(Input.CurrentScreen);
+                    Assert.IsType<MessageBoxScreen>(Input.CurrentScreen);
                     Assert.Equal("Down for maintenance", Game.MessageBox.Text);
                 }
                 finally
@@ -341,7 +341,7 @@ namespace Discovery.Tests
 
                 BrowseOwnWorldsTo("Travelling world");
                 Press("mDownload");
-                mGame.StepUntil(() => Input.CurrentScreen is ElleLor);
+                mGame.StepUntil(() => Input.CurrentScreen is MessageBoxScreen);
                 Assert.Equal("Download finished", Game.MessageBox.Caption);
                 Assert.Equal(1, Game.WorldMenu.WorldFileCapacity);
                 int slot = Array.FindLastIndex(Game.WorldMenu.mCachedWorlds, w => w != null && w.mWorldName == "Travelling world");
@@ -373,7 +373,7 @@ namespace Discovery.Tests
                 mGame.Step(1);
 
                 Press("mDownload");
-                mGame.StepUntil(() => Input.CurrentScreen is ElleLor);
+                mGame.StepUntil(() => Input.CurrentScreen is MessageBoxScreen);
                 Assert.Equal("Download failed", Game.MessageBox.Caption);
                 Assert.Equal(3, Game.WorldMenu.WorldFileCapacity);
             });

@@ -579,7 +579,7 @@ namespace Discovery.Screens
         /// </summary>
         void SaveDownloadedWorld(Stream download)
         {
-            ElleLor mb = Game1.Instance.MessageBox;
+            MessageBoxScreen mb = Game1.Instance.MessageBox;
             try
             {
                 MemoryStream dic = new MemoryStream();

@@ -585,7 +585,7 @@ namespace Discovery.Screens
 
         private void mb_Closed(object sender, global::SollaRio.EventArgs<bool> e)
         {
-            ElleLor mb = Game1.Instance.MessageBox;
+            MessageBoxScreen mb = Game1.Instance.MessageBox;
             mb.Closed -= mb_Closed;
         }
 
@@ -620,7 +620,7 @@ namespace Discovery.Screens
             // box's Closed handler offers a debug upload.
             if (!result)
             {
-                ElleLor mb = Game1.Instance.MessageBox;
+                MessageBoxScreen mb = Game1.Instance.MessageBox;
                 mb.Closed += new EventHandler<global::SollaRio.EventArgs<bool>>(mb_DebugUpload);
                 mb.Caption = "Failure!";
                 mb.Text = "Couldn't save world!\nWould you like to send\n" +
@@ -633,7 +633,7 @@ namespace Discovery.Screens
         }
         private void mb_DebugUpload(object sender, global::SollaRio.EventArgs<bool> e)
         {
-            ElleLor mb = Game1.Instance.MessageBox;
+            MessageBoxScreen mb = Game1.Instance.MessageBox;
             mb.Closed -= mb_DebugUpload;
             if (e.Value)
             {
@@ -660,7 +660,7 @@ namespace Discovery.Screens
             // flag; the message shows both ids.
             if (mWorld.CreatorAccountID != Game1.Instance.mConnectionManager.AccountID && !Admin)
             {
-                ElleLor mb = Game1.Instance.MessageBox;
+                MessageBoxScreen mb = Game1.Instance.MessageBox;
                 mb.Closed += new EventHandler<global::SollaRio.EventArgs<bool>>(mb_Closed);
                 mb.Caption = "Sorry!";
                 mb.Text = "You( " + Game1.Instance.mConnectionManager.AccountID + " ) are not the creator( " + mWorld.CreatorAccountID + " )\nof this world.\n" +

@@ -13,7 +13,7 @@ namespace Discovery.Screens
     /// Modal OK/Cancel dialog; Show pushes it onto player 0's input stack and either button pops it
     /// and raises Closed with true for OK, false for Cancel.
     /// </summary>
-    public class ElleLor : ScreenSystem.BaseScreen
+    public class MessageBoxScreen : ScreenSystem.BaseScreen
     {
         public event EventHandler<SollaRio.EventArgs<bool>> Closed;
         /// <summary>
@@ -54,7 +54,7 @@ namespace Discovery.Screens
         float mTextSize = 1.25f;
         Color mFontColor = Color.White;
 
-        public ElleLor(Texture2D tex)
+        public MessageBoxScreen(Texture2D tex)
         {
             // Safe-area factors must be computed first because mTextSize and the repositioning
             // below scale by mSafeRatioY.
