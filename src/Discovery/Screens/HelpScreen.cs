@@ -123,50 +123,50 @@ namespace Discovery.Screens
                                     // Line spacing grows with the text scale: -0.08 times 1.2
                                     // gives -0.096 per line.
                                     yMove *= scaleup;
-                                    Color mCurColor = Color.White;
+                                    Color textColor = Color.White;
                                     Game1.DrawStringInternal(LocalizedResources.Instance.GetString("HELP_Your_current_coordinates"),
                                         GetTitleSafePosition(new Vector3(xPos, yPos, 0), false),
-                                        1, scaleup, Game1.Instance.MainFont, mCurColor);
+                                        1, scaleup, Game1.Instance.MainFont, textColor);
                                     yPos += yMove;
                                     Game1.DrawStringInternal(LocalizedResources.Instance.GetString("HELP_and_level_time_CLICK_to"), GetTitleSafePosition(new Vector3(xPos, yPos, 0), false),
-                                        1, scaleup, Game1.Instance.MainFont, mCurColor);
+                                        1, scaleup, Game1.Instance.MainFont, textColor);
                                     yPos += yMove;
                                     Game1.DrawStringInternal(LocalizedResources.Instance.GetString("HELP_enter_portal_menu"), GetTitleSafePosition(new Vector3(xPos, yPos, 0), false),
-                                        1, scaleup, Game1.Instance.MainFont, mCurColor);
+                                        1, scaleup, Game1.Instance.MainFont, textColor);
                                     yPos += yMove;
                                     // Each group of labels starts again at a fixed anchor, so a
                                     // position left over from the group before is discarded.
                                     yPos = 0.90f;
                                     xPos = 0.55f;
                                     Game1.DrawStringInternal(LocalizedResources.Instance.GetString("HELP_Fly_mode_CLICK_to"), GetTitleSafePosition(new Vector3(xPos, yPos, 0), false),
-                                        1, scaleup, Game1.Instance.MainFont, mCurColor);
+                                        1, scaleup, Game1.Instance.MainFont, textColor);
                                     yPos += yMove;
                                     Game1.DrawStringInternal(LocalizedResources.Instance.GetString("HELP_toggle_between"), GetTitleSafePosition(new Vector3(xPos, yPos, 0), false),
-                                        1, scaleup, Game1.Instance.MainFont, mCurColor);
+                                        1, scaleup, Game1.Instance.MainFont, textColor);
                                     yPos += yMove;
                                     Game1.DrawStringInternal(LocalizedResources.Instance.GetString("Controls_Fly_Walk"), GetTitleSafePosition(new Vector3(xPos, yPos, 0), false),
-                                        1, scaleup, Game1.Instance.MainFont, mCurColor);
+                                        1, scaleup, Game1.Instance.MainFont, textColor);
                                     yPos += yMove;
 
                                     yPos = -0.30f;
                                     xPos = 0.00f;
                                     Game1.DrawStringInternal(LocalizedResources.Instance.GetString("HELP_Material_Slots"), GetTitleSafePosition(new Vector3(xPos, yPos, 0), false),
-                                        1, scaleup, Game1.Instance.MainFont, mCurColor);
+                                        1, scaleup, Game1.Instance.MainFont, textColor);
                                     yPos += yMove;
                                     Game1.DrawStringInternal(LocalizedResources.Instance.GetString("HELP_CLICK_to_select_material"), GetTitleSafePosition(new Vector3(xPos, yPos, 0), false),
-                                        1, scaleup, Game1.Instance.MainFont, mCurColor);
+                                        1, scaleup, Game1.Instance.MainFont, textColor);
                                     yPos += yMove;
                                     Game1.DrawStringInternal(LocalizedResources.Instance.GetString("HELP_HOLD_to_open_material"), GetTitleSafePosition(new Vector3(xPos, yPos, 0), false),
-                                        1, scaleup, Game1.Instance.MainFont, mCurColor);
+                                        1, scaleup, Game1.Instance.MainFont, textColor);
                                     yPos += yMove;
                                     Game1.DrawStringInternal(LocalizedResources.Instance.GetString("HELP_selection_screen"), GetTitleSafePosition(new Vector3(xPos, yPos, 0), false),
-                                        1, scaleup, Game1.Instance.MainFont, mCurColor);
+                                        1, scaleup, Game1.Instance.MainFont, textColor);
                                     yPos += yMove;
 
                                     yPos = 0.15f;
                                     xPos = 0.65f;
                                     Game1.DrawStringInternal(LocalizedResources.Instance.GetString("Screenshot"), GetTitleSafePosition(new Vector3(xPos, yPos, 0), false),
-                                        1, scaleup, Game1.Instance.MainFont, mCurColor);
+                                        1, scaleup, Game1.Instance.MainFont, textColor);
                                     yPos += yMove;
 
                                     if (SollaRio.InputSimplifier.Instance.IsTouchSupported)
@@ -174,12 +174,12 @@ namespace Discovery.Screens
                                         yPos = -0.35f;
                                         xPos = -0.75f;
                                         Game1.DrawStringInternal(LocalizedResources.Instance.GetString("Controls_Move"), GetTitleSafePosition(new Vector3(xPos, yPos, 0), false),
-                                            1, scaleup, Game1.Instance.MainFont, mCurColor);
+                                            1, scaleup, Game1.Instance.MainFont, textColor);
                                         yPos += yMove;
                                         yPos = -0.35f;
                                         xPos = 0.75f;
                                         Game1.DrawStringInternal(LocalizedResources.Instance.GetString("Controls_Look"), GetTitleSafePosition(new Vector3(xPos, yPos, 0), false),
-                                            1, scaleup, Game1.Instance.MainFont, mCurColor);
+                                            1, scaleup, Game1.Instance.MainFont, textColor);
                                         yPos += yMove;
 
                                     }

@@ -78,7 +78,7 @@ namespace Discovery.Screens
 
             mTextSize = 1.25f * mSafeRatioY;
 
-            float xpos = 0.475f;
+            float yPos = 0.475f;
             float factor = 2.25f;
 
             float width = 0.175f;
@@ -89,7 +89,7 @@ namespace Discovery.Screens
             mBuy.Size = mTextSize;
             mBuy.ActiveTileX = 0;
             mBuy.ActiveTileY = 5;
-            mBuy.Position = new Vector3(0.5f - (mBuy.Width * 1.1f), xpos, 0);
+            mBuy.Position = new Vector3(0.5f - (mBuy.Width * 1.1f), yPos, 0);
             mBuy.InitBillBoard();
             mBuy.Clicked += new EventHandler(mButClicked);
             mScreenObjects.Add(mBuy);
@@ -101,13 +101,13 @@ namespace Discovery.Screens
             mInviteFriend.Size = mTextSize;
             mInviteFriend.ActiveTileX = 0;
             mInviteFriend.ActiveTileY = 5;
-            mInviteFriend.Position = new Vector3(0.5f + (mInviteFriend.Width * 1.1f), xpos, 0);
+            mInviteFriend.Position = new Vector3(0.5f + (mInviteFriend.Width * 1.1f), yPos, 0);
             mInviteFriend.InitBillBoard();
             mInviteFriend.Clicked += new EventHandler(mButClicked);
             mScreenObjects.Add(mInviteFriend);
 
 
-            xpos -= butHeight * factor;
+            yPos -= butHeight * factor;
 
 
             mReviewApp = new TextButton2D(width, butHeight, 0);
@@ -116,7 +116,7 @@ namespace Discovery.Screens
             mReviewApp.Size = mTextSize;
             mReviewApp.ActiveTileX = 0;
             mReviewApp.ActiveTileY = 5;
-            mReviewApp.Position = new Vector3(0.5f - (mReviewApp.Width * 1.1f), xpos, 0);
+            mReviewApp.Position = new Vector3(0.5f - (mReviewApp.Width * 1.1f), yPos, 0);
             mReviewApp.InitBillBoard();
             mReviewApp.Clicked += new EventHandler(mButClicked);
             mScreenObjects.Add(mReviewApp);
@@ -128,16 +128,16 @@ namespace Discovery.Screens
             mSubmitBug.Size = mTextSize;
             mSubmitBug.ActiveTileX = 0;
             mSubmitBug.ActiveTileY = 5;
-            mSubmitBug.Position = new Vector3(0.5f + (mSubmitBug.Width * 1.1f), xpos, 0);
+            mSubmitBug.Position = new Vector3(0.5f + (mSubmitBug.Width * 1.1f), yPos, 0);
             mSubmitBug.InitBillBoard();
             mSubmitBug.Clicked += new EventHandler(mButClicked);
             mScreenObjects.Add(mSubmitBug);
 
 
-            xpos = 0.15f;
+            yPos = 0.15f;
 
             mAuroraAd = new MenuButton2D(0.05f, 0.05f, 0, Game1.Instance.GUITexture);
-            mAuroraAd.Position = new Vector3(0.5f - (mAuroraAd.Width * 1.1f), xpos, 0);
+            mAuroraAd.Position = new Vector3(0.5f - (mAuroraAd.Width * 1.1f), yPos, 0);
             mAuroraAd.DiffuseColor = Color.White;
             mAuroraAd.Height = mAuroraAd.Width * mRatio;
             mAuroraAd.TilesX = 4;
@@ -149,7 +149,7 @@ namespace Discovery.Screens
             mScreenObjects.Add(mAuroraAd);
 
             mMadPixAd = new MenuButton2D(0.05f, 0.05f, 0, Game1.Instance.GUITexture);
-            mMadPixAd.Position = new Vector3(0.5f + (mMadPixAd.Width * 1.1f), xpos, 0);
+            mMadPixAd.Position = new Vector3(0.5f + (mMadPixAd.Width * 1.1f), yPos, 0);
             mMadPixAd.DiffuseColor = Color.White;
             mMadPixAd.Height = mMadPixAd.Width * mRatio;
             mMadPixAd.TilesX = 4;
@@ -161,7 +161,7 @@ namespace Discovery.Screens
             mScreenObjects.Add(mMadPixAd);
 
 
-            xpos -= butHeight * factor;
+            yPos -= butHeight * factor;
 
             mCloseButton = new MenuButton2D(0.05f, 0.05f, 0, Game1.Instance.GUITexture);
             mCloseButton.Position = new Vector3(0.9f, 0.05f, 0f);

@@ -67,7 +67,7 @@ namespace Discovery.Screens
             mTitle.ActiveTileY = 0;
             mTitle.InitBillBoard();
 
-            float xpos = 0.525f;
+            float yPos = 0.525f;
             float factor = 2.25f;
 
             butWidth *= 2;
@@ -78,11 +78,11 @@ namespace Discovery.Screens
             mSinglePlayer.Size = mTextSize;
             mSinglePlayer.ActiveTileX = 0;
             mSinglePlayer.ActiveTileY = 5;
-            mSinglePlayer.Position = new Vector3(0.5f, xpos, 0);
+            mSinglePlayer.Position = new Vector3(0.5f, yPos, 0);
             mSinglePlayer.InitBillBoard();
             mScreenObjects.Add(mSinglePlayer);
 
-            xpos -= butHeight * factor;
+            yPos -= butHeight * factor;
 
             mCoopPlay = new TextButton2D(butWidth, butHeight, 0);
             mCoopPlay.Text = LocalizedResources.Instance.GetString("PlayCoop");
@@ -90,7 +90,7 @@ namespace Discovery.Screens
             mCoopPlay.Size = mTextSize;
             mCoopPlay.ActiveTileX = 0;
             mCoopPlay.ActiveTileY = 5;
-            mCoopPlay.Position = new Vector3(0.5f, xpos, 0);
+            mCoopPlay.Position = new Vector3(0.5f, yPos, 0);
             mCoopPlay.InitBillBoard();
 
             mOptions = new TextButton2D(butWidth, butHeight, 0);
@@ -99,12 +99,12 @@ namespace Discovery.Screens
             mOptions.Size = mTextSize;
             mOptions.ActiveTileX = 0;
             mOptions.ActiveTileY = 5;
-            mOptions.Position = new Vector3(0.5f, xpos, 0);
+            mOptions.Position = new Vector3(0.5f, yPos, 0);
             mOptions.InitBillBoard();
             mScreenObjects.Add(mOptions);
 
 
-            xpos -= (butHeight * factor);
+            yPos -= (butHeight * factor);
 
             mInfo = new TextButton2D(butWidth, butHeight, 0);
             mInfo.Text = LocalizedResources.Instance.GetString("Info");
@@ -112,11 +112,11 @@ namespace Discovery.Screens
             mInfo.Size = mTextSize;
             mInfo.ActiveTileX = 0;
             mInfo.ActiveTileY = 5;
-            mInfo.Position = new Vector3(0.5f, xpos, 0);
+            mInfo.Position = new Vector3(0.5f, yPos, 0);
             mInfo.InitBillBoard();
             mScreenObjects.Add(mInfo);
 
-            xpos -= (butHeight * factor);
+            yPos -= (butHeight * factor);
 
             mBuy = new TextButton2D(butWidth, butHeight, 0);
             mBuy.Text = LocalizedResources.Instance.GetString("BuyFull");
@@ -124,11 +124,11 @@ namespace Discovery.Screens
             mBuy.Size = mTextSize;
             mBuy.ActiveTileX = 0;
             mBuy.ActiveTileY = 5;
-            mBuy.Position = new Vector3(0.5f, xpos, 0);
+            mBuy.Position = new Vector3(0.5f, yPos, 0);
             mBuy.InitBillBoard();
             mScreenObjects.Add(mBuy);
 
-            xpos -= (butHeight * factor);
+            yPos -= (butHeight * factor);
 
             mExit = new TextButton2D(butWidth, butHeight, 0);
             mExit.Text = LocalizedResources.Instance.GetString("ExitGame");
@@ -136,11 +136,11 @@ namespace Discovery.Screens
             mExit.Size = mTextSize;
             mExit.ActiveTileX = 0;
             mExit.ActiveTileY = 5;
-            mExit.Position = new Vector3(0.5f, xpos, 0);
+            mExit.Position = new Vector3(0.5f, yPos, 0);
             mExit.InitBillBoard();
             mScreenObjects.Add(mExit);
 
-            xpos -= (butHeight * factor);
+            yPos -= (butHeight * factor);
 
             ConnectButtons();
 
@@ -304,11 +304,11 @@ namespace Discovery.Screens
 
 
 
-            float mp = 0.05f * Game1.Instance.mConnectionManager.ServerMOTD.Length + 2;
+            float motdScrollLength = 0.05f * Game1.Instance.mConnectionManager.ServerMOTD.Length + 2;
 
-            float mo = -((mMSec * 0.2f) % mp) + (mp / 2f);
+            float motdOffsetX = -((mMSec * 0.2f) % motdScrollLength) + (motdScrollLength / 2f);
 
-            Game1.DrawStringInternal(Game1.Instance.mConnectionManager.ServerMOTD, new Vector3(mo, 0.2f * mSafeRatioY, 0), MenuItemTextAlign.Center, mTextSize * 0.5f, Game1.Instance.MainFont, Color.White);
+            Game1.DrawStringInternal(Game1.Instance.mConnectionManager.ServerMOTD, new Vector3(motdOffsetX, 0.2f * mSafeRatioY, 0), MenuItemTextAlign.Center, mTextSize * 0.5f, Game1.Instance.MainFont, Color.White);
 
 
 

@@ -249,7 +249,7 @@ namespace Discovery.Screens
         /// Returns the index of the first palette button showing this material, or -1 if the
         /// current page doesn't have it.
         /// </summary>
-        private int GetMatrialButtonIndex(int material)
+        private int GetMaterialButtonIndex(int material)
         {
             int i = 0;
             foreach (MaterialButton2D but in mButtons)
@@ -290,7 +290,7 @@ namespace Discovery.Screens
                     if (!mInChooseMaterialMode)
                     {
                         mTargetSelected = selectedButton;
-                        int index = GetMatrialButtonIndex(mTargetSelected.MaterialType);
+                        int index = GetMaterialButtonIndex(mTargetSelected.MaterialType);
                         // If the slot's material isn't on the current palette page, start at the
                         // first palette button.
                         if (index == -1) index = 0;
@@ -570,7 +570,7 @@ namespace Discovery.Screens
             if (mInChooseMaterialMode)
             {
                 MaterialButton2D tbutton = (MaterialButton2D)mSelectedObject;
-                tindex = GetMatrialButtonIndex(tbutton.MaterialType);
+                tindex = GetMaterialButtonIndex(tbutton.MaterialType);
             }
 
 

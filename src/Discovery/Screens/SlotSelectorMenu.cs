@@ -116,9 +116,9 @@ namespace Discovery.Screens
       curPos.Y -= 0.175f;
 
       curPos.X = 0.725f;
-      float heightFactor = 0.4f;
-      float height = heightFactor * mBackground.Width;
-      mOk = new TextButton2D(height, currentHeight, 0.0f);
+      float widthFactor = 0.4f;
+      float okCancelWidth = widthFactor * mBackground.Width;
+      mOk = new TextButton2D(okCancelWidth, currentHeight, 0.0f);
       mOk.Text = "OK";
       mOk.Size = mTextSize;
       mOk.ActiveTileX = 0;
@@ -128,7 +128,7 @@ namespace Discovery.Screens
       mScreenObjects.Add(mOk);
       curPos.Y -= 0.1f;
 
-      mCancel = new TextButton2D(height, currentHeight, 0.0f);
+      mCancel = new TextButton2D(okCancelWidth, currentHeight, 0.0f);
       mCancel.Text = "Cancel";
       mCancel.Size = mTextSize;
       mCancel.ActiveTileX = 0;

@@ -75,7 +75,7 @@ namespace Discovery.Screens
             // Overrides the 1.75 field default; Draw sets the same value again each frame.
             mTextSize = 1.25f;
 
-            float curry = 0.25f;
+            float currY = 0.25f;
             float spacing = 2.25f;
             // butWidth and butHeight come from the base screen; only the width is set here.
             butWidth = 0.175f;
@@ -85,7 +85,7 @@ namespace Discovery.Screens
             mBuy.Size = mTextSize;
             mBuy.ActiveTileX = 0;
             mBuy.ActiveTileY = 5;
-            mBuy.Position = new Vector3(0.5f - mBuy.Width * 1.1f, curry, 0f);
+            mBuy.Position = new Vector3(0.5f - mBuy.Width * 1.1f, currY, 0f);
             mBuy.Text = "Buy Full Version";
             mBuy.Clicked += mButClicked;
             mBuy.InitBillBoard();
@@ -96,7 +96,7 @@ namespace Discovery.Screens
             mGotoMainMenu.Size = mTextSize;
             mGotoMainMenu.ActiveTileX = 0;
             mGotoMainMenu.ActiveTileY = 5;
-            mGotoMainMenu.Position = new Vector3(0.5f + mGotoMainMenu.Width * 1.1f, curry, 0);
+            mGotoMainMenu.Position = new Vector3(0.5f + mGotoMainMenu.Width * 1.1f, currY, 0);
             mGotoMainMenu.Text = "Goto Main Menu";
             mGotoMainMenu.Clicked += mButClicked;
             mGotoMainMenu.InitBillBoard();
@@ -109,14 +109,14 @@ namespace Discovery.Screens
             mOpenWebBrowser.ActiveTileY = 5;
             // Same position as the main menu button; Draw shows only one of the two, so they never
             // overlap on screen.
-            mOpenWebBrowser.Position = new Vector3(0.5f + mOpenWebBrowser.Width * 1.1f, curry, 0);
+            mOpenWebBrowser.Position = new Vector3(0.5f + mOpenWebBrowser.Width * 1.1f, currY, 0);
             mOpenWebBrowser.Text = "Open Web Gallery";
             mOpenWebBrowser.Clicked += mButClicked;
             mOpenWebBrowser.InitBillBoard();
             mScreenObjects.Add(mOpenWebBrowser);
 
-            // curry is not read after this, so the spacing step changes no layout.
-            curry -= butHeight * spacing;
+            // currY is not read after this, so the spacing step changes no layout.
+            currY -= butHeight * spacing;
 
             mCloseButton = new MenuButton2D(0.05f, 0.05f, 0f, Game1.Instance.GUITexture);
             mCloseButton.Position = new Vector3(0.9f, 0.05f, 0);

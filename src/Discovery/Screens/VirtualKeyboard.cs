@@ -273,7 +273,7 @@ namespace Discovery.Screens
             const int nRows = 4;
 
             int[] nButs = new int[] {10, 10, 10, 7,0};
-            TextButton2D[][] tmp = new TextButton2D[nRows][];
+            TextButton2D[][] keyGrid = new TextButton2D[nRows][];
             float scale = 2f;
             Vector3 anchor = mBackground.Position + new Vector3(0f, -0f, 0f);
 
@@ -288,7 +288,7 @@ namespace Discovery.Screens
             {
                 int nr = nButs[r];
 
-                tmp[r] = new TextButton2D[nr];
+                keyGrid[r] = new TextButton2D[nr];
 
                 for (int col = 0; col < nr; col++)
                 {
@@ -317,7 +317,7 @@ namespace Discovery.Screens
                     mScreenObjects.Add(but);
 
                     counter++;
-                    tmp[r][col] = but;
+                    keyGrid[r][col] = but;
 
                     int leftCol = col == 0 ? nr - 1 : col - 1;
                     int rightCol = col == (nr - 1) ? 0 : col + 1;
@@ -332,24 +332,24 @@ namespace Discovery.Screens
                     {
                         if (col > 0)
                         {
-                            but.Left = tmp[r][leftCol];
-                            tmp[r][leftCol].Right = but;
+                            but.Left = keyGrid[r][leftCol];
+                            keyGrid[r][leftCol].Right = but;
                         }
                         if (col == (nr - 1))
                         {
-                            but.Right = tmp[r][rightCol];
-                            tmp[r][rightCol].Left = but;
+                            but.Right = keyGrid[r][rightCol];
+                            keyGrid[r][rightCol].Left = but;
                         }
 
                         if (r > 0)
                         {
-                            but.Top = tmp[upRow][col];
-                            tmp[upRow][col].Bottom = but;
+                            but.Top = keyGrid[upRow][col];
+                            keyGrid[upRow][col].Bottom = but;
                         }
                         if (r == (nRows - 1))
                         {
-                            but.Bottom = tmp[downRow][col];
-                            tmp[downRow][col].Top = but;
+                            but.Bottom = keyGrid[downRow][col];
+                            keyGrid[downRow][col].Top = but;
                         }
                     }
 
@@ -365,40 +365,40 @@ namespace Discovery.Screens
                             upRow = r == 0 ? nRows - 1 : r - 1;
                             downRow = r == (nRows - 1) ? 0 : r + 1;
 
-                            tmp[3][col].Right = tmp[3][rightCol];
-                            tmp[3][rightCol].Left = tmp[3][col];
-                            tmp[3][col].Left = tmp[3][leftCol];
-                            tmp[3][leftCol].Right = tmp[3][col];
+                            keyGrid[3][col].Right = keyGrid[3][rightCol];
+                            keyGrid[3][rightCol].Left = keyGrid[3][col];
+                            keyGrid[3][col].Left = keyGrid[3][leftCol];
+                            keyGrid[3][leftCol].Right = keyGrid[3][col];
                             // Row 3 is shifted two columns against the 10-key rows, so key c
                             // connects up and down to column c+2. This keeps col+2 at most 8 for 7
                             // keys.
-                            tmp[3][col].Top = tmp[upRow][col+2];
-                            tmp[upRow][col + 2].Bottom= tmp[3][col];
-                            tmp[3][col].Bottom = tmp[downRow][col + 2];
-                            tmp[downRow][col + 2].Top = tmp[3][col];
+                            keyGrid[3][col].Top = keyGrid[upRow][col+2];
+                            keyGrid[upRow][col + 2].Bottom= keyGrid[3][col];
+                            keyGrid[3][col].Bottom = keyGrid[downRow][col + 2];
+                            keyGrid[downRow][col + 2].Top = keyGrid[3][col];
 
                         }
 
                         //enter
-                        mEnterButton.Left = tmp[3][nr-1];
-                        tmp[3][nr - 1].Right = mEnterButton;
+                        mEnterButton.Left = keyGrid[3][nr-1];
+                        keyGrid[3][nr - 1].Right = mEnterButton;
 
                         // ENTER sits on the right edge. Both column 9 of row 2 and column 9 of row
                         // 0 reach it, so vertical navigation wraps through it.
-                        mEnterButton.Top = tmp[2][9];
-                        tmp[2][9].Bottom = mEnterButton;
-                        mEnterButton.Bottom = tmp[0][9];
-                        tmp[0][9].Top = mEnterButton;
+                        mEnterButton.Top = keyGrid[2][9];
+                        keyGrid[2][9].Bottom = mEnterButton;
+                        mEnterButton.Bottom = keyGrid[0][9];
+                        keyGrid[0][9].Top = mEnterButton;
 
                         //delete
-                        mDeleteButton.Right= tmp[3][0];
-                        tmp[3][0].Left = mDeleteButton;
-                        mDeleteButton.Top = tmp[2][0];
-                        tmp[2][0].Bottom = mDeleteButton;
-                        tmp[2][1].Bottom = mDeleteButton;
-                        mDeleteButton.Bottom = tmp[0][0];
-                        tmp[0][0].Top = mDeleteButton;
-                        tmp[0][1].Top = mDeleteButton;
+                        mDeleteButton.Right= keyGrid[3][0];
+                        keyGrid[3][0].Left = mDeleteButton;
+                        mDeleteButton.Top = keyGrid[2][0];
+                        keyGrid[2][0].Bottom = mDeleteButton;
+                        keyGrid[2][1].Bottom = mDeleteButton;
+                        mDeleteButton.Bottom = keyGrid[0][0];
+                        keyGrid[0][0].Top = mDeleteButton;
+                        keyGrid[0][1].Top = mDeleteButton;
 
                         // ENTER and DEL link to each other across the bottom, closing the
                         // horizontal wrap around the short row.

@@ -115,21 +115,21 @@ namespace Discovery.Screens
             {
                 // Position of the current world inside the loaded page: with a page width of 50,
                 // global index 123 maps to slot 23 of the third page (start 100).
-                int mAvailableWorldIndex = mGlobalWorldIndex % mPreloadWidth;
+                int pageSlot = mGlobalWorldIndex % mPreloadWidth;
                 // A short or empty page clamps the slot to the last loaded world, and the global
                 // index is rewritten to match. For example, 123 with only 10 worlds loaded becomes
                 // 109. With no worlds, the slot is -1 and the global index is pulled back to the
                 // page start. For the first page that is 0, because of the check below.
-                if (mAvailableWorldIndex > mAvailableWorlds.Count - 1)
+                if (pageSlot > mAvailableWorlds.Count - 1)
                 {
-                    mAvailableWorldIndex = mAvailableWorlds.Count - 1;
-                    mGlobalWorldIndex = (mGlobalWorldIndex / mPreloadWidth) * mPreloadWidth + mAvailableWorldIndex;
+                    pageSlot = mAvailableWorlds.Count - 1;
+                    mGlobalWorldIndex = (mGlobalWorldIndex / mPreloadWidth) * mPreloadWidth + pageSlot;
                     // Happens only on page 0 with an empty list, where page start plus -1 gives
                     // -1.
                     if (mGlobalWorldIndex < 0)
                         mGlobalWorldIndex = 0;
                 }
-                return mAvailableWorldIndex;                
+                return pageSlot;                
             } 
         }
         List<WorldInfo> mAvailableWorlds = new List<WorldInfo>();
@@ -243,8 +243,8 @@ namespace Discovery.Screens
             mPublicIcon.InitBillBoard();
 
             // the search mode button
-            float fontSize = 0.4f;
-            mChangeSearchMode = new TextButton2D(fontSize * mBackground.Width * 0.5f, 0.05f, 0);
+            float buttonWidthFactor = 0.4f;
+            mChangeSearchMode = new TextButton2D(buttonWidthFactor * mBackground.Width * 0.5f, 0.05f, 0);
             mChangeSearchMode.Text = "";
             mChangeSearchMode.Size = mTextSize;
             mChangeSearchMode.ActiveTileX = 0;
@@ -255,7 +255,7 @@ namespace Discovery.Screens
 
             mScreenObjects.Add(mChangeSearchMode);
 
-            mDebugTest = new TextButton2D(fontSize * mBackground.Width * 0.5f, 0.05f, 0);
+            mDebugTest = new TextButton2D(buttonWidthFactor * mBackground.Width * 0.5f, 0.05f, 0);
             mDebugTest.Text = "Debug";
             mDebugTest.Size = mTextSize;
             mDebugTest.ActiveTileX = 0;
@@ -265,7 +265,7 @@ namespace Discovery.Screens
             mDebugTest.Clicked += new EventHandler(mDebugTest_Clicked);
 
             // the goto id button
-            mGOTOID = new TextButton2D(fontSize * mBackground.Width * 0.5f, 0.05f, 0);
+            mGOTOID = new TextButton2D(buttonWidthFactor * mBackground.Width * 0.5f, 0.05f, 0);
             mGOTOID.Text = "Goto ID";
             mGOTOID.Size = mTextSize;
             mGOTOID.ActiveTileX = 0;
@@ -276,7 +276,7 @@ namespace Discovery.Screens
             mScreenObjects.Add(mGOTOID);
 
             // the download button
-            mDownload = new TextButton2D(fontSize * mBackground.Width * 0.5f, 0.05f, 0);
+            mDownload = new TextButton2D(buttonWidthFactor * mBackground.Width * 0.5f, 0.05f, 0);
             mDownload.Text = "Download";
             mDownload.Size = mTextSize;
             mDownload.ActiveTileX = 0;
@@ -287,7 +287,7 @@ namespace Discovery.Screens
 
             mScreenObjects.Add(mDownload);
 
-            mVisibilityMode = new TextButton2D(fontSize * mBackground.Width * 0.5f, 0.05f, 0);
+            mVisibilityMode = new TextButton2D(buttonWidthFactor * mBackground.Width * 0.5f, 0.05f, 0);
             mVisibilityMode.Text = "Visibility";
             mVisibilityMode.Size = mTextSize;
             mVisibilityMode.ActiveTileX = 0;
@@ -686,9 +686,8 @@ namespace Discovery.Screens
         void mScrollButton_Clicked(object sender, EventArgs e)
         {
             TextButton2D button = (TextButton2D)sender;
-            // This holds the page number, not the index. A reload is triggered only when a scroll
-            // crosses a page boundary.
-            int oldGlobalWorldIndex = mGlobalWorldIndex / mPreloadWidth;
+            // A reload is triggered only when a scroll crosses a page boundary.
+            int oldPage = mGlobalWorldIndex / mPreloadWidth;
             if (button == mPrevButton && mGlobalWorldIndex > 0)
             {
                 mGlobalWorldIndex--;
@@ -704,8 +703,8 @@ namespace Discovery.Screens
 
             // Moving back from 50 to 49 also changes the page, so Prev loads the previous page in
             // the same way.
-            int newGlobalWorldIndex = mGlobalWorldIndex / mPreloadWidth;
-            if (newGlobalWorldIndex != oldGlobalWorldIndex)
+            int newPage = mGlobalWorldIndex / mPreloadWidth;
+            if (newPage != oldPage)
             {
                 RetrieveWorldList();
             }

@@ -98,11 +98,11 @@ namespace Discovery.Screens
             mRatio = (float)Game1.Instance.ScreenWidth / (float)Game1.Instance.ScreenHeight;
 
             float backgroundWidth = 0.5f;
-            float backgorundHeight = 0.5f;
+            float backgroundHeight = 0.5f;
 
             mScreenObjects = new List<ScreenObject2D>();
 
-            mBackground = new Object2D(backgroundWidth, backgorundHeight, 0, tex);
+            mBackground = new Object2D(backgroundWidth, backgroundHeight, 0, tex);
             mBackground.Position = new Vector3(0.5f, 0.5f, 0f);
             mBackground.DiffuseColor = Microsoft.Xna.Framework.Color.BurlyWood;
             mBackground.TilesX = 2;
