@@ -450,14 +450,14 @@ namespace Discovery
 
 		/// <summary>
 		/// Loads or generates the blocks, then sets the bounds and the initial sunlight. mX is
-		/// scaled into world x and mZ into world z, whatever the local names say.
+		/// scaled into world x and mZ into world z.
 		/// </summary>
 		public void CreateChunk()
         {
             mChunkVBTriangleCount = 0;
 
-            int zPosOffset = mX * mChunkSize;
-            int xPosOffset = mZ * mChunkSize;
+            int xPosOffset = mX * mChunkSize;
+            int zPosOffset = mZ * mChunkSize;
 
             bool loadResult = Load();
 
@@ -487,7 +487,7 @@ namespace Discovery
                 }
             }
 
-			Vector3 AABB_Min = new Vector3(zPosOffset, 0, xPosOffset);
+			Vector3 AABB_Min = new Vector3(xPosOffset, 0, zPosOffset);
 			Vector3 AABB_Max = AABB_Min + new Vector3(mChunkSize, mChunkHeight, mChunkSize);
 			mAABB = new BoundingBox(AABB_Min, AABB_Max);
 			mChunkCenter = (AABB_Max - AABB_Min) / 2 + AABB_Min;
@@ -1816,13 +1816,13 @@ namespace Discovery
         private void InitSunLight()
         {
             int offset = 0;
-            for (int xoffset = 0; xoffset < mChunkSize + 2; xoffset++)
+            for (int z = 0; z < mChunkSize + 2; z++)
             {
-                offset = xoffset * Chunk.zoffset + mChunkHeight + 1;
+                offset = z * Chunk.zoffset + mChunkHeight + 1;
 
-                for (int zoffset = 0; zoffset < mChunkSize + 2; zoffset++)
+                for (int x = 0; x < mChunkSize + 2; x++)
                 {
-                    mChunkLightArray_Sun[offset] = (byte)15;
+                    mChunkLightArray_Sun[offset] = 15;
                     offset += Chunk.xoffset;
                 }
             }

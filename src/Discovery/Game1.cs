@@ -141,7 +141,7 @@ namespace Discovery
             // an image.
             if (nReadBytes == mPixelData.Length)
             {
-                ((Texture2D)mSaveTarget).SetData<byte>(mPixelData);
+                mSaveTarget.SetData<byte>(mPixelData);
             }
         }
 
@@ -381,8 +381,6 @@ namespace Discovery
                     break;
             }
 
-            Vector2 FontOrigin = fontPos;
-
             // The shadow takes the inverse of the brightest channel, so dark text gets a light
             // shadow and light text a dark one. It is premultiplied by the text alpha and drawn 2
             // pixels down and to the right.
@@ -392,10 +390,10 @@ namespace Discovery
             renderCol *= col.A / 255f;
             renderCol.A = col.A;
 
-            Instance.spriteBatch.DrawString(font, text, FontOrigin + new Vector2(2, 2), renderCol, 0,
+            Instance.spriteBatch.DrawString(font, text, fontPos + new Vector2(2, 2), renderCol, 0,
                 origin, scale, SpriteEffects.None, 0.5f);
 
-            Instance.spriteBatch.DrawString(font, text, FontOrigin, col, 0,
+            Instance.spriteBatch.DrawString(font, text, fontPos, col, 0,
                 origin, scale, SpriteEffects.None, 0.5f);
 
             Instance.spriteBatch.End();
@@ -844,11 +842,10 @@ namespace Discovery
 
             //Music manager
             Song daySong = this.Content.Load<Song>("daytheme");
-            Song song2 = this.mGameSong;
             Song nightSong = this.Content.Load<Song>("nighttheme");
 
             mMusicManager.Songs.Add(daySong);
-            mMusicManager.Songs.Add(song2);
+            mMusicManager.Songs.Add(mGameSong);
             mMusicManager.Songs.Add(nightSong);
 
             // Keys are hours on the sky's 24-hour clock and values are song indices: 0 is daySong,
@@ -1421,7 +1418,7 @@ namespace Discovery
         }
         internal void ShowModifyHelperBox(Vector3 posNormalized)
         {
-            bool hideBB = true;
+            bool placeBlock = true;
             Vector3 bbhalf = new Vector3(0.1f, 0.1f, 0.1f);
             Vector3 hitPos, adjPos;
             int orientation;
@@ -1435,10 +1432,10 @@ namespace Discovery
                 // slightly enlarged in dark red, instead of the empty cell beside it in white.
                 if (nMatType > 256 && nMatType < 512)
                 {
-                    hideBB = false;
+                    placeBlock = false;
                 }
 
-                if (hideBB)
+                if (placeBlock)
                 {
                     mDebugBBs.Add(new DebugBox(
                         adjPos,
@@ -1458,7 +1455,7 @@ namespace Discovery
 
         internal bool ModifyTerrain(Vector3 posNormalized, bool forceDelete)
         {
-            bool deleteIt = true;
+            bool placeBlock = true;
             
             // Without touch input in game mode, aiming always goes through the screen centre (the
             // crosshair), whatever position was passed in.
@@ -1475,14 +1472,13 @@ namespace Discovery
             {
                 int nMatType = mHUD.MaterialSelected.MaterialType;
                 // Material types 257 to 511 act as removal tools rather than placeable blocks, and
-                // forceDelete takes the same removal path. The variable name is the reverse of its
-                // meaning: deleteIt being true means a block is placed.
+                // forceDelete takes the same removal path.
                 if ((nMatType > 256 && nMatType < 512) || forceDelete)
                 {
-                    deleteIt = false;
+                    placeBlock = false;
                 }
 
-                if (deleteIt)
+                if (placeBlock)
                 {
                     int nHitType = mTerrain.GetTerrainType((int)hitPos.X, (int)hitPos.Y, (int)hitPos.Z);
                     BlockBase block = mBlockDefinitions.GetBlockInfo(nHitType);
@@ -1791,7 +1787,7 @@ namespace Discovery
                 int loopBreakCtr = 10;
                 foreach (BaseEvent evt in mEvents)
                 {
-                    evt.Update(mMSec/1f);
+                    evt.Update(mMSec);
                     loopBreakCtr--;
                     if (loopBreakCtr == 0)
                     {
@@ -1823,7 +1819,7 @@ namespace Discovery
                     }
                 }
                 mChunksNeedingRebuild.Clear();
-                mSky.Update(mMSec * 1.0f, mPlayer.mPosition, mPlayer.mDirection);
+                mSky.Update(mMSec, mPlayer.mPosition, mPlayer.mDirection);
                 mMusicManager.MSec = Sky.HorizonTime % 24f;
             }
             mMusicManager.Update(mFrameTime);
@@ -1868,17 +1864,16 @@ namespace Discovery
                 fogEnable = false;
             mFogEnabled = fogEnable;
 
-            int cs = 16;
             // Fog distances are measured in 16-unit chunks. The fog ends half a chunk before the
             // draw range, with a floor of 2 chunks, and starts 1.5 chunks earlier. Example: a draw
             // range of 4 gives an end of 3.5 × 16 = 56 and a start of 2 × 16 = 32.
-            float start = Math.Max(2, mDrawRange - 0.5f);
-            float end = start - 1.5f;
-            mSolidEffect.FogStart = (end) * cs;
-            mSolidEffect.FogEnd = start * cs;
+            float fogEnd = Math.Max(2, mDrawRange - 0.5f);
+            float fogStart = fogEnd - 1.5f;
+            mSolidEffect.FogStart = fogStart * Terrain.ChunkSize;
+            mSolidEffect.FogEnd = fogEnd * Terrain.ChunkSize;
 
-            mAlphaEffect.FogStart = (end) * cs;
-            mAlphaEffect.FogEnd = start * cs;
+            mAlphaEffect.FogStart = fogStart * Terrain.ChunkSize;
+            mAlphaEffect.FogEnd = fogEnd * Terrain.ChunkSize;
 
             mSkyEffect.FogStart = 64 + mDrawRange * 8;
             mSkyEffect.FogEnd = 256 + mDrawRange * 8;

@@ -727,9 +727,9 @@ namespace Discovery
             // Button hints are drawn only while a pad is connected.
             if (InputSimplifier.Instance.IsGamePadConnected)
             {
-                foreach (Object2D xxx in mGamePadObjects)
+                foreach (Object2D gamePadObject in mGamePadObjects)
                 {
-                    xxx.Draw(g, ate);
+                    gamePadObject.Draw(g, ate);
                 }
             }
 

@@ -344,14 +344,14 @@ namespace Discovery
                 }
 
                 // see if we are transiting over the zero 
-                int noreSign = Math.Sign(hbVal);
+                int headBobSign = Math.Sign(hbVal);
                 // A footstep is played only on the crossing from negative to positive sine, giving
                 // one step per bob cycle.
-                if (noreSign != mLastHeadBobSign)
+                if (headBobSign != mLastHeadBobSign)
                 {
-                    mLastHeadBobSign = noreSign;
+                    mLastHeadBobSign = headBobSign;
                     // going up
-                    if (noreSign == 1)
+                    if (headBobSign == 1)
                     {
                         // we come from negative crossing zero
 
