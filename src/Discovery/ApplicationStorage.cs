@@ -52,15 +52,11 @@ namespace Discovery
                 object[] attributes = assembly.GetCustomAttributes(false);
                 // Returned when the assembly carries no AssemblyFileVersionAttribute.
                 string fileVersion = "undefined";
-                foreach (object attibute in attributes)
+                foreach (object attribute in attributes)
                 {
-                    if (attibute is AssemblyProductAttribute)
+                    if (attribute is AssemblyFileVersionAttribute)
                     {
-                        string v = ((AssemblyProductAttribute)attibute).Product;
-                    }
-                    if (attibute is AssemblyFileVersionAttribute)
-                    {
-                        fileVersion = ((AssemblyFileVersionAttribute)attibute).Version;
+                        fileVersion = ((AssemblyFileVersionAttribute)attribute).Version;
                     }
                 }
                 return fileVersion;
@@ -107,9 +103,7 @@ namespace Discovery
         {
             get
             {
-                IsolatedStorageFile isolatedStorageFile = null;
-                isolatedStorageFile = IsolatedStorageFile.GetUserStoreForApplication();
-                return isolatedStorageFile;
+                return IsolatedStorageFile.GetUserStoreForApplication();
             }
         }
 
@@ -231,8 +225,8 @@ namespace Discovery
             IsolatedStorageFile userStorage = this.UserStorage;
             try
             {
-                string contentFolder2 = System.IO.Path.Combine("WorldData", "*");
-                string[] worldFiles = userStorage.GetFileNames(contentFolder2);
+                string searchPattern = System.IO.Path.Combine("WorldData", "*");
+                string[] worldFiles = userStorage.GetFileNames(searchPattern);
                 List<String> allConvert = new List<string>();
 
                 foreach (string fileString in worldFiles)
@@ -346,8 +340,8 @@ namespace Discovery
             try
             {
                 IsolatedStorageFile userStorage = this.UserStorage;
-                string contentFolder2 = System.IO.Path.Combine("WorldData", "*.dic");
-                worldDictionaryFiles = userStorage.GetFileNames(contentFolder2);
+                string searchPattern = System.IO.Path.Combine("WorldData", "*.dic");
+                worldDictionaryFiles = userStorage.GetFileNames(searchPattern);
                 List<String> worldOnly = new List<string>();
                 foreach (String wfile in worldDictionaryFiles)
                 {
@@ -579,7 +573,7 @@ namespace Discovery
             {
                 myStream = new IsolatedStorageFileStream(StoragePath(fileNamePath), FileMode.Open, FileAccess.Read, UserStorage);
             }
-            return (Stream)myStream;
+            return myStream;
         }
 
         public MemoryStream LoadFileToMemory(String folder, String fileName)

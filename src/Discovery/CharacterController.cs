@@ -407,7 +407,6 @@ namespace Discovery
         public void Draw()
         {
             Vector3 diff = new Vector3(mRadius, mHeight * 0.5f, mRadius);
-            diff = diff * 1f;
             Game1.Instance.mDebugBBs.Add(
                 new Discovery.DebugCode.DebugBox(mPosition - diff, mPosition + diff, Color.LightBlue));
         }

@@ -38,11 +38,9 @@ namespace Discovery
             // Only the bare file name is used, so directory and extension in filename are ignored
             // and two files with the same base name map to one asset.
             string name = Path.GetFileNameWithoutExtension(filename);
-            Texture2D ret=null;
             // ContentManager keeps its own cache, so repeated loads of the same name return the
             // same texture.
-            ret = mContentManager.Load<Texture2D>(name);
-            return ret;
+            return mContentManager.Load<Texture2D>(name);
         }
 
         public SoundEffect GetSoundEffect(string filename)

@@ -213,60 +213,60 @@ namespace Discovery
             float iconHeightPerspectiveAmount = perPct * iconHeight;
             float iconHeightMinusPerspectiveAmount = iconHeight - perPct * iconHeight;
 
-            float topX;
-            float topY;
+            float leftX;
+            float leftY;
+            float rightY;
+            float rightX;
             float frontY;
             float frontX;
-            float sideY;
-            float sideX;
-            float sideX2;
-            float sideY2;
-            float bSideX;
-            float bSideY;
-            float bSideX2;
-            float bSideY2;
+            float backX;
+            float backY;
+            float topX;
+            float topY;
+            float bottomX;
+            float bottomY;
             float dTx = 1.0f / TilesX;
             float dTy = 1.0f / TilesY;
             // The hit box spans the full Width and Height on each side of the centre, not just the
             // smaller icon.
             mBoundingBox = new BoundingBox(new Vector3(-Width, -Height, -1), new Vector3(Width, Height, 1));
 
-            Game1.Instance.mBlockDefinitions.GetTexCoordsForBlockType(mMaterialType, out topX, out topY, out frontX,
-                out frontY, out sideX, out sideY, out sideX2, out sideY2, out bSideX, out bSideY, out bSideX2, out bSideY2);
-            // Only the side and bottom-side tile coordinates are passed on; the top and front ones
-            // are read but not used here.
+            Game1.Instance.mBlockDefinitions.GetTexCoordsForBlockType(mMaterialType, out leftX, out leftY, out rightX,
+                out rightY, out frontX, out frontY, out backX, out backY, out topX, out topY, out bottomX, out bottomY);
+            // Only the front and top tile coordinates are passed on; the other faces' ones are
+            // read but not used here.
             if (mMaterialType < 256)
             {
                 Discovery.SpecialBlocks.BlockBase bb = Game1.Instance.mBlockDefinitions.GetBlockInfo(mMaterialType);
                 if (bb != null)
                 {
-                    bb.CreateItem(mVPC2, col1, col2, col3, sideX, sideY, bSideX, bSideY, dTx, dTy, Depth, iconWidth, iconHeight, iconHeightMinusPerspectiveAmount, iconHeightPerspectiveAmount);
+                    bb.CreateItem(mVPC2, col1, col2, col3, frontX, frontY, topX, topY, dTx, dTy, Depth, iconWidth, iconHeight, iconHeightMinusPerspectiveAmount, iconHeightPerspectiveAmount);
                 }
 
             }
             else
             {
-                CreateStandardFlatItem(mVPC2, col3, sideX, sideY, dTx,dTy, Depth, iconWidth,  iconHeight);
+                CreateStandardFlatItem(mVPC2, col3, frontX, frontY, dTx,dTy, Depth, iconWidth,  iconHeight);
             }
 
             // The border frame always uses tile (14, 15) of the grid, whatever the material.
-            float frontX2 = 14.0f;
-            float frontY2 = 15.0f;
+            float borderTileX = 14.0f;
+            float borderTileY = 15.0f;
             mBorderVPC[0].Color = col3;
-            mBorderVPC[0].TextureCoordinate.X = frontX2 * dTx;
-            mBorderVPC[0].TextureCoordinate.Y = frontY2 * dTy;
+            mBorderVPC[0].TextureCoordinate.X = borderTileX * dTx;
+            mBorderVPC[0].TextureCoordinate.Y = borderTileY * dTy;
 
             mBorderVPC[1].Color = col3;
-            mBorderVPC[1].TextureCoordinate.X = frontX2 * dTx + dTx;
-            mBorderVPC[1].TextureCoordinate.Y = frontY2 * dTy;
+            mBorderVPC[1].TextureCoordinate.X = borderTileX * dTx + dTx;
+            mBorderVPC[1].TextureCoordinate.Y = borderTileY * dTy;
 
             mBorderVPC[2].Color = col3;
-            mBorderVPC[2].TextureCoordinate.X = frontX2 * dTx;
-            mBorderVPC[2].TextureCoordinate.Y = frontY2 * dTy + dTy;
+            mBorderVPC[2].TextureCoordinate.X = borderTileX * dTx;
+            mBorderVPC[2].TextureCoordinate.Y = borderTileY * dTy + dTy;
 
             mBorderVPC[3].Color = col3;
-            mBorderVPC[3].TextureCoordinate.X = frontX2 * dTx + dTx;
-            mBorderVPC[3].TextureCoordinate.Y = frontY2 * dTy + dTy;
+            mBorderVPC[3].TextureCoordinate.X = borderTileX * dTx + dTx;
+            mBorderVPC[3].TextureCoordinate.Y = borderTileY * dTy + dTy;
 
             // The border covers the full button size, so it frames the 90% icon.
             mBorderVPC[0].Position.X = -Width;

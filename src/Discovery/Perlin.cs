@@ -82,7 +82,7 @@ namespace Discovery
             int xi1 = xi0 + 1;
 
             // Calculate offsets
-            float xf0 = (float)(x - xi0);
+            float xf0 = (x - xi0);
             float xf1 = xf0 - 1;
 
             // Wrap indices
@@ -118,9 +118,9 @@ namespace Discovery
             int yi1 = yi0 + 1;
 
             // Calculate offsets
-            float xf0 = (float)(x - xi0);
+            float xf0 = (x - xi0);
             float xf1 = xf0 - 1;
-            float yf0 = (float)(y - yi0);
+            float yf0 = (y - yi0);
             float yf1 = yf0 - 1;
 
             // Wrap indices
@@ -171,11 +171,11 @@ namespace Discovery
             int zi1 = zi0 + 1;
 
             // Calculate offsets
-            float xf0 = (float)(x - xi0);
+            float xf0 = (x - xi0);
             float xf1 = xf0 - 1;
-            float yf0 = (float)(y - yi0);
+            float yf0 = (y - yi0);
             float yf1 = yf0 - 1;
-            float zf0 = (float)(z - zi0);
+            float zf0 = (z - zi0);
             float zf1 = zf0 - 1;
 
             // Wrap indices

@@ -398,7 +398,7 @@ namespace Discovery {
             model_effect.DiffuseColor = Color.White.ToVector3();
             model_effect.VertexColorEnabled = false;
             model_effect.Texture = Game1.Instance.SkyTexture2;
-            Matrix world_temp = model_effect.World;
+            Matrix previousWorld = model_effect.World;
             model_effect.World = Matrix.Multiply(rot, translation);
             // Star visibility comes from a curve whose spline can overshoot its keys, so it is
             // clamped to 0..1 before use as alpha.
@@ -417,11 +417,11 @@ namespace Discovery {
             // The shared solid effect is put back to opaque with its previous world matrix, so
             // other users of it are unaffected.
             model_effect.Alpha = 1;
-            model_effect.World = world_temp;
+            model_effect.World = previousWorld;
 
-            SamplerState temp = g.SamplerStates[0];
+            SamplerState previousSamplerState = g.SamplerStates[0];
             g.SamplerStates[0] = mSamplerState;
-            BlendState redundant = g.BlendState;
+            BlendState previousBlendState = g.BlendState;
             g.BlendState = BlendState.Additive;
             eff.FogEnabled = false;
             eff.Texture = mTexture;
@@ -455,8 +455,8 @@ namespace Discovery {
             eff.CurrentTechnique.Passes[0].Apply();
             g.DrawUserPrimitives(PrimitiveType.TriangleStrip, mMoonVertices, 0, 2);
 
-            g.SamplerStates[0] = temp;
-            g.BlendState = redundant;
+            g.SamplerStates[0] = previousSamplerState;
+            g.BlendState = previousBlendState;
             g.DepthStencilState = DepthStencilState.Default;
         }
     }

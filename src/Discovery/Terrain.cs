@@ -411,13 +411,13 @@ namespace Discovery {
         {
             int type = GetTerrainType((int)pos.X, (int)pos.Y, (int)pos.Z);
 
-            BlockBase slot = Game1.Instance.mBlockDefinitions.GetBlockInfo(type);
+            BlockBase blockInfo = Game1.Instance.mBlockDefinitions.GetBlockInfo(type);
             // PreDelete can veto the removal, and then nothing changes and no fragments are
             // spawned. The type is read before the cube is cleared so the fragments use the old
             // block's textures.
-            if (!slot.PreDelete(pos))
+            if (!blockInfo.PreDelete(pos))
                 return null;
-            slot.PostDelete(pos);
+            blockInfo.PostDelete(pos);
             Chunk ch = SetTerrainType(pos, 0, Vector3.Zero, new Ray());
 
             float bSize = 3;
@@ -430,25 +430,25 @@ namespace Discovery {
 
         internal void CreateBrokenParts(int mat, Vector3 pos, float spreadfactor, float lifetime, float size)
         {
-            float uo1, uo2, uo3, uo4, fromx2, fromy2, fromx3, fromy3, fromx4, fromy4, fromx5, fromy5;
-            Game1.Instance.mBlockDefinitions.GetTexCoordsForBlockType(mat, out uo1, out uo2, out uo3, out uo4, out fromx2, out fromy2, out fromx3, out fromy3, out fromx4, out fromy4, out fromx5, out fromy5);
+            float leftX, leftY, rightX, rightY, frontX, frontY, backX, backY, topX, topY, bottomX, bottomY;
+            Game1.Instance.mBlockDefinitions.GetTexCoordsForBlockType(mat, out leftX, out leftY, out rightX, out rightY, out frontX, out frontY, out backX, out backY, out topX, out topY, out bottomX, out bottomY);
 
             var cf = Game1.Instance.CubeFragments.Get();
             Vector3 fragPos = pos + new Vector3(0.5f, 0.5f, 0.5f);
 
             // Six fragments, one per texture coordinate pair. Each gets a random horizontal speed
             // within ±spreadfactor/2 and an upward speed between 5 and 10.
-            cf.Init(fragPos, new Vector3(spreadfactor * ((float)mNonDetermRand.NextDouble() - 0.5f), 5 + 5 * (float)mNonDetermRand.NextDouble(), spreadfactor * ((float)(float)mNonDetermRand.NextDouble() - 0.5f)), fromx4, fromy4, lifetime, size);
+            cf.Init(fragPos, new Vector3(spreadfactor * ((float)mNonDetermRand.NextDouble() - 0.5f), 5 + 5 * (float)mNonDetermRand.NextDouble(), spreadfactor * ((float)mNonDetermRand.NextDouble() - 0.5f)), topX, topY, lifetime, size);
             cf = Game1.Instance.CubeFragments.Get();
-            cf.Init(fragPos, new Vector3(spreadfactor * ((float)mNonDetermRand.NextDouble() - 0.5f), 5 + 5 * (float)mNonDetermRand.NextDouble(), spreadfactor * ((float)(float)mNonDetermRand.NextDouble() - 0.5f)), uo1, uo2, lifetime, size);
+            cf.Init(fragPos, new Vector3(spreadfactor * ((float)mNonDetermRand.NextDouble() - 0.5f), 5 + 5 * (float)mNonDetermRand.NextDouble(), spreadfactor * ((float)mNonDetermRand.NextDouble() - 0.5f)), leftX, leftY, lifetime, size);
             cf = Game1.Instance.CubeFragments.Get();
-            cf.Init(fragPos, new Vector3(spreadfactor * ((float)mNonDetermRand.NextDouble() - 0.5f), 5 + 5 * (float)mNonDetermRand.NextDouble(), spreadfactor * ((float)(float)mNonDetermRand.NextDouble() - 0.5f)), uo3, uo4, lifetime, size);
+            cf.Init(fragPos, new Vector3(spreadfactor * ((float)mNonDetermRand.NextDouble() - 0.5f), 5 + 5 * (float)mNonDetermRand.NextDouble(), spreadfactor * ((float)mNonDetermRand.NextDouble() - 0.5f)), rightX, rightY, lifetime, size);
             cf = Game1.Instance.CubeFragments.Get();
-            cf.Init(fragPos, new Vector3(spreadfactor * ((float)mNonDetermRand.NextDouble() - 0.5f), 5 + 5 * (float)mNonDetermRand.NextDouble(), spreadfactor * ((float)(float)mNonDetermRand.NextDouble() - 0.5f)), fromx2, fromy2, lifetime, size);
+            cf.Init(fragPos, new Vector3(spreadfactor * ((float)mNonDetermRand.NextDouble() - 0.5f), 5 + 5 * (float)mNonDetermRand.NextDouble(), spreadfactor * ((float)mNonDetermRand.NextDouble() - 0.5f)), frontX, frontY, lifetime, size);
             cf = Game1.Instance.CubeFragments.Get();
-            cf.Init(fragPos, new Vector3(spreadfactor * ((float)mNonDetermRand.NextDouble() - 0.5f), 5 + 5 * (float)mNonDetermRand.NextDouble(), spreadfactor * ((float)(float)mNonDetermRand.NextDouble() - 0.5f)), fromx3, fromy3, lifetime, size);
+            cf.Init(fragPos, new Vector3(spreadfactor * ((float)mNonDetermRand.NextDouble() - 0.5f), 5 + 5 * (float)mNonDetermRand.NextDouble(), spreadfactor * ((float)mNonDetermRand.NextDouble() - 0.5f)), backX, backY, lifetime, size);
             cf = Game1.Instance.CubeFragments.Get();
-            cf.Init(fragPos, new Vector3(spreadfactor * ((float)mNonDetermRand.NextDouble() - 0.5f), 5 + 5 * (float)mNonDetermRand.NextDouble(), spreadfactor * ((float)(float)mNonDetermRand.NextDouble() - 0.5f)), fromx5, fromy5, lifetime, size);
+            cf.Init(fragPos, new Vector3(spreadfactor * ((float)mNonDetermRand.NextDouble() - 0.5f), 5 + 5 * (float)mNonDetermRand.NextDouble(), spreadfactor * ((float)mNonDetermRand.NextDouble() - 0.5f)), bottomX, bottomY, lifetime, size);
         }
 
         internal void Update(Vector3 playerPos, float msec)

@@ -117,7 +117,7 @@ namespace Discovery.GameEvents
         0.2f);
     }
 
-    private void DoExposion(Vector3 center, float expansionRadius)
+    private void DoExplosion(Vector3 center, float expansionRadius)
     {
       int particles = 12;
 
@@ -136,11 +136,11 @@ namespace Discovery.GameEvents
 
         Vector3 dir = randDir;
 
-        float dir2 = Math.Max(dir.LengthSquared(), 1);
+        float distSquared = Math.Max(dir.LengthSquared(), 1);
         dir.Normalize();
         // Particle speed falls with the squared distance from the centre, and the floor of 1 caps
         // it at expansionRadius.
-        dir *= expansionRadius * (1 / dir2);
+        dir *= expansionRadius * (1 / distSquared);
 
         p.Init(
           Particle.ParticleType.Fizzle,
@@ -171,7 +171,7 @@ namespace Discovery.GameEvents
         }
       }
 
-      int ci = Game1.Instance.Terrain.GetIndexByChunkCoord((int)xx, (int)yy);
+      int ci = Game1.Instance.Terrain.GetIndexByChunkCoord(xx, yy);
       var c0 = Game1.Instance.Terrain.ChunkIndexMap[ci];
 
       for (int k = 0; k < mSphereOffsets.Length; k++)
@@ -260,7 +260,7 @@ namespace Discovery.GameEvents
 
             
       Game1.Instance.ExplosionSound.Play();
-      DoExposion(this.mPosition, 4);
+      DoExplosion(this.mPosition, 4);
     }
   }
 }

@@ -118,8 +118,8 @@ namespace Discovery.Objects
             DiffuseColor = Game1.Instance.Sky.ColorLight;
 
             // Apex vertices get 75 percent of the light, shading each face from base to tip.
-            Color irgendwasColor = DiffuseColor;
-            irgendwasColor *= 0.75f;
+            Color apexColor = DiffuseColor;
+            apexColor *= 0.75f;
 
             // calculate relative texture offset
             // based on the available 16x16 tile file
@@ -155,7 +155,7 @@ namespace Discovery.Objects
             mVPC[1].Position.Y = -mSize;
             mVPC[1].Position.Z = +mSize;
 
-            mVPC[2].Color = irgendwasColor;
+            mVPC[2].Color = apexColor;
             mVPC[2].TextureCoordinate.X = relX;
             mVPC[2].TextureCoordinate.Y = relY;
             mVPC[2].Position.X = 0.0f;
@@ -176,7 +176,7 @@ namespace Discovery.Objects
             mVPC[4].Position.Y = -mSize;
             mVPC[4].Position.Z = +mSize;
 
-            mVPC[5].Color = irgendwasColor;
+            mVPC[5].Color = apexColor;
             mVPC[5].TextureCoordinate.X = relX;
             mVPC[5].TextureCoordinate.Y = relY;
             mVPC[5].Position.X = 0.0f;
@@ -197,7 +197,7 @@ namespace Discovery.Objects
             mVPC[7].Position.Y = -mSize;
             mVPC[7].Position.Z = -mSize;
 
-            mVPC[8].Color = irgendwasColor;
+            mVPC[8].Color = apexColor;
             mVPC[8].TextureCoordinate.X = relX;
             mVPC[8].TextureCoordinate.Y = relY;
             mVPC[8].Position.X = 0.0f;
@@ -275,8 +275,7 @@ namespace Discovery.Objects
 
             ate.Texture = mBillboardTexture;
 
-            float baka = 1.0f;
-            ate.Alpha = baka;
+            ate.Alpha = 1.0f;
 
             // Other effect settings must already be set by the caller before Draw.
             ate.CurrentTechnique.Passes[0].Apply();

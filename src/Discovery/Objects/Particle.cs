@@ -223,9 +223,7 @@ namespace Discovery.Objects
 
       ate.Texture = mBillboardTexture;
 
-      float alpha = 1.0f;
-
-      ate.Alpha = alpha;
+      ate.Alpha = 1.0f;
 
       ate.CurrentTechnique.Passes[0].Apply();
       g.DrawUserPrimitives<VertexPositionColorTexture>(PrimitiveType.TriangleStrip, mVPC, 0, 2);
