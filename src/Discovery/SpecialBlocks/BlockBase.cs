@@ -590,27 +590,27 @@ namespace Discovery.SpecialBlocks
                         activeVertArrayToLight[activeVertIndex].Color.R = (byte)(destColour1.X * 255);
                         activeVertArrayToLight[activeVertIndex].Color.G = (byte)(destColour1.Y * 255);
                         activeVertArrayToLight[activeVertIndex].Color.B = (byte)(destColour1.Z * 255);
-                        activeVertArrayToLight[activeVertIndex].Color.A = (byte)255;
+                        activeVertArrayToLight[activeVertIndex].Color.A = 255;
                         activeVertIndex++;
 
                         activeVertArrayToLight[activeVertIndex].Color.R = (byte)(destLeft.X * 255);
                         activeVertArrayToLight[activeVertIndex].Color.G = (byte)(destLeft.Y * 255);
                         activeVertArrayToLight[activeVertIndex].Color.B = (byte)(destLeft.Z * 255);
-                        activeVertArrayToLight[activeVertIndex].Color.A = (byte)255;
+                        activeVertArrayToLight[activeVertIndex].Color.A = 255;
                         activeVertIndex++;
 
 
                         activeVertArrayToLight[activeVertIndex].Color.R = (byte)(destRight.X * 255);
                         activeVertArrayToLight[activeVertIndex].Color.G = (byte)(destRight.Y * 255);
                         activeVertArrayToLight[activeVertIndex].Color.B = (byte)(destRight.Z * 255);
-                        activeVertArrayToLight[activeVertIndex].Color.A = (byte)255;
+                        activeVertArrayToLight[activeVertIndex].Color.A = 255;
                         activeVertIndex++;
 
 
                         activeVertArrayToLight[activeVertIndex].Color.R = (byte)(destBottom.X * 255);
                         activeVertArrayToLight[activeVertIndex].Color.G = (byte)(destBottom.Y * 255);
                         activeVertArrayToLight[activeVertIndex].Color.B = (byte)(destBottom.Z * 255);
-                        activeVertArrayToLight[activeVertIndex].Color.A = (byte)255;
+                        activeVertArrayToLight[activeVertIndex].Color.A = 255;
                         activeVertIndex++;
                     }
                 }//end has transparancy

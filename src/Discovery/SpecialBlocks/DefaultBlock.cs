@@ -54,7 +54,7 @@ namespace Discovery.SpecialBlocks
             int y = (int)delCubePosInt.Y;
             int z = (int)delCubePosInt.Z;
 
-            Terrain terrain = (Game1.Instance as Game1).Terrain;
+            Terrain terrain = Game1.Instance.Terrain;
 
             Ray ray = new Ray();
 

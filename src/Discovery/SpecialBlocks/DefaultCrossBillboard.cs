@@ -109,7 +109,7 @@ namespace Discovery.SpecialBlocks
 
 			// Shifts the origin-centred quads by half a block in X and Z, so they sit inside the
 			// cell from 0 to 1 that Pick rays are tested against.
-			Vector3 translation = new Vector3((float)+0.5f, (float)0f, (float)+0.5f);
+			Vector3 translation = new Vector3(0.5f, 0f, 0.5f);
 			Matrix m = Matrix.CreateTranslation(translation);
 
 			// GetTranslatedCopy writes into mCrossTriangles, so the untransformed triangles are

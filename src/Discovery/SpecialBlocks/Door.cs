@@ -393,7 +393,7 @@ namespace Discovery.SpecialBlocks
             vo4.Y = -h;
             vo4.Z = h - doorThickness - distFromOtherSide;
 
-            Matrix translation = Matrix.Identity;
+            Matrix yRotation = Matrix.Identity;
             Matrix rotation = Matrix.Identity;
 
             // Same unpacking as Pick and LightCubeGeometry. The mirror remap below must match
@@ -432,22 +432,21 @@ namespace Discovery.SpecialBlocks
                 }
             }
 
-            // The variable named translation holds only the Y rotation. Facing 0 keeps the
-            // identity matrix.
+            // Facing 0 keeps the identity matrix.
             if (isRotated == 1)
             {
-                translation = Matrix.CreateRotationY(MathHelper.PiOver2);
+                yRotation = Matrix.CreateRotationY(MathHelper.PiOver2);
             }
             if (isRotated == 2)
             {
-                translation = Matrix.CreateRotationY(-MathHelper.PiOver2);
+                yRotation = Matrix.CreateRotationY(-MathHelper.PiOver2);
             }
             if (isRotated == 3)
             {
-                translation = Matrix.CreateRotationY(MathHelper.Pi);
+                yRotation = Matrix.CreateRotationY(MathHelper.Pi);
             }
 
-            Matrix.Multiply(ref rotation, ref translation, out rotation);
+            Matrix.Multiply(ref rotation, ref yRotation, out rotation);
 
             // Centres the rotated quad vertically in this block's cell (y-1 to y).
             middle.Y = y - 0.5f;
@@ -465,19 +464,19 @@ namespace Discovery.SpecialBlocks
             Vector3.Transform(ref vo3, ref newPosition, out vo3);
             Vector3.Transform(ref vo4, ref newPosition, out vo4);
 
-            float dTX = 0f;
-            float dTY = 0f;
-            float l = 0f;
-            float r = 0f;
-            float b = 0f;
-            float t = 0f;
-            float front2 = 0f;
-            float back2 = 0f;
-            float l2 = 0f;
-            float r2 = 0f;
-            float b2 = 0f;
-            float t2 = 0f;
-            Game1.Instance.mBlockDefinitions.GetTexCoordsForBlockType(type & 1023, out dTX, out dTY, out l, out r, out b, out t, out front2, out back2, out l2, out r2, out b2, out t2);
+            float leftX = 0f;
+            float leftY = 0f;
+            float rightX = 0f;
+            float rightY = 0f;
+            float frontX = 0f;
+            float frontY = 0f;
+            float backX = 0f;
+            float backY = 0f;
+            float topX = 0f;
+            float topY = 0f;
+            float bottomX = 0f;
+            float bottomY = 0f;
+            Game1.Instance.mBlockDefinitions.GetTexCoordsForBlockType(type & 1023, out leftX, out leftY, out rightX, out rightY, out frontX, out frontY, out backX, out backY, out topX, out topY, out bottomX, out bottomY);
             // The atlas is 16 by 16 tiles, so one tile is 1/16 = 0.0625 in U and V. Tile
             // coordinates are multiplied by it, so tile 3 starts at 0.1875.
             float dU = 0.0625f;
@@ -486,29 +485,29 @@ namespace Discovery.SpecialBlocks
             // The upper half takes the tile one row above the base tile, so one door texture spans
             // two atlas rows.
             if ((halfSize & 1) == 1)
-                t--;
+                frontY--;
 	
-            float V1 = b * dU;
-            float U1 = t * dV;
+            float V1 = frontX * dU;
+            float U1 = frontY * dV;
 
             float V2 = V1 + dU;
             float U2 = U1 + dV;
 
 
-            float V3 = dTX * dU;
-            float U3 = dTY * dV;
+            float V3 = leftX * dU;
+            float U3 = leftY * dV;
 
             float V4 = V3 + dU;
             float U4 = U3 + dV;
 
-            float TL = l2 * dU;
-            float TT = r2 * dU;
+            float TL = topX * dU;
+            float TT = topY * dU;
 
             float TR = TL + dU;
             float TU = TT + dV;
 
-            float bo1 = b2 * dU;
-            float bo2 = t2 * dV;
+            float bo1 = bottomX * dU;
+            float bo2 = bottomY * dV;
 
             float bo3 = bo1 + dU;
             float bo4 = bo2 + dV;

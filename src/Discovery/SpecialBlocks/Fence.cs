@@ -259,16 +259,16 @@ namespace Discovery.SpecialBlocks
             Vector3.Transform(ref rot1tln, ref overallMatrix, out rot1tln);
 
             #region Information harvesting (texture)
-            float plankTR = 0f, plankTL = 0f, plankBR = 0f, plankBL = 0f;
-            float bottomTR = 0f, bottomTL = 0f, bottomBR = 0f, bottomBL = 0f;
-            float leftTR = 0f, leftTL = 0f, leftBR = 0f, leftBL = 0f;
+            float leftX = 0f, leftY = 0f, rightX = 0f, rightY = 0f;
+            float frontX = 0f, frontY = 0f, backX = 0f, backY = 0f;
+            float topX = 0f, topY = 0f, bottomX = 0f, bottomY = 0f;
 
             // Only the low 10 bits are used as the block id, because bits above them may hold the
             // neighbour mask.
             Game1.Instance.mBlockDefinitions.GetTexCoordsForBlockType((type & 0x03ff),
-                    out plankTR, out plankTL, out plankBR, out plankBL,
-                    out bottomTR, out bottomTL, out bottomBR, out bottomBL,
-                    out leftTR, out leftTL, out leftBR, out leftBL);
+                    out leftX, out leftY, out rightX, out rightY,
+                    out frontX, out frontY, out backX, out backY,
+                    out topX, out topY, out bottomX, out bottomY);
             #endregion
 
             #region texture calcs
@@ -276,23 +276,23 @@ namespace Discovery.SpecialBlocks
             // faces use 2 * mainSize = 0.2 of a tile's width, matching the post's 0.2 world width.
             float dTX = 1.0f / 16f;
             float dTY = 1.0f / 16f;
-            float plankRight = bottomTR * dTX;
-            float plankTop = bottomTL * dTY;
+            float plankRight = frontX * dTX;
+            float plankTop = frontY * dTY;
             float plankLeft = plankRight + dTX * mainSize * 2f;
             float plankBottom = plankTop + dTY;
 
-            float plankALeft = plankTR * dTX;
-            float plankABottom = plankTL * dTY;
+            float plankALeft = leftX * dTX;
+            float plankABottom = leftY * dTY;
             float plankARight = plankALeft + dTX * mainSize * 2f;
             float plankATop = plankABottom + dTY;
 
-            float leftRight = leftTR * dTX;
-            float leftTop = leftTL * dTX;
+            float leftRight = topX * dTX;
+            float leftTop = topY * dTX;
             float leftLeft = leftRight + dTX * mainSize * 2f;
             float leftBottom = leftTop + dTY * mainSize * 2f;
 
-            float bottomRight = leftBR * dTX;
-            float bottomTop = leftBL * dTY;
+            float bottomRight = bottomX * dTX;
+            float bottomTop = bottomY * dTY;
             float bottomLeft = bottomRight + dTX * mainSize * 2f;
             float bottomBottom = bottomTop + dTY * mainSize * 2f;
             #endregion
@@ -590,15 +590,15 @@ namespace Discovery.SpecialBlocks
             Vector3.Transform(ref rot1tln, ref translateToPosMatrix, out rot1tln);
 
             #region Information harvesting (texture)
-            float plankTR = 0f, plankTL = 0f, plankBR = 0f, plankBL = 0f;
-            float bottomTR = 0f, bottomTL = 0f, bottomBR = 0f, bottomBL = 0f;
-            float leftTR = 0f, leftTL = 0f, leftBR = 0f, leftBL = 0f;
+            float leftX = 0f, leftY = 0f, rightX = 0f, rightY = 0f;
+            float frontX = 0f, frontY = 0f, backX = 0f, backY = 0f;
+            float topX = 0f, topY = 0f, bottomX = 0f, bottomY = 0f;
 
             // Planks always use the textures of block id 85, whatever the fence's own id.
             Game1.Instance.mBlockDefinitions.GetTexCoordsForBlockType(85,
-                    out plankTR, out plankTL, out plankBR, out plankBL,
-                    out bottomTR, out bottomTL, out bottomBR, out bottomBL,
-                    out leftTR, out leftTL, out leftBR, out leftBL);
+                    out leftX, out leftY, out rightX, out rightY,
+                    out frontX, out frontY, out backX, out backY,
+                    out topX, out topY, out bottomX, out bottomY);
             #endregion
 
             #region texture calcs
@@ -608,23 +608,23 @@ namespace Discovery.SpecialBlocks
             // so that the two arms on one axis do not show the same texture strip.
             float even = dTX * 0.5f;
             if (rotation < 2) even = 0f;
-            float plankRight = bottomTR * dTX;
-            float plankTop = bottomTL * dTY;
+            float plankRight = frontX * dTX;
+            float plankTop = frontY * dTY;
             float plankLeft = plankRight + dTX * mainSize;
             float plankBottom = plankTop + dTY * mainSize;
 
-            float plankALeft = plankTR * dTX + even;
-            float plankABottom = plankTL * dTY;
+            float plankALeft = leftX * dTX + even;
+            float plankABottom = leftY * dTY;
             float plankARight = plankALeft + dTX * 0.5f;
             float plankATop = plankABottom + dTY * mainSize;
 
-            float leftRight = leftTR * dTX + even;
-            float leftTop = leftTL * dTY;
+            float leftRight = topX * dTX + even;
+            float leftTop = topY * dTY;
             float leftLeft = leftRight + dTX * mainSize;
             float leftBottom = leftTop + dTY * 0.5f;
 
-            float bottomRight = leftBR * dTX + even;
-            float bottomTop = leftBL * dTY;
+            float bottomRight = bottomX * dTX + even;
+            float bottomTop = bottomY * dTY;
             float bottomLeft = bottomRight + dTX * mainSize;
             float bottomBottom = bottomTop + dTY * 0.5f;
 
@@ -632,23 +632,23 @@ namespace Discovery.SpecialBlocks
             // height of each UV rectangle are swapped.
             if (rotation == 1 || rotation == 3)
             {
-                plankRight = bottomTR * dTX;
-                plankTop = bottomTL * dTY;
+                plankRight = frontX * dTX;
+                plankTop = frontY * dTY;
                 plankLeft = plankRight + dTX * 0.5f;
                 plankBottom = plankTop + dTY * mainSize;
 
-                plankALeft = plankTR * dTX + even;
-                plankABottom = plankTL * dTY;
+                plankALeft = leftX * dTX + even;
+                plankABottom = leftY * dTY;
                 plankARight = plankALeft + dTX * mainSize;
                 plankATop = plankABottom + dTY * mainSize;
 
-                leftRight = leftTR * dTX + even;
-                leftTop = leftTL * dTY;
+                leftRight = topX * dTX + even;
+                leftTop = topY * dTY;
                 leftLeft = leftRight + dTX * 0.5f;
                 leftBottom = leftTop + dTY * mainSize;
 
-                bottomRight = leftBR * dTX + even;
-                bottomTop = leftBL * dTY;
+                bottomRight = bottomX * dTX + even;
+                bottomTop = bottomY * dTY;
                 bottomLeft = bottomRight + dTX * 0.5f;
                 bottomBottom = bottomTop + dTY * mainSize;
             }

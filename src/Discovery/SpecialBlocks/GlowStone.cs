@@ -30,28 +30,28 @@ namespace Discovery.SpecialBlocks
             Vector3 vecWhite = Vector3.One;
             Color colorWhite = new Color(vecWhite);
 
-            float tex_left_left = 0;
-            float tex_left_right = 0;
+            float texLeftX = 0;
+            float texLeftY = 0;
 
-            float tex_right_left = 0;
-            float tex_right_right = 0;
+            float texRightX = 0;
+            float texRightY = 0;
 
-            float tex_front_left = 0;
-            float tex_front_right = 0;
+            float texFrontX = 0;
+            float texFrontY = 0;
 
-            float tex_back_left = 0;
-            float tex_back_right = 0;
+            float texBackX = 0;
+            float texBackY = 0;
 
-            float tex_top_left = 0;
-            float tex_top_right = 0;
+            float texTopX = 0;
+            float texTopY = 0;
 
-            float tex_bottom_left = 0;
-            float tex_bottom_right = 0;
+            float texBottomX = 0;
+            float texBottomY = 0;
 
-            Game1.Instance.mBlockDefinitions.GetTexCoordsForBlockType(currType, out tex_left_left, out tex_left_right, out tex_right_left,
-                out tex_right_right, out tex_front_left, out tex_front_right, out tex_back_left, out tex_back_right, out 
-                tex_top_left,
-                out tex_top_right, out tex_bottom_left, out tex_bottom_right);
+            Game1.Instance.mBlockDefinitions.GetTexCoordsForBlockType(currType, out texLeftX, out texLeftY, out texRightX,
+                out texRightY, out texFrontX, out texFrontY, out texBackX, out texBackY, out 
+                texTopX,
+                out texTopY, out texBottomX, out texBottomY);
 
             Vector3 topLeftFront = Vector3.Zero;
             Vector3 topRightFront = Vector3.Zero;
@@ -89,20 +89,20 @@ namespace Discovery.SpecialBlocks
 
             // Face order left, right, bottom, top, front, back must match the vertex order
             // LightCubeGeometry colours.
-            CreateCubeSide(ref topLeftBack, ref topLeftFront, ref bottomLeftBack, ref bottomLeftFront, tex_left_left, tex_left_right,
+            CreateCubeSide(ref topLeftBack, ref topLeftFront, ref bottomLeftBack, ref bottomLeftFront, texLeftX, texLeftY,
                 type, 0, ref vertListToAdd, ref indexArrayToAdd, ref currIndex);
-            CreateCubeSide(ref topRightFront, ref topRightBack, ref bottomRightFront, ref bottomRightBack, tex_right_left,
-                tex_right_right,
+            CreateCubeSide(ref topRightFront, ref topRightBack, ref bottomRightFront, ref bottomRightBack, texRightX,
+                texRightY,
                 type, 0, ref vertListToAdd, ref indexArrayToAdd, ref currIndex);
-            CreateCubeSide(ref bottomLeftFront, ref bottomRightFront, ref bottomLeftBack, ref bottomRightBack, tex_bottom_left,
-                tex_bottom_right,
+            CreateCubeSide(ref bottomLeftFront, ref bottomRightFront, ref bottomLeftBack, ref bottomRightBack, texBottomX,
+                texBottomY,
                 type, 0, ref vertListToAdd, ref indexArrayToAdd, ref currIndex);
-            CreateCubeSide(ref topLeftBack, ref topRightBack, ref topLeftFront, ref topRightFront, tex_top_left, tex_top_right,
+            CreateCubeSide(ref topLeftBack, ref topRightBack, ref topLeftFront, ref topRightFront, texTopX, texTopY,
                 type, 0, ref vertListToAdd, ref indexArrayToAdd, ref currIndex);
-            CreateCubeSide(ref topLeftFront, ref topRightFront, ref bottomLeftFront, ref bottomRightFront, tex_front_left,
-                tex_front_right,
+            CreateCubeSide(ref topLeftFront, ref topRightFront, ref bottomLeftFront, ref bottomRightFront, texFrontX,
+                texFrontY,
                 type, 0, ref vertListToAdd, ref indexArrayToAdd, ref currIndex);
-            CreateCubeSide(ref topRightBack, ref topLeftBack, ref bottomRightBack, ref bottomLeftBack, tex_back_left, tex_back_right,
+            CreateCubeSide(ref topRightBack, ref topLeftBack, ref bottomRightBack, ref bottomLeftBack, texBackX, texBackY,
                 type, 0, ref vertListToAdd, ref indexArrayToAdd, ref currIndex);
         }
         #endregion

@@ -315,20 +315,20 @@ namespace Discovery.SpecialBlocks
             float offsetX = 0.0625f;
             float offsetY = 0.0625f;
 
-            float texX = (float)uvx * offsetX;
-            float texY = (float)uvy * offsetY;
+            float texX = uvx * offsetX;
+            float texY = uvy * offsetY;
 
             float texEx = texX + offsetX;
             float texEy = texY + offsetY;
 
-            float texFR = (float)uvxt * offsetX;
-            float texFL = (float)uvyt * offsetY;
+            float texFR = uvxt * offsetX;
+            float texFL = uvyt * offsetY;
 
             float texFRx = texFR + offsetX;
             float texFLy = texFL + offsetY;
 
-            float texBR = (float)uvxb * offsetX;
-            float texBL = (float)uvyb * offsetY;
+            float texBR = uvxb * offsetX;
+            float texBL = uvyb * offsetY;
 
             float texBRx = texBR + offsetX;
             float texBLy = texBL + offsetY;
@@ -1992,22 +1992,22 @@ namespace Discovery.SpecialBlocks
             miconHeightPerspectiveAmount = iconHeightPerspectiveAmount;
 
             vpc[0].Color = mcol1;
-            vpc[0].TextureCoordinate.X = (float)mfrontX * mdTX;
+            vpc[0].TextureCoordinate.X = mfrontX * mdTX;
             // The icon faces use half-height tile slices to match the half-height step faces in
             // the world mesh.
-            vpc[0].TextureCoordinate.Y = (float)mfrontY * mdTY + mdTY * 0.5f;
+            vpc[0].TextureCoordinate.Y = mfrontY * mdTY + mdTY * 0.5f;
 
             vpc[1].Color = mcol1;
-            vpc[1].TextureCoordinate.X = (float)mfrontX * mdTX + mdTX;
-            vpc[1].TextureCoordinate.Y = (float)mfrontY * mdTY + mdTY * 0.5f;
+            vpc[1].TextureCoordinate.X = mfrontX * mdTX + mdTX;
+            vpc[1].TextureCoordinate.Y = mfrontY * mdTY + mdTY * 0.5f;
 
             vpc[2].Color = mcol1;
-            vpc[2].TextureCoordinate.X = (float)mfrontX * mdTX;
-            vpc[2].TextureCoordinate.Y = (float)mfrontY * mdTY + mdTY;
+            vpc[2].TextureCoordinate.X = mfrontX * mdTX;
+            vpc[2].TextureCoordinate.Y = mfrontY * mdTY + mdTY;
 
             vpc[3].Color = mcol1;
-            vpc[3].TextureCoordinate.X = (float)mfrontX * mdTX + mdTX;
-            vpc[3].TextureCoordinate.Y = (float)mfrontY * mdTY + mdTY;
+            vpc[3].TextureCoordinate.X = mfrontX * mdTX + mdTX;
+            vpc[3].TextureCoordinate.Y = mfrontY * mdTY + mdTY;
 
             vpc[0].Position.X = -miconWidth;
             vpc[0].Position.Y = 0;
@@ -2027,20 +2027,20 @@ namespace Discovery.SpecialBlocks
             vpc[3].Position.Z = mzDepth;
 
             vpc[4].Color = mcol3;
-            vpc[4].TextureCoordinate.X = (float)mtopX * mdTX;
-            vpc[4].TextureCoordinate.Y = (float)mtopY * mdTY + mdTY * 0.5f;
+            vpc[4].TextureCoordinate.X = mtopX * mdTX;
+            vpc[4].TextureCoordinate.Y = mtopY * mdTY + mdTY * 0.5f;
 
             vpc[5].Color = mcol3;
-            vpc[5].TextureCoordinate.X = (float)mtopX * mdTX + mdTX;
-            vpc[5].TextureCoordinate.Y = (float)mtopY * mdTY + mdTY * 0.5f;
+            vpc[5].TextureCoordinate.X = mtopX * mdTX + mdTX;
+            vpc[5].TextureCoordinate.Y = mtopY * mdTY + mdTY * 0.5f;
 
             vpc[6].Color = mcol3;
-            vpc[6].TextureCoordinate.X = (float)mtopX * mdTX;
-            vpc[6].TextureCoordinate.Y = (float)mtopY * mdTY + mdTY;
+            vpc[6].TextureCoordinate.X = mtopX * mdTX;
+            vpc[6].TextureCoordinate.Y = mtopY * mdTY + mdTY;
 
             vpc[7].Color = mcol3;
-            vpc[7].TextureCoordinate.X = (float)mtopX * mdTX + mdTX;
-            vpc[7].TextureCoordinate.Y = (float)mtopY * mdTY + mdTY;
+            vpc[7].TextureCoordinate.X = mtopX * mdTX + mdTX;
+            vpc[7].TextureCoordinate.Y = mtopY * mdTY + mdTY;
 
             vpc[4].Position.X = -miconWidth * 0.5f;
             vpc[4].Position.Y = miconHeightPerspectiveAmount * 0.5f;
@@ -2054,20 +2054,20 @@ namespace Discovery.SpecialBlocks
             vpc[7].Position = vpc[1].Position;
 
             vpc[8].Color = mcol1;
-            vpc[8].TextureCoordinate.X = (float)mfrontX * mdTX;
-            vpc[8].TextureCoordinate.Y = (float)mfrontY * mdTY;
+            vpc[8].TextureCoordinate.X = mfrontX * mdTX;
+            vpc[8].TextureCoordinate.Y = mfrontY * mdTY;
 
             vpc[9].Color = mcol1;
-            vpc[9].TextureCoordinate.X = (float)mfrontX * mdTX + mdTX;
-            vpc[9].TextureCoordinate.Y = (float)mfrontY * mdTY;
+            vpc[9].TextureCoordinate.X = mfrontX * mdTX + mdTX;
+            vpc[9].TextureCoordinate.Y = mfrontY * mdTY;
 
             vpc[10].Color = mcol1;
-            vpc[10].TextureCoordinate.X = (float)mfrontX * mdTX;
-            vpc[10].TextureCoordinate.Y = (float)mfrontY * mdTY + mdTY * 0.5f;
+            vpc[10].TextureCoordinate.X = mfrontX * mdTX;
+            vpc[10].TextureCoordinate.Y = mfrontY * mdTY + mdTY * 0.5f;
 
             vpc[11].Color = mcol1;
-            vpc[11].TextureCoordinate.X = (float)mfrontX * mdTX + mdTX;
-            vpc[11].TextureCoordinate.Y = (float)mfrontY * mdTY + mdTY * 0.5f;
+            vpc[11].TextureCoordinate.X = mfrontX * mdTX + mdTX;
+            vpc[11].TextureCoordinate.Y = mfrontY * mdTY + mdTY * 0.5f;
 
             vpc[8].Position.X = -miconWidth * 0.5f;
             vpc[8].Position.Y = miconHeightMinusPerspectiveAmount + miconHeightPerspectiveAmount * 0.5f;
@@ -2081,20 +2081,20 @@ namespace Discovery.SpecialBlocks
             vpc[11].Position = vpc[5].Position;
 
             vpc[12].Color = mcol3;
-            vpc[12].TextureCoordinate.X = (float)mtopX * mdTX;
-            vpc[12].TextureCoordinate.Y = (float)mtopY * mdTY;
+            vpc[12].TextureCoordinate.X = mtopX * mdTX;
+            vpc[12].TextureCoordinate.Y = mtopY * mdTY;
 
             vpc[13].Color = mcol3;
-            vpc[13].TextureCoordinate.X = (float)mtopX * mdTX + mdTX;
-            vpc[13].TextureCoordinate.Y = (float)mtopY * mdTY;
+            vpc[13].TextureCoordinate.X = mtopX * mdTX + mdTX;
+            vpc[13].TextureCoordinate.Y = mtopY * mdTY;
 
             vpc[14].Color = mcol3;
-            vpc[14].TextureCoordinate.X = (float)mtopX * mdTX;
-            vpc[14].TextureCoordinate.Y = (float)mtopY * mdTY + mdTY * 0.5f;
+            vpc[14].TextureCoordinate.X = mtopX * mdTX;
+            vpc[14].TextureCoordinate.Y = mtopY * mdTY + mdTY * 0.5f;
 
             vpc[15].Color = mcol3;
-            vpc[15].TextureCoordinate.X = (float)mtopX * mdTX + mdTX;
-            vpc[15].TextureCoordinate.Y = (float)mtopY * mdTY + mdTY * 0.5f;
+            vpc[15].TextureCoordinate.X = mtopX * mdTX + mdTX;
+            vpc[15].TextureCoordinate.Y = mtopY * mdTY + mdTY * 0.5f;
 
             vpc[12].Position.X = 0;
             vpc[12].Position.Y = miconHeight;
@@ -2108,28 +2108,28 @@ namespace Discovery.SpecialBlocks
             vpc[15].Position = vpc[9].Position;
 
             vpc[16].Color = mcol2;
-            vpc[16].TextureCoordinate.X = (float)mfrontX * mdTX + mdTX * 0.5f;
-            vpc[16].TextureCoordinate.Y = (float)mfrontY * mdTY;
+            vpc[16].TextureCoordinate.X = mfrontX * mdTX + mdTX * 0.5f;
+            vpc[16].TextureCoordinate.Y = mfrontY * mdTY;
 
             vpc[17].Color = mcol2;
-            vpc[17].TextureCoordinate.X = (float)mfrontX * mdTX + mdTX;
-            vpc[17].TextureCoordinate.Y = (float)mfrontY * mdTY;
+            vpc[17].TextureCoordinate.X = mfrontX * mdTX + mdTX;
+            vpc[17].TextureCoordinate.Y = mfrontY * mdTY;
 
             vpc[18].Color = mcol2;
-            vpc[18].TextureCoordinate.X = (float)mfrontX * mdTX + mdTX * 0.5f;
-            vpc[18].TextureCoordinate.Y = (float)mfrontY * mdTY + mdTY * 0.5f;
+            vpc[18].TextureCoordinate.X = mfrontX * mdTX + mdTX * 0.5f;
+            vpc[18].TextureCoordinate.Y = mfrontY * mdTY + mdTY * 0.5f;
 
             vpc[19].Color = mcol2;
-            vpc[19].TextureCoordinate.X = (float)mfrontX * mdTX + mdTX;
-            vpc[19].TextureCoordinate.Y = (float)mfrontY * mdTY + mdTY;
+            vpc[19].TextureCoordinate.X = mfrontX * mdTX + mdTX;
+            vpc[19].TextureCoordinate.Y = mfrontY * mdTY + mdTY;
 
             vpc[20].Color = mcol2;
-            vpc[20].TextureCoordinate.X = (float)mfrontX * mdTX ;
-            vpc[20].TextureCoordinate.Y = (float)mfrontY * mdTY + mdTY * 0.5f;
+            vpc[20].TextureCoordinate.X = mfrontX * mdTX ;
+            vpc[20].TextureCoordinate.Y = mfrontY * mdTY + mdTY * 0.5f;
 
             vpc[21].Color = mcol2;
-            vpc[21].TextureCoordinate.X = (float)mfrontX * mdTX ;
-            vpc[21].TextureCoordinate.Y = (float)mfrontY * mdTY + mdTY;
+            vpc[21].TextureCoordinate.X = mfrontX * mdTX ;
+            vpc[21].TextureCoordinate.Y = mfrontY * mdTY + mdTY;
 
 
             // The last strip is the L-shaped side. It needs 6 vertices for 4 triangles and reuses

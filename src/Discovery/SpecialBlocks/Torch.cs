@@ -734,13 +734,13 @@ namespace Discovery.SpecialBlocks
         /// </summary>
         public override bool Pick(Ray ray, out Ray rs, float maxDistance, int blockinfo, bool ignoreNonWalkable)
         {
-            int blockinfo2 = blockinfo >> 10;
+            int orientation = blockinfo >> 10;
             List<Triangle> boundingTriangles = mBoxTriangles;
 
-            if (blockinfo2 == 1) boundingTriangles = mOrient1Triangles;
-            if (blockinfo2 == 2) boundingTriangles = mOrient2Triangles;
-            if (blockinfo2 == 3) boundingTriangles = mOrient3Triangles;
-            if (blockinfo2 == 4) boundingTriangles = mOrient4Triangles;
+            if (orientation == 1) boundingTriangles = mOrient1Triangles;
+            if (orientation == 2) boundingTriangles = mOrient2Triangles;
+            if (orientation == 3) boundingTriangles = mOrient3Triangles;
+            if (orientation == 4) boundingTriangles = mOrient4Triangles;
 
             // Starting at maxDistance means hits at or beyond it are ignored. Only the nearest hit
             // closer than that is kept.
