@@ -8,11 +8,11 @@ namespace SollaRio {
 		/// Keys outside the first and last positions repeat the curve, because both loop types are
 		/// set to Cycle in the constructor.
 		/// </summary>
-		public Curve curveX = new Curve();
+		public Curve curve = new Curve();
 		
 		public Curve1D() {
-			curveX.PostLoop = CurveLoopType.Cycle;
-			curveX.PreLoop = CurveLoopType.Cycle;
+			curve.PostLoop = CurveLoopType.Cycle;
+			curve.PreLoop = CurveLoopType.Cycle;
 		}
 		
 		/// <summary>
@@ -21,20 +21,20 @@ namespace SollaRio {
 		public void SetTangents() {
 			CurveKey previous, next, current;
 			int prevId, nextId;
-			for (int i=0; i<curveX.Keys.Count; i++) {
+			for (int i=0; i<curve.Keys.Count; i++) {
 				prevId = i-1;
 				if (prevId<0)
 					prevId = i;
 				
 				nextId= i+1;
-				if (nextId==curveX.Keys.Count)
+				if (nextId==curve.Keys.Count)
 					nextId = i;
 				
-				previous = curveX.Keys[prevId];
-				next = curveX.Keys[nextId];
-				current = curveX.Keys[i];
+				previous = curve.Keys[prevId];
+				next = curve.Keys[nextId];
+				current = curve.Keys[i];
 				SetCurveKeyTangent(ref previous, ref current, ref next);
-				curveX.Keys[i] = current;
+				curve.Keys[i] = current;
 			}
 		}
 		
@@ -62,11 +62,11 @@ namespace SollaRio {
 		
 		// --------------------------------------------------------------------------------------------------------------
 		public void AddPoint(float value, float time) {
-			curveX.Keys.Add(new CurveKey(time,value));
+			curve.Keys.Add(new CurveKey(time,value));
 		}
 		
 		public float GetPointOnCurve(float time) {
-			float v = curveX.Evaluate(time);
+			float v = curve.Evaluate(time);
 			return v;
 		}
 		

@@ -50,9 +50,9 @@ namespace SollaRio
             MSec += msec;
 
             Position = cameraCurvePosition.
-                GetPointOnCurve( (float) MSec);
+                GetPointOnCurve(MSec);
             Rotation = cameraCurveRotation.
-                GetPointOnCurve((float)MSec);
+                GetPointOnCurve(MSec);
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace SollaRio
             float alphaRectValue = 0.5f;
             // Fractional time drives the fade: at 0.25 the current frame is drawn at 0.75 and the
             // next at 0.25, so the sum stays constant.
-            float diff = 1.0f - ((float)mMSec % 1.0f);
+            float diff = 1.0f - (mMSec % 1.0f);
             float diffIntegral = 1.0f - diff;
 
             Color clr = new Color(diff, diff, diff, alphaRectValue);
@@ -264,7 +264,7 @@ namespace SollaRio
             mEffect.CurrentTechnique.Passes[0].Apply();
 
             // calc interpolation quotient
-            float diff = 1.0f - ((float)mMSec % 1.0f);
+            float diff = 1.0f - (mMSec % 1.0f);
             float diffIntegral = 1.0f - diff;
 
             Color col = new Color(diff, diff, diff, 1.0f);

@@ -114,16 +114,16 @@ namespace SollaRio
                     // taken into account.
                     mVolume = MediaPlayer.Volume;
 
-                    float fancyVolume = mVolume - msec;
-                    if (fancyVolume < 0)
+                    float newVolume = mVolume - msec;
+                    if (newVolume < 0)
                     {
-                        fancyVolume = 0;
+                        newVolume = 0;
                     }
 
 
-                    MediaPlayer.Volume = fancyVolume;
+                    MediaPlayer.Volume = newVolume;
 
-                    if (fancyVolume == 0 && mVolume > 0)
+                    if (newVolume == 0 && mVolume > 0)
                     {
                         if (MediaPlayer.State == MediaState.Playing ||
                             MediaPlayer.State == MediaState.Paused)
@@ -132,7 +132,7 @@ namespace SollaRio
                         }
                     }
 
-                    mVolume = fancyVolume;
+                    mVolume = newVolume;
                 }
             }
             catch (Exception e)

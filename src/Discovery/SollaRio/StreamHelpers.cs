@@ -12,99 +12,99 @@ namespace SollaRio
     class StreamHelpers
     {
 
-        public static int ReadInt32(System.IO.Stream mDataStream)
+        public static int ReadInt32(System.IO.Stream stream)
         {
             byte[] theData = new byte[4];
             // The Read return value is ignored; a short stream leaves the remaining bytes zero.
-            mDataStream.Read(theData, 0, 4);
+            stream.Read(theData, 0, 4);
             return BitConverter.ToInt32(theData, 0);
         }
 
-        public static void WriteInt32(System.IO.Stream mDataStream, int val)
+        public static void WriteInt32(System.IO.Stream stream, int val)
         {
             byte[] theData = BitConverter.GetBytes(val);
-            mDataStream.Write(theData, 0, theData.Length);
+            stream.Write(theData, 0, theData.Length);
         }
 
 
-        public static uint ReadUInt32(System.IO.Stream mDataStream)
+        public static uint ReadUInt32(System.IO.Stream stream)
         {
             byte[] theData = new byte[4];
-            mDataStream.Read(theData, 0, 4);
+            stream.Read(theData, 0, 4);
             return BitConverter.ToUInt32(theData, 0);
         }
 
-        public static void WriteUInt32(System.IO.Stream mDataStream, uint val)
+        public static void WriteUInt32(System.IO.Stream stream, uint val)
         {
             byte[] theData = BitConverter.GetBytes(val);
-            mDataStream.Write(theData, 0, theData.Length);
+            stream.Write(theData, 0, theData.Length);
         }
 
 
-        public static float ReadFloat(System.IO.Stream mDataStream)
+        public static float ReadFloat(System.IO.Stream stream)
         {
             byte[] theData = new byte[4];
-            mDataStream.Read(theData, 0, 4);
+            stream.Read(theData, 0, 4);
             return BitConverter.ToSingle(theData, 0);
         }
 
-        public static void WriteFloat(System.IO.Stream mDataStream, float val)
+        public static void WriteFloat(System.IO.Stream stream, float val)
         {
             byte[] theData = BitConverter.GetBytes(val);
-            mDataStream.Write(theData, 0, theData.Length);
+            stream.Write(theData, 0, theData.Length);
         }
 
 
         /// <summary>
         /// Format is a 4-byte byte count followed by that many UTF-8 bytes, not a character count.
         /// </summary>
-        public static string ReadString(System.IO.Stream mDataStream)
+        public static string ReadString(System.IO.Stream stream)
         {
-            int length = ReadInt32(mDataStream);
+            int length = ReadInt32(stream);
             byte[] theData = new byte[length];
-            mDataStream.Read(theData, 0, length);
+            stream.Read(theData, 0, length);
             string ret = Encoding.UTF8.GetString(theData, 0, length);
             return ret;
         }
 
-        public static void WriteString(System.IO.Stream mDataStream, string val)
+        public static void WriteString(System.IO.Stream stream, string val)
         {
             // A null string throws here; an empty string writes a zero length and no bytes.
             byte[] theData = Encoding.UTF8.GetBytes(val);
-            WriteInt32(mDataStream, theData.Length);
-            mDataStream.Write(theData, 0, theData.Length);
+            WriteInt32(stream, theData.Length);
+            stream.Write(theData, 0, theData.Length);
         }
 
         /// <summary>
         /// Components are read X, Y, Z, matching WriteVector.
         /// </summary>
-        public static Vector3 ReadVector(System.IO.Stream mDataStream)
+        public static Vector3 ReadVector(System.IO.Stream stream)
         {
             Vector3 ret = new Vector3();
-            ret.X = ReadFloat(mDataStream);
-            ret.Y = ReadFloat(mDataStream);
-            ret.Z = ReadFloat(mDataStream);
+            ret.X = ReadFloat(stream);
+            ret.Y = ReadFloat(stream);
+            ret.Z = ReadFloat(stream);
             return ret;
         }
 
-        public static void WriteVector(System.IO.Stream mDataStream, Vector3 val)
+        public static void WriteVector(System.IO.Stream stream, Vector3 val)
         {
-            WriteFloat(mDataStream, val.X);
-            WriteFloat(mDataStream, val.Y);
-            WriteFloat(mDataStream, val.Z);
+            WriteFloat(stream, val.X);
+            WriteFloat(stream, val.Y);
+            WriteFloat(stream, val.Z);
         }
 
         /// <summary>
         /// The stored prefix is a byte count, four times the element count.
         /// </summary>
-        public static int[] ReadInt32Array(System.IO.Stream mDataStream)
+        public static int[] ReadInt32Array(System.IO.Stream stream)
         {
             // 1. read the array length
-            int size = ReadInt32(mDataStream);
+            int size = ReadInt32(stream);
             
             // 2. read array
             byte[] arrayAsBytes = new byte[size];
-            mDataStream.Read(arrayAsBytes, 0, size);
+            stream.Read(arrayAsBytes, 0, size);
 
             // A byte count not divisible by 4 drops the trailing bytes.
             int[] ret = new int[arrayAsBytes.Length / 4];
@@ -120,10 +120,10 @@ namespace SollaRio
             return ret;
         }
 
-        public static void WriteInt32Array(System.IO.Stream mDataStream, int[] val)
+        public static void WriteInt32Array(System.IO.Stream stream, int[] val)
         {
             // Writes the byte length, e.g. 3 ints give 12, which the reader divides back by 4.
-            WriteInt32(mDataStream, val.Length * 4);
+            WriteInt32(stream, val.Length * 4);
             byte[] theData = new byte[val.Length * 4];
             for (int i = 0; i < val.Length; i++)
             {
@@ -133,15 +133,15 @@ namespace SollaRio
                 theData[index + 2] = (byte)((val[i] >> 16) & 0xFF);
                 theData[index + 3] = (byte)((val[i] >> 24) & 0xFF);
             }
-            mDataStream.Write(theData, 0, theData.Length);
+            stream.Write(theData, 0, theData.Length);
         }
 
-        public static uint[] ReadUInt32Array(System.IO.Stream mDataStream)
+        public static uint[] ReadUInt32Array(System.IO.Stream stream)
         {
-            int size = ReadInt32(mDataStream);
+            int size = ReadInt32(stream);
             // 2. read array
             byte[] arrayAsBytes = new byte[size];
-            mDataStream.Read(arrayAsBytes, 0, size);
+            stream.Read(arrayAsBytes, 0, size);
 
             uint[] ret = new uint[arrayAsBytes.Length / 4];
             for (int i = 0; i < ret.Length; i++)
@@ -156,9 +156,9 @@ namespace SollaRio
             return ret;
         }
 
-        public static void WriteUInt32Array(System.IO.Stream mDataStream, uint[] val)
+        public static void WriteUInt32Array(System.IO.Stream stream, uint[] val)
         {
-            WriteInt32(mDataStream, val.Length * 4);
+            WriteInt32(stream, val.Length * 4);
             byte[] theData = new byte[val.Length * 4];
             for (int i = 0; i < val.Length; i++)
             {
@@ -168,7 +168,7 @@ namespace SollaRio
                 theData[index + 2] = (byte)((val[i] >> 16) & 0xFF);
                 theData[index + 3] = (byte)((val[i] >> 24) & 0xFF);
             }
-            mDataStream.Write(theData, 0, theData.Length);
+            stream.Write(theData, 0, theData.Length);
         }
     }
 }

@@ -95,7 +95,7 @@ namespace Discovery.TerrainGenerators
 
                     // The stride of 18 into tempArray is repeated in the vegetation pass; both
                     // must match.
-                    tempArray[z + x * 18] = temperature;
+                    tempArray[z + x * Chunk.zdim] = temperature;
 
                     // A temperature exactly at a threshold falls into the colder band.
                     if(temperature > desertTreshhold)
@@ -158,7 +158,7 @@ namespace Discovery.TerrainGenerators
                             // Only surfaces at or above the water level get plants or trees.
                             if (blockCounter == 0 && height >= iWaterLevel)
                             {
-                                float temperature = tempArray[z + x * 18];
+                                float temperature = tempArray[z + x * Chunk.zdim];
                                 if (temperature > arcticTreshhold && temperature < desertTreshhold)
                                 {
                                     // Values 513..542 are 30 of 1024, about 2.9% of columns, and
@@ -227,7 +227,7 @@ namespace Discovery.TerrainGenerators
 
                         if (blockCounter > 1)
                         {
-                            float temperature = tempArray[z + x * 18];
+                            float temperature = tempArray[z + x * Chunk.zdim];
                             if (temperature > desertTreshhold)
                                 chunkCubeArray[posInChunk] = 12;
                             else if (temperature > arcticTreshhold)
@@ -237,7 +237,7 @@ namespace Discovery.TerrainGenerators
                         }
                         if (blockCounter > 2)
                         {
-                            float temperature = tempArray[z + x * 18];
+                            float temperature = tempArray[z + x * Chunk.zdim];
                             if (temperature > desertTreshhold)
                                 chunkCubeArray[posInChunk] = 4;
                             else if (temperature > arcticTreshhold)
@@ -250,7 +250,7 @@ namespace Discovery.TerrainGenerators
                         // water cell in the arctic band becomes 80.
                         if (height <= iWaterLevel && chunkCubeArray[posInChunk] == 0)
                         {
-                            float temperature = tempArray[z + x * 18];
+                            float temperature = tempArray[z + x * Chunk.zdim];
                             if (temperature > desertTreshhold)
                                 chunkCubeArray[posInChunk] = 9;
                             else if (temperature > arcticTreshhold)
