@@ -24,27 +24,27 @@ namespace Discovery.SpecialBlocks
 			Vector3 zero5 = Vector3.Zero;
 			Vector3 zero6 = Vector3.Zero;
 			this.collisionBB = new BoundingBox(Vector3.Zero, Vector3.One);
-			float num = 0.5f;
-			Vector3 vector = this.collisionBB.Max * 0.5f + this.collisionBB.Min * 0.5f;
-			float num2 = 1f;
-			zero.X = -num;
-			zero.Y = (-num) * num2;
-			zero.Z = num;
-			zero2.X = num;
-			zero2.Y = (-num) * num2;
-			zero2.Z = num;
-			zero3.X = -num;
-			zero3.Y = num * num2;
-			zero3.Z = -num;
-			zero4.X = num;
-			zero4.Y = num * num2;
-			zero4.Z = -num;
-			zero5.X = -num;
-			zero5.Y = (-num) * num2;
-			zero5.Z = -num;
-			zero6.X = num;
-			zero6.Y = (-num) * num2;
-			zero6.Z = -num;
+			float halfSize = 0.5f;
+			Vector3 center = this.collisionBB.Max * 0.5f + this.collisionBB.Min * 0.5f;
+			float heightScale = 1f;
+			zero.X = -halfSize;
+			zero.Y = (-halfSize) * heightScale;
+			zero.Z = halfSize;
+			zero2.X = halfSize;
+			zero2.Y = (-halfSize) * heightScale;
+			zero2.Z = halfSize;
+			zero3.X = -halfSize;
+			zero3.Y = halfSize * heightScale;
+			zero3.Z = -halfSize;
+			zero4.X = halfSize;
+			zero4.Y = halfSize * heightScale;
+			zero4.Z = -halfSize;
+			zero5.X = -halfSize;
+			zero5.Y = (-halfSize) * heightScale;
+			zero5.Z = -halfSize;
+			zero6.X = halfSize;
+			zero6.Y = (-halfSize) * heightScale;
+			zero6.Z = -halfSize;
 			// There are eight triangles: two for the slope, one for each triangular side, two for
 			// the back wall at -Z, and two for the floor. The top edge is at z = -0.5, so the ramp
 			// rises toward -Z.
@@ -58,22 +58,22 @@ namespace Discovery.SpecialBlocks
 			this.mBoxTriangles.Add(new Triangle(zero2, zero6, zero5));
 			// The centre of the collision box is (0.5, 0.5, 0.5). Y is set again to the same 0.5
 			// value.
-			vector.Y = 0.5f;
-			Matrix identity = Matrix.CreateTranslation(vector);
+			center.Y = 0.5f;
+			Matrix translation = Matrix.CreateTranslation(center);
 			// Facing 3 is the unrotated ramp.
-			BlockBase.GetTranslatedCopy(this.mBoxTriangles, identity, this.mOrient3Triangles);
-			Matrix identity2 = Matrix.CreateRotationY(1.57079637f);
+			BlockBase.GetTranslatedCopy(this.mBoxTriangles, translation, this.mOrient3Triangles);
+			Matrix rotation = Matrix.CreateRotationY(MathHelper.PiOver2);
 			// XNA uses row vectors, so Multiply(rotation, translation) turns the ramp about its
 			// own centre first and then moves it into the cell. Swapping the order would turn it
 			// about the cell corner instead.
-			Matrix identity3 = Matrix.Multiply(identity2, identity);
-			BlockBase.GetTranslatedCopy(this.mBoxTriangles, identity3, this.mOrient1Triangles);
-			identity2 = Matrix.CreateRotationY(-1.57079637f);
-			identity3 = Matrix.Multiply(identity2, identity);
-			BlockBase.GetTranslatedCopy(this.mBoxTriangles, identity3, this.mOrient2Triangles);
-			identity2 = Matrix.CreateRotationY(3.14159274f);
-			identity3 = Matrix.Multiply(identity2, identity);
-			BlockBase.GetTranslatedCopy(this.mBoxTriangles, identity3, this.mOrient4Triangles);
+			Matrix transform = Matrix.Multiply(rotation, translation);
+			BlockBase.GetTranslatedCopy(this.mBoxTriangles, transform, this.mOrient1Triangles);
+			rotation = Matrix.CreateRotationY(-MathHelper.PiOver2);
+			transform = Matrix.Multiply(rotation, translation);
+			BlockBase.GetTranslatedCopy(this.mBoxTriangles, transform, this.mOrient2Triangles);
+			rotation = Matrix.CreateRotationY(MathHelper.Pi);
+			transform = Matrix.Multiply(rotation, translation);
+			BlockBase.GetTranslatedCopy(this.mBoxTriangles, transform, this.mOrient4Triangles);
 		}
 		public override void CreateCubeGeometry(int xChunk, int y, int zChunk, ref int type, int left, int right, int bottom, int top, int front, int back)
 		{
@@ -87,58 +87,58 @@ namespace Discovery.SpecialBlocks
 			Vector3 vector7 = Vector3.Zero;
 			Vector3 vector8 = Vector3.Zero;
 			Vector3 vector9 = Vector3.Zero;
-			// The block's cell runs from y-1 to y, so its centre height is y - 0.5. Line 128 sets
-			// that same value again.
+			// The block's cell runs from y-1 to y, so its centre height is y - 0.5. vector10.Y is
+			// set to that same value again below.
 			BoundingBox box = new BoundingBox(new Vector3((float)xChunk, (float)(y - 1), (float)zChunk), new Vector3((float)(xChunk + 1), (float)y, (float)(zChunk + 1)));
-			float num = 0.5f;
+			float halfSize = 0.5f;
 			Vector3 vector10 = (box.Max + box.Min) * 0.5f;
-			vector2.X = -num;
-			vector2.Y = num;
-			vector2.Z = num;
-			vector3.X = num;
-			vector3.Y = num;
-			vector3.Z = num;
-			vector4.X = -num;
-			vector4.Y = -num;
-			vector4.Z = num;
-			vector5.X = num;
-			vector5.Y = -num;
-			vector5.Z = num;
-			vector6.X = -num;
-			vector6.Y = num;
-			vector6.Z = -num;
-			vector7.X = num;
-			vector7.Y = num;
-			vector7.Z = -num;
-			vector8.X = -num;
-			vector8.Y = -num;
-			vector8.Z = -num;
-			vector9.X = num;
-			vector9.Y = -num;
-			vector9.Z = -num;
+			vector2.X = -halfSize;
+			vector2.Y = halfSize;
+			vector2.Z = halfSize;
+			vector3.X = halfSize;
+			vector3.Y = halfSize;
+			vector3.Z = halfSize;
+			vector4.X = -halfSize;
+			vector4.Y = -halfSize;
+			vector4.Z = halfSize;
+			vector5.X = halfSize;
+			vector5.Y = -halfSize;
+			vector5.Z = halfSize;
+			vector6.X = -halfSize;
+			vector6.Y = halfSize;
+			vector6.Z = -halfSize;
+			vector7.X = halfSize;
+			vector7.Y = halfSize;
+			vector7.Z = -halfSize;
+			vector8.X = -halfSize;
+			vector8.Y = -halfSize;
+			vector8.Z = -halfSize;
+			vector9.X = halfSize;
+			vector9.Y = -halfSize;
+			vector9.Z = -halfSize;
 			Matrix matrix = Matrix.Identity;
 			Matrix matrix2 = Matrix.Identity;
 			// Bits 10 and up of type hold the facing (0 to 4) and the low 10 bits hold the block
 			// id, as written by SetToChunk. For example, id 37 facing 2 is stored as 37 + (2 <<
 			// 10) = 2085, and 2085 >> 10 = 2.
-			int num2 = type >> 10;
-			if (num2 == 1)
+			int orientation = type >> 10;
+			if (orientation == 1)
 			{
-				matrix = Matrix.CreateRotationY(1.57079637f);
+				matrix = Matrix.CreateRotationY(MathHelper.PiOver2);
 			}
-			if (num2 == 2)
+			if (orientation == 2)
 			{
-				matrix = Matrix.CreateRotationY(-1.57079637f);
+				matrix = Matrix.CreateRotationY(-MathHelper.PiOver2);
 			}
-			if (num2 == 3)
+			if (orientation == 3)
 			{
 				// A rotation of 2π leaves the vertices where they are, so facing 3 matches the
 				// unrotated facing 0 up to float rounding.
-				matrix = Matrix.CreateRotationY(6.28318548f);
+				matrix = Matrix.CreateRotationY(MathHelper.TwoPi);
 			}
-			if (num2 == 4)
+			if (orientation == 4)
 			{
-				matrix = Matrix.CreateRotationY(3.14159274f);
+				matrix = Matrix.CreateRotationY(MathHelper.Pi);
 			}
 			// matrix2 starts as the identity, so after this step it equals the rotation. That
 			// rotation is then applied before the move to the cell centre.
@@ -154,146 +154,146 @@ namespace Discovery.SpecialBlocks
 			Vector3.Transform(ref vector7, ref matrix4, out vector7);
 			Vector3.Transform(ref vector8, ref matrix4, out vector8);
 			Vector3.Transform(ref vector9, ref matrix4, out vector9);
-			float num3 = 0f;
-			float num4 = 0f;
-			float num5 = 0f;
-			float num6 = 0f;
-			float num7 = 0f;
-			float num8 = 0f;
-			float num9 = 0f;
-			float num10 = 0f;
-			float num11 = 0f;
-			float num12 = 0f;
-			float num13 = 0f;
-			float num14 = 0f;
-			Game1.Instance.mBlockDefinitions.GetTexCoordsForBlockType(type & 1023, out num3, out num4, out num5, out num6, out num7, out num8, out num9, out num10, out num11, out num12, out num13, out num14);
+			float leftX = 0f;
+			float leftY = 0f;
+			float rightX = 0f;
+			float rightY = 0f;
+			float frontX = 0f;
+			float frontY = 0f;
+			float backX = 0f;
+			float backY = 0f;
+			float topX = 0f;
+			float topY = 0f;
+			float bottomX = 0f;
+			float bottomY = 0f;
+			Game1.Instance.mBlockDefinitions.GetTexCoordsForBlockType(type & 1023, out leftX, out leftY, out rightX, out rightY, out frontX, out frontY, out backX, out backY, out topX, out topY, out bottomX, out bottomY);
 			// The texture atlas is a 16 by 16 grid of tiles. A tile index times 1/16 gives the
 			// tile's corner. For example, tile (3, 4) covers u from 0.1875 to 0.25 and v from 0.25
 			// to 0.3125.
-			float num15 = 0.0625f;
-			float num16 = 0.0625f;
-			float num17 = num3 * num15;
-			float num18 = num4 * num16;
-			float num19 = num17 + num15;
-			float num20 = num18 + num16;
+			float dU = 0.0625f;
+			float dV = 0.0625f;
+			float num17 = leftX * dU;
+			float num18 = leftY * dV;
+			float num19 = num17 + dU;
+			float num20 = num18 + dV;
 			// The bottom face takes its UVs from the last pair of tile indices. All the other
 			// faces use the first pair.
-			float num21 = num11 * num15;
-			float num22 = num12 * num15;
-			float num23 = num13 * num15;
-			float num24 = num14 * num16;
-			float num25 = num23 + num15;
-			float num26 = num24 + num16;
+			float num21 = topX * dU;
+			float num22 = topY * dU;
+			float num23 = bottomX * dU;
+			float num24 = bottomY * dV;
+			float num25 = num23 + dU;
+			float num26 = num24 + dV;
 			// Vertex indices are shorts, so the running vertex count of the buffer being built has
 			// to stay within the short range for these indices to be right.
-			short num27 = (short)BlockBase.vertListToAdd.Count;
+			short vertIndex = (short)BlockBase.vertListToAdd.Count;
 			// The first four vertices are the sloped face: the top edge (vector6, vector7 at local
 			// -Z) and the bottom edge (vector4, vector5 at local +Z). This face is always emitted,
 			// whatever the neighbours are.
 			BlockBase.vertListToAdd.Add(new VertexPositionColorTexture(vector6, color, new Vector2(num17, num18)));
-			BlockBase.indexArrayToAdd[BlockBase.currIndex] = num27;
+			BlockBase.indexArrayToAdd[BlockBase.currIndex] = vertIndex;
 			BlockBase.currIndex++;
-			num27 += 1;
+			vertIndex += 1;
 			BlockBase.vertListToAdd.Add(new VertexPositionColorTexture(vector7, color, new Vector2(num19, num18)));
-			BlockBase.indexArrayToAdd[BlockBase.currIndex] = num27;
+			BlockBase.indexArrayToAdd[BlockBase.currIndex] = vertIndex;
 			BlockBase.currIndex++;
-			num27 += 1;
+			vertIndex += 1;
 			BlockBase.vertListToAdd.Add(new VertexPositionColorTexture(vector4, color, new Vector2(num17, num20)));
-			BlockBase.indexArrayToAdd[BlockBase.currIndex] = num27;
+			BlockBase.indexArrayToAdd[BlockBase.currIndex] = vertIndex;
 			BlockBase.currIndex++;
-			num27 += 1;
+			vertIndex += 1;
 			BlockBase.vertListToAdd.Add(new VertexPositionColorTexture(vector5, color, new Vector2(num19, num20)));
-			BlockBase.indexArrayToAdd[BlockBase.currIndex] = num27;
+			BlockBase.indexArrayToAdd[BlockBase.currIndex] = vertIndex;
 			BlockBase.currIndex++;
-			num27 += 1;
+			vertIndex += 1;
 			// The quad is split into triangles (base, base+1, base+2) and (base+3, base+2,
-			// base+1). At this point num27 is base+4, so num27-2 is base+2 and num27-3 is base+1.
-			BlockBase.indexArrayToAdd[BlockBase.currIndex] = (short)(num27 - 2);
+			// base+1). At this point vertIndex is base+4, so vertIndex-2 is base+2 and vertIndex-3 is base+1.
+			BlockBase.indexArrayToAdd[BlockBase.currIndex] = (short)(vertIndex - 2);
 			BlockBase.currIndex++;
-			BlockBase.indexArrayToAdd[BlockBase.currIndex] = (short)(num27 - 3);
+			BlockBase.indexArrayToAdd[BlockBase.currIndex] = (short)(vertIndex - 3);
 			BlockBase.currIndex++;
 			// Neighbours are remapped into the block's own frame before the face tests, so "left",
 			// "back" and so on below refer to the unrotated ramp and not to world axes.
-			BlockBase.SwapTypeOrientation(num2, ref left, ref right, ref bottom, ref top, ref front, ref back);
+			BlockBase.SwapTypeOrientation(orientation, ref left, ref right, ref bottom, ref top, ref front, ref back);
 			// The left and right sides are triangles, because the ramp's side profile is a right
 			// triangle. Each side is emitted only when the neighbour is a different block type and
 			// has transparency, so two touching ramps of the same type hide their shared sides.
 			if (left != type && Game1.Instance.mBlockDefinitions.HasBlockTypeTransparancy(left))
 			{
 				BlockBase.vertListToAdd.Add(new VertexPositionColorTexture(vector6, color, new Vector2(num17, num18)));
-				BlockBase.indexArrayToAdd[BlockBase.currIndex] = num27;
+				BlockBase.indexArrayToAdd[BlockBase.currIndex] = vertIndex;
 				BlockBase.currIndex++;
-				num27 += 1;
+				vertIndex += 1;
 				BlockBase.vertListToAdd.Add(new VertexPositionColorTexture(vector4, color, new Vector2(num19, num20)));
-				BlockBase.indexArrayToAdd[BlockBase.currIndex] = num27;
+				BlockBase.indexArrayToAdd[BlockBase.currIndex] = vertIndex;
 				BlockBase.currIndex++;
-				num27 += 1;
+				vertIndex += 1;
 				BlockBase.vertListToAdd.Add(new VertexPositionColorTexture(vector8, color, new Vector2(num17, num20)));
-				BlockBase.indexArrayToAdd[BlockBase.currIndex] = num27;
+				BlockBase.indexArrayToAdd[BlockBase.currIndex] = vertIndex;
 				BlockBase.currIndex++;
-				num27 += 1;
+				vertIndex += 1;
 			}
 			if (right != type && Game1.Instance.mBlockDefinitions.HasBlockTypeTransparancy(right))
 			{
 				BlockBase.vertListToAdd.Add(new VertexPositionColorTexture(vector7, color, new Vector2(num19, num18)));
-				BlockBase.indexArrayToAdd[BlockBase.currIndex] = num27;
+				BlockBase.indexArrayToAdd[BlockBase.currIndex] = vertIndex;
 				BlockBase.currIndex++;
-				num27 += 1;
+				vertIndex += 1;
 				BlockBase.vertListToAdd.Add(new VertexPositionColorTexture(vector9, color, new Vector2(num19, num20)));
-				BlockBase.indexArrayToAdd[BlockBase.currIndex] = num27;
+				BlockBase.indexArrayToAdd[BlockBase.currIndex] = vertIndex;
 				BlockBase.currIndex++;
-				num27 += 1;
+				vertIndex += 1;
 				BlockBase.vertListToAdd.Add(new VertexPositionColorTexture(vector5, color, new Vector2(num17, num20)));
-				BlockBase.indexArrayToAdd[BlockBase.currIndex] = num27;
+				BlockBase.indexArrayToAdd[BlockBase.currIndex] = vertIndex;
 				BlockBase.currIndex++;
-				num27 += 1;
+				vertIndex += 1;
 			}
 			// The back and bottom faces are full quads. They test only the neighbour's
 			// transparency and not its type.
 			if (Game1.Instance.mBlockDefinitions.HasBlockTypeTransparancy(back))
 			{
 				BlockBase.vertListToAdd.Add(new VertexPositionColorTexture(vector7, color, new Vector2(num17, num18)));
-				BlockBase.indexArrayToAdd[BlockBase.currIndex] = num27;
+				BlockBase.indexArrayToAdd[BlockBase.currIndex] = vertIndex;
 				BlockBase.currIndex++;
-				num27 += 1;
+				vertIndex += 1;
 				BlockBase.vertListToAdd.Add(new VertexPositionColorTexture(vector6, color, new Vector2(num19, num18)));
-				BlockBase.indexArrayToAdd[BlockBase.currIndex] = num27;
+				BlockBase.indexArrayToAdd[BlockBase.currIndex] = vertIndex;
 				BlockBase.currIndex++;
-				num27 += 1;
+				vertIndex += 1;
 				BlockBase.vertListToAdd.Add(new VertexPositionColorTexture(vector9, color, new Vector2(num17, num20)));
-				BlockBase.indexArrayToAdd[BlockBase.currIndex] = num27;
+				BlockBase.indexArrayToAdd[BlockBase.currIndex] = vertIndex;
 				BlockBase.currIndex++;
-				num27 += 1;
+				vertIndex += 1;
 				BlockBase.vertListToAdd.Add(new VertexPositionColorTexture(vector8, color, new Vector2(num19, num20)));
-				BlockBase.indexArrayToAdd[BlockBase.currIndex] = num27;
+				BlockBase.indexArrayToAdd[BlockBase.currIndex] = vertIndex;
 				BlockBase.currIndex++;
-				num27 += 1;
-				BlockBase.indexArrayToAdd[BlockBase.currIndex] = (short)(num27 - 2);
+				vertIndex += 1;
+				BlockBase.indexArrayToAdd[BlockBase.currIndex] = (short)(vertIndex - 2);
 				BlockBase.currIndex++;
-				BlockBase.indexArrayToAdd[BlockBase.currIndex] = (short)(num27 - 3);
+				BlockBase.indexArrayToAdd[BlockBase.currIndex] = (short)(vertIndex - 3);
 				BlockBase.currIndex++;
 			}
 			if (Game1.Instance.mBlockDefinitions.HasBlockTypeTransparancy(bottom))
 			{
 				BlockBase.vertListToAdd.Add(new VertexPositionColorTexture(vector4, color, new Vector2(num23, num24)));
-				BlockBase.indexArrayToAdd[BlockBase.currIndex] = num27;
+				BlockBase.indexArrayToAdd[BlockBase.currIndex] = vertIndex;
 				BlockBase.currIndex++;
-				num27 += 1;
+				vertIndex += 1;
 				BlockBase.vertListToAdd.Add(new VertexPositionColorTexture(vector5, color, new Vector2(num25, num24)));
-				BlockBase.indexArrayToAdd[BlockBase.currIndex] = num27;
+				BlockBase.indexArrayToAdd[BlockBase.currIndex] = vertIndex;
 				BlockBase.currIndex++;
-				num27 += 1;
+				vertIndex += 1;
 				BlockBase.vertListToAdd.Add(new VertexPositionColorTexture(vector8, color, new Vector2(num23, num26)));
-				BlockBase.indexArrayToAdd[BlockBase.currIndex] = num27;
+				BlockBase.indexArrayToAdd[BlockBase.currIndex] = vertIndex;
 				BlockBase.currIndex++;
-				num27 += 1;
+				vertIndex += 1;
 				BlockBase.vertListToAdd.Add(new VertexPositionColorTexture(vector9, color, new Vector2(num25, num26)));
-				BlockBase.indexArrayToAdd[BlockBase.currIndex] = num27;
+				BlockBase.indexArrayToAdd[BlockBase.currIndex] = vertIndex;
 				BlockBase.currIndex++;
-				num27 += 1;
-				BlockBase.indexArrayToAdd[BlockBase.currIndex] = (short)(num27 - 2);
+				vertIndex += 1;
+				BlockBase.indexArrayToAdd[BlockBase.currIndex] = (short)(vertIndex - 2);
 				BlockBase.currIndex++;
-				BlockBase.indexArrayToAdd[BlockBase.currIndex] = (short)(num27 - 3);
+				BlockBase.indexArrayToAdd[BlockBase.currIndex] = (short)(vertIndex - 3);
 				BlockBase.currIndex++;
 			}
 		}
@@ -314,8 +314,8 @@ namespace Discovery.SpecialBlocks
 			// Each orientation branch copies the 3x3x3 sun neighbourhood and the six face lamp
 			// samples into fields named in the block's local frame. This lets the shading code
 			// below stay the same for every facing.
-			int num3 = type >> 10;
-			if (num3 == 1)
+			int orientation = type >> 10;
+			if (orientation == 1)
 			{
 				this.fsunX0Y1Z0 = LA_Sun_float[lightxyz + BlockBase.X0Y1Z2];
 				this.fsunX0Y2Z0 = LA_Sun_float[lightxyz + BlockBase.X0Y2Z2];
@@ -351,7 +351,7 @@ namespace Discovery.SpecialBlocks
 				this.flightX1Y1Z2 = LA_Lights_float[lightxyz + BlockBase.X2Y1Z1];
 				this.flightX1Y1Z0 = LA_Lights_float[lightxyz + BlockBase.X0Y1Z1];
 			}
-			if (num3 == 2)
+			if (orientation == 2)
 			{
 				this.fsunX0Y1Z0 = LA_Sun_float[lightxyz + BlockBase.X2Y1Z0];
 				this.fsunX0Y2Z0 = LA_Sun_float[lightxyz + BlockBase.X2Y2Z0];
@@ -389,7 +389,7 @@ namespace Discovery.SpecialBlocks
 			}
 			// Facing 0 (the default for blocks with no facing bits) is shaded the same way as
 			// facing 3, with no remapping.
-			if (num3 == 3 || num3 == 0)
+			if (orientation == 3 || orientation == 0)
 			{
 				this.fsunX0Y1Z0 = LA_Sun_float[lightxyz + BlockBase.X0Y1Z0];
 				this.fsunX0Y2Z0 = LA_Sun_float[lightxyz + BlockBase.X0Y2Z0];
@@ -425,7 +425,7 @@ namespace Discovery.SpecialBlocks
 				this.flightX1Y1Z2 = LA_Lights_float[lightxyz + BlockBase.X1Y1Z2];
 				this.flightX1Y1Z0 = LA_Lights_float[lightxyz + BlockBase.X1Y1Z0];
 			}
-			if (num3 == 4)
+			if (orientation == 4)
 			{
 				this.fsunX0Y1Z0 = LA_Sun_float[lightxyz + BlockBase.X2Y1Z2];
 				this.fsunX2Y2Z0 = LA_Sun_float[lightxyz + BlockBase.X0Y2Z2];
@@ -463,7 +463,7 @@ namespace Discovery.SpecialBlocks
 			}
 			// The neighbour ids are swapped into the same local frame as the light samples, so the
 			// face tests below match the ones made in CreateCubeGeometry.
-			BlockBase.SwapTypeOrientation(num3, ref left, ref right, ref bottom, ref top, ref front, ref back);
+			BlockBase.SwapTypeOrientation(orientation, ref left, ref right, ref bottom, ref top, ref front, ref back);
 			// These four colours are the slope's corner colours. Each starts from the sun sample
 			// above the block, is darkened by the neighbouring samples, and then has the lamp
 			// light added.
@@ -858,7 +858,7 @@ namespace Discovery.SpecialBlocks
 				if (Game1.Instance.mBlockDefinitions.HasBlockTypeTransparancy(bottom))
 				{
 					// The bottom face uses the back face's starting sample and factor, and the
-					// back face's lamp sample at line 819.
+					// back face's lamp sample, flightX1Y1Z0.
 					vector = baseCol * (this.fsunX1Y1Z0 * darkFactor + num) * backFactor;
 					vector2 = vector;
 					vector3 = vector;
@@ -965,14 +965,14 @@ namespace Discovery.SpecialBlocks
 		/// </summary>
 		public override bool SetToChunk(Chunk targetChunk, int type, Vector3 posInChunk, Vector3 addpos, Vector3 hitpos, Ray pickRay)
 		{
-			int num = (int)posInChunk.X;
-			int num2 = (int)posInChunk.Y;
-			int num3 = (int)posInChunk.Z;
+			int cellX = (int)posInChunk.X;
+			int cellY = (int)posInChunk.Y;
+			int cellZ = (int)posInChunk.Z;
 			// The chunk cube array is indexed with a +1 offset on each axis, so position (0,0,0)
 			// in the chunk maps to cell (1,1,1).
-			int type2 = targetChunk.mChunkCubeArray[Chunk.get1DIndex(num + 1, num2 + 1, num3 + 1)];
+			int type2 = targetChunk.mChunkCubeArray[Chunk.get1DIndex(cellX + 1, cellY + 1, cellZ + 1)];
 			targetChunk.mDirty = true;
-			int num4 = 0;
+			int orientation = 0;
 			// hitpos - addpos tells which face of the target block was clicked. A non-zero Y means
 			// a top or bottom face, and in that case the facing comes from the view direction.
 			Vector3 vector = hitpos - addpos;
@@ -986,22 +986,22 @@ namespace Discovery.SpecialBlocks
 				{
 					if (x < 0f)
 					{
-						num4 = 1;
+						orientation = 1;
 					}
 					else
 					{
-						num4 = 2;
+						orientation = 2;
 					}
 				}
 				else if (z <= 0f)
 				{
 					// Here the facing is 0 and not 3. Both are drawn, shaded and picked the same
 					// way.
-					num4 = 0;
+					orientation = 0;
 				}
 				else
 				{
-					num4 = 4;
+					orientation = 4;
 				}
 			}
 			else
@@ -1010,25 +1010,25 @@ namespace Discovery.SpecialBlocks
 				// last, so if both X and Z are non-zero, Z wins.
 				if (vector.X < 0f)
 				{
-					num4 = 1;
+					orientation = 1;
 				}
 				if (vector.X > 0f)
 				{
-					num4 = 2;
+					orientation = 2;
 				}
 				if (vector.Z < 0f)
 				{
-					num4 = 3;
+					orientation = 3;
 				}
 				if (vector.Z > 0f)
 				{
-					num4 = 4;
+					orientation = 4;
 				}
 			}
 			// The facing goes into bits 10 and up. type is expected to hold only the block id
 			// here, because the facing is added and not OR-ed in.
-			num4 <<= 10;
-			targetChunk.mChunkCubeArray[Chunk.get1DIndex(num + 1, num2 + 1, num3 + 1)] = type + num4;
+			orientation <<= 10;
+			targetChunk.mChunkCubeArray[Chunk.get1DIndex(cellX + 1, cellY + 1, cellZ + 1)] = type + orientation;
 			return true;
 		}
 		public override bool Pick(Ray ray, out Ray rs, float maxDistance, int blockinfo, bool ignoreNonWalkable)
@@ -1036,38 +1036,38 @@ namespace Discovery.SpecialBlocks
 			// The triangles are stored in the unit cube from 0 to 1, so the ray must already be in
 			// the block's local coordinates. Facing 0, and any value outside 1 to 4, uses the
 			// facing 3 set.
-			int num = blockinfo >> 10;
-			System.Collections.Generic.List<Triangle> list = this.mOrient3Triangles;
-			if (num == 1)
+			int orientation = blockinfo >> 10;
+			System.Collections.Generic.List<Triangle> triangles = this.mOrient3Triangles;
+			if (orientation == 1)
 			{
-				list = this.mOrient1Triangles;
+				triangles = this.mOrient1Triangles;
 			}
-			if (num == 2)
+			if (orientation == 2)
 			{
-				list = this.mOrient2Triangles;
+				triangles = this.mOrient2Triangles;
 			}
-			if (num == 3)
+			if (orientation == 3)
 			{
-				list = this.mOrient3Triangles;
+				triangles = this.mOrient3Triangles;
 			}
-			if (num == 4)
+			if (orientation == 4)
 			{
-				list = this.mOrient4Triangles;
+				triangles = this.mOrient4Triangles;
 			}
-			float num2 = maxDistance;
+			float minDist = maxDistance;
 			bool result = false;
-			using (System.Collections.Generic.List<Triangle>.Enumerator enumerator = list.GetEnumerator())
+			using (System.Collections.Generic.List<Triangle>.Enumerator enumerator = triangles.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					Triangle current = enumerator.Current;
-					float num3 = 0f;
-					bool flag = RayIntersectTriangle(ref ray, current, ref num3);
+					float dist = 0f;
+					bool hit = RayIntersectTriangle(ref ray, current, ref dist);
 					// Only hits in front of the ray origin count, and each hit must be closer than
 					// the best so far. The result is the nearest triangle within maxDistance.
-					if (flag && num3 >= 0f && num3 < num2)
+					if (hit && dist >= 0f && dist < minDist)
 					{
-						num2 = num3;
+						minDist = dist;
 						result = true;
 					}
 				}
@@ -1076,7 +1076,7 @@ namespace Discovery.SpecialBlocks
 			// rs.Direction is scaled by the hit distance. For a unit direction, its length is then
 			// the distance to the hit. When nothing is hit, the scale is maxDistance and the
 			// method returns false.
-			rs.Direction = rs.Direction * num2;
+			rs.Direction = rs.Direction * minDist;
 			return result;
 		}
 		/// <summary>

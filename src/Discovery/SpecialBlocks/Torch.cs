@@ -452,8 +452,8 @@ namespace Discovery.SpecialBlocks
             if (orientation == 3) rotXMat = Matrix.CreateRotationY(MathHelper.TwoPi);
             if (orientation == 4) rotXMat = Matrix.CreateRotationY(MathHelper.Pi);
 
-            // Tilt and shift first, then the turn. After that, line 417 moves the mesh to the cell
-            // centre at floor height.
+            // Tilt and shift first, then the turn. After that, transMat2 below moves the mesh to
+            // the cell centre at floor height.
             Matrix.Multiply(ref transMat, ref rotXMat, out transMat);
 
             center.Y = y - 1;
@@ -696,7 +696,7 @@ namespace Discovery.SpecialBlocks
             int uz = (int)posInChunk.Z;
 
             // The +1 on each axis skips the border layer of the chunk's cube array. This offset
-            // must match the write at line 652.
+            // must match the write at the end of this method.
             int curCube = targetChunk.mChunkCubeArray[Chunk.get1DIndex(ux + 1, uy + 1, uz + 1)];
 
             // Only the low 10 bits, the type, are compared here. Orientation bits are ignored.
