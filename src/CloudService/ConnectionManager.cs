@@ -44,10 +44,10 @@ namespace CloudService
                return true;
             }
 
-            public ConnectionInfo(System.Net.HttpWebRequest req, Object reqo)
+            public ConnectionInfo(System.Net.HttpWebRequest req, Object requestingObject)
             {
                 mRequest = req;
-                mRequestingObject = reqo;
+                mRequestingObject = requestingObject;
             }
 
             #endregion

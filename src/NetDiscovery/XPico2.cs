@@ -71,7 +71,7 @@ namespace NetDiscovery
             IPAddress brcIP;
             int oldbound;
             var recv_buffer = default(byte[]);
-            var DeviceIP = default(IPAddress);
+            var localIP = default(IPAddress);
             var RxEP = default(IPEndPoint);
 
             // turn on broadcast capability
@@ -98,14 +98,14 @@ namespace NetDiscovery
                     // the adapter is visited once.
                     for (int i = 1, loopTo = adapterInterface.GetIPProperties().UnicastAddresses.Count; i <= loopTo; i++)
                     {
-                        DeviceIP = adapterInterface.GetIPProperties().UnicastAddresses[i - 1].Address;
+                        localIP = adapterInterface.GetIPProperties().UnicastAddresses[i - 1].Address;
 
-                        if (DeviceIP.AddressFamily == AddressFamily.InterNetwork)
+                        if (localIP.AddressFamily == AddressFamily.InterNetwork)
                         {
                             // fancy algoritm to discover the device
                             // converts the local addeess into a broadcast address
                             // Broadcasting address using our IP address and subnet mask
-                            var tempLocal = DeviceIP.GetAddressBytes();
+                            var tempLocal = localIP.GetAddressBytes();
                             if (tempLocal[0] <= 223)
                                 // class C
                                 tempLocal[3] = 255;
