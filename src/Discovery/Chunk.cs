@@ -1171,20 +1171,20 @@ namespace Discovery
 
 				// First index outside the chunk in the step direction: -1, or the size itself.
 				// Reaching it ends the search.
-				int mInvalidBlockIndex_x = -1;
-				int mInvalidBlockIndex_y = -1;
-				int mInvalidBlockIndex_z = -1;
+				int invalidBlockIndexX = -1;
+				int invalidBlockIndexY = -1;
+				int invalidBlockIndexZ = -1;
 				if (stepX == 1)
 				{
-					mInvalidBlockIndex_x += mChunkSize + 1;
+					invalidBlockIndexX += mChunkSize + 1;
 				}
 				if (stepY == 1)
 				{
-					mInvalidBlockIndex_y += mChunkHeight + 1;
+					invalidBlockIndexY += mChunkHeight + 1;
 				}
 				if (stepZ == 1)
 				{
-					mInvalidBlockIndex_z += mChunkSize + 1;
+					invalidBlockIndexZ += mChunkSize + 1;
 				}
 
 				for (;;)
@@ -1257,7 +1257,7 @@ namespace Discovery
 						if (tMaxX < tMaxZ)
 						{
 							blockInd_x = blockInd_x + stepX;
-							if (blockInd_x == mInvalidBlockIndex_x)
+							if (blockInd_x == invalidBlockIndexX)
 							{
 								return false;
 							}
@@ -1267,7 +1267,7 @@ namespace Discovery
 						else
 						{
 							blockInd_z = blockInd_z + stepZ;
-							if (blockInd_z == mInvalidBlockIndex_z)
+							if (blockInd_z == invalidBlockIndexZ)
 							{
 								return false;
 							}
@@ -1280,7 +1280,7 @@ namespace Discovery
 						if (tMaxY < tMaxZ)
 						{
 							blockInd_y = blockInd_y + stepY;
-							if (blockInd_y == mInvalidBlockIndex_y)
+							if (blockInd_y == invalidBlockIndexY)
 							{
 								return false;
 							}
@@ -1290,7 +1290,7 @@ namespace Discovery
 						else
 						{
 							blockInd_z = blockInd_z + stepZ;
-							if (blockInd_z == mInvalidBlockIndex_z)
+							if (blockInd_z == invalidBlockIndexZ)
 							{
 								return false;
 							}
@@ -1761,7 +1761,7 @@ namespace Discovery
 				}
 				lst.Clear();
 			}
-			mLightToPropagate[(int)1].Clear();
+			mLightToPropagate[1].Clear();
 		}
 
 		/// <summary>
@@ -1838,17 +1838,17 @@ namespace Discovery
 		/// </summary>
 		private void PropagateSunLight()
 		{
-			int xoffset = 0;
+			int zSliceOffset = 0;
 			int locoffset = 0;
 			int tmpoffset = 0;
 
 
 			for (int zoffset = 1; zoffset < mChunkSize + 1; zoffset++)
 			{
-				xoffset = zoffset * Chunk.zoffset;
+				zSliceOffset = zoffset * Chunk.zoffset;
 				for (int i = 1; i < mChunkSize + 1; i++)
 				{
-					locoffset = xoffset + i * Chunk.xoffset;
+					locoffset = zSliceOffset + i * Chunk.xoffset;
 					for (int j = mChunkHeight; j >= 0; j--)
 					{
 						tmpoffset = locoffset + j;
@@ -2134,8 +2134,7 @@ namespace Discovery
             else
             {
                 BlendInNeighbourChunks();
-                Vector3 LightColor = Vector3.One;
-                LightColor = Game1.Instance.Sky.ColorLight.ToVector3() * 1;
+                Vector3 LightColor = Game1.Instance.Sky.ColorLight.ToVector3();
 
                 Discovery.SpecialBlocks.BlockBase.vertArrayToLight = mChunkVertices;
                 Discovery.SpecialBlocks.BlockBase.vertTransArrayToLight = mChunkVerticesTransparent;

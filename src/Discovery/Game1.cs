@@ -783,13 +783,13 @@ namespace Discovery
             mCull = new RasterizerState();
             mCull.CullMode = CullMode.CullCounterClockwiseFace;
 
-            BlendState mColDrawBlendState;
+            BlendState colDrawBlendState;
 
-            mColDrawBlendState = new BlendState();
-            mColDrawBlendState.ColorSourceBlend = Blend.SourceAlpha;
-            mColDrawBlendState.ColorDestinationBlend = Blend.InverseSourceAlpha;
-            mColDrawBlendState.AlphaSourceBlend = Blend.SourceAlpha;
-            mColDrawBlendState.AlphaDestinationBlend = Blend.InverseSourceAlpha;
+            colDrawBlendState = new BlendState();
+            colDrawBlendState.ColorSourceBlend = Blend.SourceAlpha;
+            colDrawBlendState.ColorDestinationBlend = Blend.InverseSourceAlpha;
+            colDrawBlendState.AlphaSourceBlend = Blend.SourceAlpha;
+            colDrawBlendState.AlphaDestinationBlend = Blend.InverseSourceAlpha;
 
             mDSS = new DepthStencilState();
 
