@@ -1650,7 +1650,6 @@ namespace Discovery
 
 		public void RemoveLight(int x, int y, int z)
 		{
-			Vector3 tmpLightCubePos = new Vector3(x, y, z);
 			LightCube lc = GetLightCube(0, x, y, z);
 			mLights.Remove(lc);
 			InformLightChangeToNeighbours(z, x);

@@ -439,10 +439,6 @@ namespace Discovery
             // the splash.
             mInWater = InWater;
 
-            Terrain myTerrain = Game1.Instance.Terrain;
-
-            Vector3 ipos = GetPositionInt();
-
             var input = Game1.Instance.InputPlayer0;
             // first check the flags and create the motion vector
             Vector3 dir = mDirection;

@@ -665,7 +665,6 @@ namespace Discovery {
                 Terrain t = new Terrain();
                 t.WorldDictionaryFileStream = worldDicStream;
 
-                string toldMapName = String.Empty;
                 Vector3 playerPos, playerRot;
                 t.LoadWorldInfos(out playerPos, out playerRot);
 
@@ -964,12 +963,6 @@ namespace Discovery {
             mPerlin2.Initialize(mPerlinSeed + 2);
             mMaxWorldChunkCountPerDimensionHalf = mMaxWorldChunkCountPerDimension / 2;
             mMaxWorldChunkCountPerDimensionFixOffset = mMaxWorldChunkCountPerDimensionHalf + mMaxWorldChunkCountPerDimensionHalf * mMaxWorldChunkCountPerDimension;
-
-            int tmp = 61;
-            int tmp2 = -1;
-            int tmp3 = GetIndexByChunkCoord(tmp, tmp2);
-            tmp = 0; tmp2 = 0;
-            GetChunkCoordByIndex(tmp3, out tmp, out tmp2);
 
             mChunkIndexMap = new Dictionary<int, Chunk>();
 
@@ -1396,8 +1389,6 @@ namespace Discovery {
             foreach (Vector2 offset in mRadiusOffsets[drawRange])
             {//on mMaxWorldChunkCountPerDimension scale
                 int index = GetIndexByChunkCoord((int)(xPlayerChunk + offset.X), (int)(zPlayerChunk + offset.Y));
-                int xint, zint;
-                GetChunkCoordByIndex(index, out xint, out zint);
                                 
 
                 Chunk chadded = AddChunkForCompleteDeferredLoading(index, true);
@@ -1475,14 +1466,14 @@ namespace Discovery {
 
             if (complete)
             {
-                int t1 = LoadChunkInstantly(x, z - 1, false);
-                int t2 = LoadChunkInstantly(x, z + 1, false);
-                int t3 = LoadChunkInstantly(x - 1, z, false);
-                int t4 = LoadChunkInstantly(x + 1, z, false);
-                int t5 = LoadChunkInstantly(x - 1, z - 1, false);
-                int t6 = LoadChunkInstantly(x + 1, z - 1, false);
-                int t7 = LoadChunkInstantly(x - 1, z + 1, false);
-                int t8 = LoadChunkInstantly(x + 1, z + 1, false);
+                LoadChunkInstantly(x, z - 1, false);
+                LoadChunkInstantly(x, z + 1, false);
+                LoadChunkInstantly(x - 1, z, false);
+                LoadChunkInstantly(x + 1, z, false);
+                LoadChunkInstantly(x - 1, z - 1, false);
+                LoadChunkInstantly(x + 1, z - 1, false);
+                LoadChunkInstantly(x - 1, z + 1, false);
+                LoadChunkInstantly(x + 1, z + 1, false);
             }
 
             Chunk ch = null;
