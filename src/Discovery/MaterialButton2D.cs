@@ -67,9 +67,9 @@ namespace Discovery
             // The shared alpha-test effect is borrowed: its matrices are saved here and put back
             // at the end so other users of it see no change.
             AlphaTestEffect ate = Game1.Instance.AlphaEffect;
-            Matrix mat1 = ate.World;
-            Matrix mat2 = ate.Projection;
-            Matrix mat3 = ate.View;
+            Matrix previousWorld = ate.World;
+            Matrix previousProjection = ate.Projection;
+            Matrix previousView = ate.View;
 
             ate.View = eff.View;
             ate.Projection = eff.Projection;
@@ -159,9 +159,9 @@ namespace Discovery
                 }
                 ate.Alpha = 1.0f;
             }
-            ate.World = mat1;
-            ate.Projection = mat2;
-            ate.View = mat3;
+            ate.World = previousWorld;
+            ate.Projection = previousProjection;
+            ate.View = previousView;
 
             Alpha = alphaBack;
         }

@@ -39,7 +39,7 @@ namespace Discovery
             int i, j, k;
 
             // Setup up the pseudorandom number generator with the seed
-            NWRandom mRandom = new NWRandom(nSeed);
+            NWRandom random = new NWRandom(nSeed);
 
             // Fill the permutation table with ordered values
             for (i = 0; i < mSize; i++)
@@ -51,7 +51,7 @@ namespace Discovery
             for (i = 0; i < mSize; i++)
             {
                 // Pick a random index into the table
-                j = mRandom.Next(int.MaxValue) & mMask;
+                j = random.Next(int.MaxValue) & mMask;
 
                 // Swap those indices
                 k = mPermutationTable[i];
@@ -65,9 +65,9 @@ namespace Discovery
                 // Dividing by 0x3FFFFFFF, about half of int.MaxValue, and subtracting 1 maps 0 to
                 // -1, 0x3FFFFFFF to 0 and int.MaxValue to about 1. This gives components in
                 // roughly [-1, 1].
-                mGradientX[i] = ((float)mRandom.Next(int.MaxValue) / (float)0x3FFFFFFF) - 1;
-                mGradientY[i] = ((float)mRandom.Next(int.MaxValue) / (float)0x3FFFFFFF) - 1;
-                mGradientZ[i] = ((float)mRandom.Next(int.MaxValue) / (float)0x3FFFFFFF) - 1;
+                mGradientX[i] = ((float)random.Next(int.MaxValue) / (float)0x3FFFFFFF) - 1;
+                mGradientY[i] = ((float)random.Next(int.MaxValue) / (float)0x3FFFFFFF) - 1;
+                mGradientZ[i] = ((float)random.Next(int.MaxValue) / (float)0x3FFFFFFF) - 1;
             }
         }
 

@@ -105,25 +105,25 @@ namespace Discovery
                 Alpha = alpha;
             }
 
-            float mAlpha = Alpha;
+            float textAlpha = Alpha;
             // With fading on, text is invisible outside the open interval (Start, End) and ramps
             // linearly over FadeTime at each end; e.g. Start 0, FadeTime 500, MSec 250 gives alpha
             // 0.5.
             if (EnableFade)
             {
-                mAlpha = 0.0f;
+                textAlpha = 0.0f;
                 if (MSec > Start && MSec < End)
                 {
-                    mAlpha = 1.0f;
+                    textAlpha = 1.0f;
                     if (MSec > End - FadeTime && MSec < End)
                     {
-                        mAlpha = (End - MSec) / FadeTime;
+                        textAlpha = (End - MSec) / FadeTime;
                     }
                     // Checked after the fade-out test, so if the two ramps overlap the fade-in
                     // value wins.
                     if (MSec > Start && MSec < Start + FadeTime)
                     {
-                        mAlpha = (MSec - Start) / FadeTime;
+                        textAlpha = (MSec - Start) / FadeTime;
                     }
                 }
 
@@ -131,7 +131,7 @@ namespace Discovery
             Color c = mColor;
             // Scaling the whole Color by alpha also scales RGB, which suits premultiplied-alpha
             // blending.
-            c *= mAlpha;
+            c *= textAlpha;
             Game1.DrawStringInternal(mText, Position - new Vector3(1.0f - Position.X, 1.0f - Position.Y, 0),
                 mAllign, mSize, Game1.Instance.MainFont, c);
 

@@ -129,13 +129,9 @@ namespace Discovery.Objects
             float xNormalized = 1.0f / (float)texXSize;
             float yNormalized = 1.0f / (float)texYSize;
 
-            // specific offsets
-            float diffX = texX;
-            float diffY = texY;
-
             // relative offsets
-            float relX = diffX * xNormalized;
-            float relY = diffY * yNormalized;
+            float relX = texX * xNormalized;
+            float relY = texY * yNormalized;
 
             float relX2 = relX + xNormalized;
             float relY2 = relY + yNormalized;

@@ -379,8 +379,7 @@ namespace Discovery.Screens
         {
             // Runs every frame: the handler is removed and added again each time, so Set Portal
             // works only while a slot is selected and never gets a second handler.
-            float a = mInactiveAlpha;
-            mSetPortal.Alpha = a;
+            mSetPortal.Alpha = mInactiveAlpha;
             mSetPortal.Clicked -= new EventHandler(mSetPortal_Clicked);
             if (mPortalButtonSelected != null) 
             {

@@ -640,7 +640,7 @@ namespace Discovery.Screens
             {
                 // Looking up an id searches all accounts (-1) and asks for a single page of 0 to
                 // 50.
-                GetWorldList(-1, worldID, 0, 50);
+                GetWorldList(-1, worldID, 0, mPreloadWidth);
             }
             // The handler unsubscribes itself, so the shared keyboard does not call it again after
             // other screens use it.

@@ -458,17 +458,16 @@ namespace Discovery.SpecialBlocks
                     // effect.
                     darkFactor = 0.35f;
 
-                    // The local shadows the class offset of the same name. It maps sunlight 0..1
-                    // onto 0.65..1, so full shadow still keeps 65 percent brightness. For example,
-                    // sun 0.5 gives 0.825.
-                    float X0Y1Z0 = 1f - darkFactor;
-                    float mLight1 = (LA_Sun_float[lightxyz + adjacentLight]);
-                    mLight1 = mLight1 * darkFactor + X0Y1Z0;
+                    // sunFloor maps sunlight 0..1 onto 0.65..1, so full shadow still keeps 65
+                    // percent brightness. For example, sun 0.5 gives 0.825.
+                    float sunFloor = 1f - darkFactor;
+                    float sunLight = (LA_Sun_float[lightxyz + adjacentLight]);
+                    sunLight = sunLight * darkFactor + sunFloor;
 
                     Vector3 sourceColour1 = Vector3.One;
                     Vector3 destColour1 = baseCol;
                     Vector3.Multiply(ref baseCol, ref sourceColour1, out destColour1);
-                    Vector3.Multiply(ref destColour1, lightFactor * mLight1, out destColour1);
+                    Vector3.Multiply(ref destColour1, lightFactor * sunLight, out destColour1);
 
                     // Four vertex colours start from the face light. Each is then darkened by the
                     // three neighbours around its corner: the first vertex by N, W and NW, the
@@ -478,44 +477,44 @@ namespace Discovery.SpecialBlocks
                     Vector3 destRight = destColour1;
                     Vector3 destBottom = destColour1;
 
-                    mLight1 = (LA_Sun_float[lightxyz + adjN]);
-                    mLight1 = mLight1 * darkFactor + X0Y1Z0;
-                    Vector3.Multiply(ref destColour1, mLight1, out destColour1);
-                    Vector3.Multiply(ref destLeft, mLight1, out destLeft);
+                    sunLight = (LA_Sun_float[lightxyz + adjN]);
+                    sunLight = sunLight * darkFactor + sunFloor;
+                    Vector3.Multiply(ref destColour1, sunLight, out destColour1);
+                    Vector3.Multiply(ref destLeft, sunLight, out destLeft);
 
-                    mLight1 = (LA_Sun_float[lightxyz + adjS]);
-                    mLight1 = mLight1 * darkFactor + X0Y1Z0;
-                    Vector3.Multiply(ref destRight, mLight1, out destRight);
-                    Vector3.Multiply(ref destBottom, mLight1, out destBottom);
-
-
-                    mLight1 = (LA_Sun_float[lightxyz + adjE]);
-                    mLight1 = mLight1 * darkFactor + X0Y1Z0;
-                    Vector3.Multiply(ref destLeft, mLight1, out destLeft);
-                    Vector3.Multiply(ref destBottom, mLight1, out destBottom);
+                    sunLight = (LA_Sun_float[lightxyz + adjS]);
+                    sunLight = sunLight * darkFactor + sunFloor;
+                    Vector3.Multiply(ref destRight, sunLight, out destRight);
+                    Vector3.Multiply(ref destBottom, sunLight, out destBottom);
 
 
-                    mLight1 = (LA_Sun_float[lightxyz + adjW]);
-                    mLight1 = mLight1 * darkFactor + X0Y1Z0;
-                    Vector3.Multiply(ref destColour1, mLight1, out destColour1);
-                    Vector3.Multiply(ref destRight, mLight1, out destRight);
+                    sunLight = (LA_Sun_float[lightxyz + adjE]);
+                    sunLight = sunLight * darkFactor + sunFloor;
+                    Vector3.Multiply(ref destLeft, sunLight, out destLeft);
+                    Vector3.Multiply(ref destBottom, sunLight, out destBottom);
 
 
-                    mLight1 = (LA_Sun_float[lightxyz + adjNW]);
-                    mLight1 = mLight1 * darkFactor + X0Y1Z0;
-                    Vector3.Multiply(ref destColour1, mLight1, out destColour1);
+                    sunLight = (LA_Sun_float[lightxyz + adjW]);
+                    sunLight = sunLight * darkFactor + sunFloor;
+                    Vector3.Multiply(ref destColour1, sunLight, out destColour1);
+                    Vector3.Multiply(ref destRight, sunLight, out destRight);
 
-                    mLight1 = (LA_Sun_float[lightxyz + adjNE]);
-                    mLight1 = mLight1 * darkFactor + X0Y1Z0;
-                    Vector3.Multiply(ref destLeft, mLight1, out destLeft);
+
+                    sunLight = (LA_Sun_float[lightxyz + adjNW]);
+                    sunLight = sunLight * darkFactor + sunFloor;
+                    Vector3.Multiply(ref destColour1, sunLight, out destColour1);
+
+                    sunLight = (LA_Sun_float[lightxyz + adjNE]);
+                    sunLight = sunLight * darkFactor + sunFloor;
+                    Vector3.Multiply(ref destLeft, sunLight, out destLeft);
                     
-                    mLight1 = (LA_Sun_float[lightxyz + adjSW]);
-                    mLight1 = mLight1 * darkFactor + X0Y1Z0;
-                    Vector3.Multiply(ref destRight, mLight1, out destRight);
+                    sunLight = (LA_Sun_float[lightxyz + adjSW]);
+                    sunLight = sunLight * darkFactor + sunFloor;
+                    Vector3.Multiply(ref destRight, sunLight, out destRight);
                 
-                    mLight1 = (LA_Sun_float[lightxyz + adjSE]);
-                    mLight1 = mLight1 * darkFactor + X0Y1Z0;
-                    Vector3.Multiply(ref destBottom, mLight1, out destBottom);
+                    sunLight = (LA_Sun_float[lightxyz + adjSE]);
+                    sunLight = sunLight * darkFactor + sunFloor;
+                    Vector3.Multiply(ref destBottom, sunLight, out destBottom);
 
 
 

@@ -45,10 +45,7 @@ namespace Discovery.SpecialBlocks
         /// <param name="back">Flag to check if the back side of the cube should be created.</param>
         public override void CreateCubeGeometry(int xChunk, int y, int zChunk, ref int type, int left, int right, int bottom, int top, int front, int back)
         {
-            // The ref type is copied into a local before the lookup, so the texture lookup
-            // receives the value and not the ref.
-            int tempType = type;
-            Game1.Instance.mBlockDefinitions.GetTexCoordsForBlockType(tempType, out leftX, out leftY,
+            Game1.Instance.mBlockDefinitions.GetTexCoordsForBlockType(type, out leftX, out leftY,
                 out rightX, out rightY, out frontX, out frontY, out backX, out backY, out topX, out topY,
                 out bottomX, out bottomY);
 

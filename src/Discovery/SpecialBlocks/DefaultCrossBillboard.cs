@@ -184,7 +184,7 @@ namespace Discovery.SpecialBlocks
 			// Sun light is the brighter of this cell and the one offset by X1Y2Z1. Point-light
 			// level comes from this cell only.
 			BlockBase.LightCrossBillboard(ref baseCol,			                                      
-			                                (float)Math.Max(LA_Sun_float[lightxyz + BlockBase.X1Y1Z1], LA_Sun_float[lightxyz + BlockBase.X1Y2Z1]),
+			                                Math.Max(LA_Sun_float[lightxyz + BlockBase.X1Y1Z1], LA_Sun_float[lightxyz + BlockBase.X1Y2Z1]),
 			                                LA_Lights_float[lightxyz + BlockBase.X1Y1Z1]);
 		}
 		
