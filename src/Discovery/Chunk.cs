@@ -341,22 +341,9 @@ namespace Discovery
 			mNorthWest = null;
 
             mActiveObjects.Clear();
+            // Disposes the buffers and clears them with their vertex and triangle counts.
             ReleaseBuffers();
 
-			mChunkVB = null;
-			mChunkTransparentVB = null; 
-			mChunkWaterTransparentVB = null;
-			mChunkIB = null;
-			mChunkTransparentIB = null;
-			mChunkWaterTransparentIB = null;
-
-            mChunkVBTriangleCount = 0;
-            mChunkTransparentVBTriangleCount = 0;
-            mChunkWaterTransparentVBTriangleCount = 0;
-
-			mVertCount = 0;
-			mVertTransCount = 0;
-			mVertWaterTransCount = 0;
 			mIndexCount = 0;
 			mIndexTransCount = 0;
 			mIndexWaterTransCount = 0;
