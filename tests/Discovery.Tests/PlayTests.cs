@@ -85,6 +85,31 @@ namespace Discovery.Tests
         }
 
         [Fact]
+        public void ARampsSideFacesAreLitFromTheirOwnNeighbours()
+        {
+            // A ramp (128, facing 0) with air left and right and stone behind and below gives 4
+            // slope, 3 left and 3 right vertices; the right face must not follow the left column.
+            BlockBase ramp = mGame.Game.mBlockDefinitions.GetBlockInfo(128);
+            int centre = 2 * Chunk.zoffset;
+            float[] lit = new float[4 * Chunk.zoffset];
+            Array.Fill(lit, 1f);
+            float[] leftDark = (float[])lit.Clone();
+            for (int y = -1; y <= 1; y++)
+                for (int z = -1; z <= 1; z++)
+                    leftDark[centre - Chunk.xoffset + y + z * Chunk.zoffset] = 0f;
+            Color[] RightFace(float[] sun)
+            {
+                BlockBase.vertArrayToLight = new VertexPositionColorTexture[16];
+                BlockBase.lightVertIndex = 0;
+                Vector3 white = Vector3.One;
+                ramp.LightCubeGeometry(ref white, 128, 0, 0, 1, 0, 0, 1, centre, sun, new float[sun.Length]);
+                Assert.Equal(10, BlockBase.lightVertIndex);
+                return Array.ConvertAll(BlockBase.vertArrayToLight[7..10], v => v.Color);
+            }
+            Assert.Equal(RightFace(lit), RightFace(leftDark));
+        }
+
+        [Fact]
         public void APortalBringsThePlayerBackToWhereItWasSet()
         {
             Player player = mGame.Game.Player;

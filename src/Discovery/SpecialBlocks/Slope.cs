@@ -667,7 +667,7 @@ namespace Discovery.SpecialBlocks
 				}
 				if (right != type && Game1.Instance.mBlockDefinitions.HasBlockTypeTransparancy(right))
 				{
-					vector = baseCol * (this.fsunX0Y1Z1 * darkFactor + num) * rightFactor;
+					vector = baseCol * (this.fsunX2Y1Z1 * darkFactor + num) * rightFactor;
 					vector2 = vector;
 					vector3 = vector;
 					num2 = this.fsunX2Y1Z0 * darkFactor + num;
