@@ -85,7 +85,7 @@ namespace Discovery.Tests
         }
 
         [Fact]
-        public void ARampsSideFacesAreLitFromTheirOwnNeighbours()
+        public void ARampsRightFaceIsLitFromItsRightNeighbour()
         {
             // A ramp (128, facing 0) with air left and right and stone behind and below gives 4
             // slope, 3 left and 3 right vertices; the right face must not follow the left column.
